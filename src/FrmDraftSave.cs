@@ -1,0 +1,174 @@
+using System;
+using System.Windows.Forms;
+using MainDll.MP;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using MapAccess;
+
+namespace IxroTor
+{
+    public partial class FrmDraftSave : Form
+    {
+        [DllImport("gdi32.dll", EntryPoint = "GetDeviceCaps")]
+        static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
+        public enum DeviceCap
+        {
+            VERTRES = 10,
+            DESKTOPVERTRES = 117,
+            LOGPIXELSY = 90,
+        }
+        /// <summary>
+        /// Stays true until Save or Close is pressed, so FormClosing turns any other close into a
+        /// hide.
+        /// </summary>
+        private bool cancel = true;
+        private DorreNixHelper.VP vp = (DorreNixHelper.VP)(-1);
+        private FormAddition frmAdd;
+        private MyTask myTask;
+        private int HMap;
+        private DraftMP dmp;
+        public FrmDraftSave(MyTask myTask, DorreNixHelper.VP vp, DraftMP dmp = null)
+        {
+            InitializeComponent();
+            this.myTask = myTask;
+            HMap = this.myTask.HMap;
+            this.vp = vp;
+            this.dmp = dmp;
+            // Any running map action is stopped here; FormClosed starts one again through
+            // StrartAction.
+            if (myTask.FAction != null)
+                myTask.FAction.Quit();
+        }
+        private void btnSave_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // The map site is closed and HSite reset before the map is read for saving.
+                MapAccess.mapCloseSiteForMap(HMap, myTask.HSite);
+                myTask.HSite = 0;
+                var mm = new MainDll.general.ClassMap(myTask.typemap, 0);
+                // A newly created draft passes on its point type before the map is stored.
+                if (dmp != null && dmp.isCreate)
+                {
+                    if (vp == DorreNixHelper.VP.Ground)
+                        DorreNixHelper.MSF.Ground.SetPointType(dmp.PointNT);
+                    else if (vp == DorreNixHelper.VP.TechPlan)
+                        DorreNixHelper.MSF.TechPlan.SetPointType(dmp.PointNT);
+                    else if (vp == DorreNixHelper.VP.Zone)
+                        DorreNixHelper.MSF.Zone.SetPointType(dmp.PointNT);
+                }
+                if (vp == DorreNixHelper.VP.Ground)
+                {
+                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Ground.Draft = mm;
+                    if (myTask.typemap == "schema") DorreNixHelper.MSF.Ground.Schema = mm;
+                    if (myTask.typemap == "geodesic") DorreNixHelper.MSF.Ground.Geodesic = mm;
+                    if (myTask.typemap == "other") DorreNixHelper.MSF.Ground.Redistribution = mm;
+                    if (myTask.typemap == "srzuOnKPT") DorreNixHelper.MSF.Ground.SRZUonKPT = mm;
+                    DorreNixHelper.MSF.Ground.Save();
+                }
+                else if (vp == DorreNixHelper.VP.TechPlan)
+                {
+                    if (myTask.typemap == "draft") DorreNixHelper.MSF.TechPlan.Draft = mm;
+                    if (myTask.typemap == "schema") DorreNixHelper.MSF.TechPlan.Schema = mm;
+                    if (myTask.typemap == "geodesic") DorreNixHelper.MSF.TechPlan.Geodesic = mm;
+                    DorreNixHelper.MSF.TechPlan.Save();
+                }
+                else if (vp == DorreNixHelper.VP.Zone)
+                {
+                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Zone.Draft = mm;
+                }
+                else if (vp == DorreNixHelper.VP.Zones)
+                {
+                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Zones.Draft = mm;
+                    DorreNixHelper.MSF.Zones.Save();
+                }
+                // Runs after the map has been assigned above.
+                mm.DeleteFile();
+            }
+            catch (Exception ex)
+            {
+                // Errors are only logged. Because cancel is set outside the try, the form still
+                // closes.
+                DorreNixHelper.MSF.WriteError("CmSave", ex, false);
+            }
+            cancel = false;
+            Close();
+        }
+        /// <summary>
+        /// Discards the edit: the temporary map file for typemap is deleted without saving.
+        /// </summary>
+        private void btnClose_Click(object sender, EventArgs e)
+        {
+            MapAccess.mapCloseSiteForMap(HMap, myTask.HSite);
+            MPLF.MapDeleteFile(DorreNixHelper.MSF.TempPath, myTask.typemap);
+            myTask.HSite = 0;
+            cancel = false;
+            Close();
+        }
+        private void FrmDraftSave_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // The settings window always closes together with this form.
+            if (frmAdd != null)
+            {
+                frmAdd.Close();
+                frmAdd.Dispose();
+                frmAdd = null;
+            }
+            this.Visible = false;
+            e.Cancel = cancel;
+        }
+        private void FrmDraftSave_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // Selects the tab to return to. VP values without a case leave the index unchanged.
+            switch (vp)
+            {
+                case DorreNixHelper.VP.TechPlan: myTask.FormTabControlIndex = 8; break;
+                case DorreNixHelper.VP.Ground: myTask.FormTabControlIndex = 7; break;
+                case DorreNixHelper.VP.Zone: myTask.FormTabControlIndex = 8; break;
+                case DorreNixHelper.VP.Zones: myTask.FormTabControlIndex = 2; break;
+            }
+            myTask.StrartAction();
+            this.Dispose();
+        }
+        private int GetDPI()
+        {
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                // получаем разрешение в точках на дюйм
+                return GetDeviceCaps(graphics.GetHdc(), (int)DeviceCap.LOGPIXELSY);
+            }
+        }
+        /// <summary>
+        /// 25400 micrometres per inch divided by the screen DPI; at 96 DPI this gives 265.
+        /// </summary>
+        private int MKMINPIX => (int)Math.Round(25400.0 / GetDPI());
+
+        private void btnSetting_Click(object sender, EventArgs e)
+        {
+            // Toggles the settings window, which opens against this form's right edge; the button
+            // colour shows that it is open.
+            if (frmAdd == null || frmAdd.IsDisposed)
+            {
+                btnSetting.BackColor = Color.LightBlue;
+                Point p = this.Location;
+                p.X += Width;
+                frmAdd = new FormAddition(p, myTask);
+                frmAdd.Show();
+            }
+            else
+            {
+                btnSetting.BackColor = tableLayoutPanel2.BackColor;
+                frmAdd.Close();
+                frmAdd.Dispose();
+                frmAdd = null;
+            }
+        }
+
+        private void FrmDraftSave_Shown(object sender, EventArgs e)
+        {
+            // AutoScaleMode.Font can enlarge the form on larger fonts or DPI, so this restores the
+            // 50×150 strip once the form is shown.
+            this.Size = new Size(50, 150);
+        }
+    }
+}
