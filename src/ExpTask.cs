@@ -9,15 +9,12 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
-using CoordTransformLibrary;
 
 using System.Data;
-using Devart.Data.MySql;
 using System.Data.SqlClient;
 using ICSharpCode.SharpZipLib.Zip;
 
 
-using AsduPlugin;
 using System.Diagnostics;
 using Microsoft.Win32;
 

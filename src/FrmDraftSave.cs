@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using MainDll.MP;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using MapAccess;
 
 namespace IxroTor
 {
@@ -22,12 +21,12 @@ namespace IxroTor
         /// hide.
         /// </summary>
         private bool cancel = true;
-        private DorreNixHelper.VP vp = (DorreNixHelper.VP)(-1);
+        private AppComHelper.VP vp = (AppComHelper.VP)(-1);
         private FormAddition frmAdd;
         private MyTask myTask;
         private int HMap;
         private DraftMP dmp;
-        public FrmDraftSave(MyTask myTask, DorreNixHelper.VP vp, DraftMP dmp = null)
+        public FrmDraftSave(MyTask myTask, AppComHelper.VP vp, DraftMP dmp = null)
         {
             InitializeComponent();
             this.myTask = myTask;
@@ -50,37 +49,37 @@ namespace IxroTor
                 // A newly created draft passes on its point type before the map is stored.
                 if (dmp != null && dmp.isCreate)
                 {
-                    if (vp == DorreNixHelper.VP.Ground)
-                        DorreNixHelper.MSF.Ground.SetPointType(dmp.PointNT);
-                    else if (vp == DorreNixHelper.VP.TechPlan)
-                        DorreNixHelper.MSF.TechPlan.SetPointType(dmp.PointNT);
-                    else if (vp == DorreNixHelper.VP.Zone)
-                        DorreNixHelper.MSF.Zone.SetPointType(dmp.PointNT);
+                    if (vp == AppComHelper.VP.Ground)
+                        AppComHelper.MSF.Ground.SetPointType(dmp.PointNT);
+                    else if (vp == AppComHelper.VP.TechPlan)
+                        AppComHelper.MSF.TechPlan.SetPointType(dmp.PointNT);
+                    else if (vp == AppComHelper.VP.Zone)
+                        AppComHelper.MSF.Zone.SetPointType(dmp.PointNT);
                 }
-                if (vp == DorreNixHelper.VP.Ground)
+                if (vp == AppComHelper.VP.Ground)
                 {
-                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Ground.Draft = mm;
-                    if (myTask.typemap == "schema") DorreNixHelper.MSF.Ground.Schema = mm;
-                    if (myTask.typemap == "geodesic") DorreNixHelper.MSF.Ground.Geodesic = mm;
-                    if (myTask.typemap == "other") DorreNixHelper.MSF.Ground.Redistribution = mm;
-                    if (myTask.typemap == "srzuOnKPT") DorreNixHelper.MSF.Ground.SRZUonKPT = mm;
-                    DorreNixHelper.MSF.Ground.Save();
+                    if (myTask.typemap == "draft") AppComHelper.MSF.Ground.Draft = mm;
+                    if (myTask.typemap == "schema") AppComHelper.MSF.Ground.Schema = mm;
+                    if (myTask.typemap == "geodesic") AppComHelper.MSF.Ground.Geodesic = mm;
+                    if (myTask.typemap == "other") AppComHelper.MSF.Ground.Redistribution = mm;
+                    if (myTask.typemap == "srzuOnKPT") AppComHelper.MSF.Ground.SRZUonKPT = mm;
+                    AppComHelper.MSF.Ground.Save();
                 }
-                else if (vp == DorreNixHelper.VP.TechPlan)
+                else if (vp == AppComHelper.VP.TechPlan)
                 {
-                    if (myTask.typemap == "draft") DorreNixHelper.MSF.TechPlan.Draft = mm;
-                    if (myTask.typemap == "schema") DorreNixHelper.MSF.TechPlan.Schema = mm;
-                    if (myTask.typemap == "geodesic") DorreNixHelper.MSF.TechPlan.Geodesic = mm;
-                    DorreNixHelper.MSF.TechPlan.Save();
+                    if (myTask.typemap == "draft") AppComHelper.MSF.TechPlan.Draft = mm;
+                    if (myTask.typemap == "schema") AppComHelper.MSF.TechPlan.Schema = mm;
+                    if (myTask.typemap == "geodesic") AppComHelper.MSF.TechPlan.Geodesic = mm;
+                    AppComHelper.MSF.TechPlan.Save();
                 }
-                else if (vp == DorreNixHelper.VP.Zone)
+                else if (vp == AppComHelper.VP.Zone)
                 {
-                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Zone.Draft = mm;
+                    if (myTask.typemap == "draft") AppComHelper.MSF.Zone.Draft = mm;
                 }
-                else if (vp == DorreNixHelper.VP.Zones)
+                else if (vp == AppComHelper.VP.Zones)
                 {
-                    if (myTask.typemap == "draft") DorreNixHelper.MSF.Zones.Draft = mm;
-                    DorreNixHelper.MSF.Zones.Save();
+                    if (myTask.typemap == "draft") AppComHelper.MSF.Zones.Draft = mm;
+                    AppComHelper.MSF.Zones.Save();
                 }
                 // Runs after the map has been assigned above.
                 mm.DeleteFile();
@@ -89,7 +88,7 @@ namespace IxroTor
             {
                 // Errors are only logged. Because cancel is set outside the try, the form still
                 // closes.
-                DorreNixHelper.MSF.WriteError("CmSave", ex, false);
+                AppComHelper.MSF.WriteError("CmSave", ex, false);
             }
             cancel = false;
             Close();
@@ -100,7 +99,7 @@ namespace IxroTor
         private void btnClose_Click(object sender, EventArgs e)
         {
             MapAccess.mapCloseSiteForMap(HMap, myTask.HSite);
-            MPLF.MapDeleteFile(DorreNixHelper.MSF.TempPath, myTask.typemap);
+            MPLF.MapDeleteFile(AppComHelper.MSF.TempPath, myTask.typemap);
             myTask.HSite = 0;
             cancel = false;
             Close();
@@ -122,10 +121,10 @@ namespace IxroTor
             // Selects the tab to return to. VP values without a case leave the index unchanged.
             switch (vp)
             {
-                case DorreNixHelper.VP.TechPlan: myTask.FormTabControlIndex = 8; break;
-                case DorreNixHelper.VP.Ground: myTask.FormTabControlIndex = 7; break;
-                case DorreNixHelper.VP.Zone: myTask.FormTabControlIndex = 8; break;
-                case DorreNixHelper.VP.Zones: myTask.FormTabControlIndex = 2; break;
+                case AppComHelper.VP.TechPlan: myTask.FormTabControlIndex = 8; break;
+                case AppComHelper.VP.Ground: myTask.FormTabControlIndex = 7; break;
+                case AppComHelper.VP.Zone: myTask.FormTabControlIndex = 8; break;
+                case AppComHelper.VP.Zones: myTask.FormTabControlIndex = 2; break;
             }
             myTask.StrartAction();
             this.Dispose();

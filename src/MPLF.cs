@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.IO;
 
-using DorreNixHelper;
+using AppComHelper;
 using MainDll;
 using MainDll.general;
 
@@ -215,7 +215,7 @@ namespace IxroTor
 		/// <param name="subGuid">guid объекта</param>
 		/// <param name="conGuid">guid контура</param>
 		/// <param name="k">код контура</param>
-		public static void SetSemantic(int aObj, DorreNixHelper.ObjType type, int id, Guid objGuid, Guid subGuid, Guid conGuid, int k = 0)
+		public static void SetSemantic(int aObj, AppComHelper.ObjType type, int id, Guid objGuid, Guid subGuid, Guid conGuid, int k = 0)
 		{
 			if (id > 0)
 			{

@@ -163,17 +163,17 @@ namespace IxroTor
         /// </summary>
         [DllImport(MapPicex, CharSet = CharSet.Ansi)]
         private static extern int LoadMapToPicture(int hMap, int handle, 
-            ref DorreNixHelper.DFrame dframe, int bitcount, int scale, int resolution,
+            ref AppComHelper.DFrame dframe, int bitcount, int scale, int resolution,
             string filename, int handleMainWin);
 
         [DllImport(MapPicex, CharSet = CharSet.Unicode)]
         public static extern int LoadMapToPictureUn(int hMap, int handle,
-            ref DorreNixHelper.DFrame dframe, int bitcount, int scale, int resolution,
+            ref AppComHelper.DFrame dframe, int bitcount, int scale, int resolution,
             string filename, int handleMainWin);
 
         [DllImport(MapPicex, CharSet = CharSet.Ansi)]
         public static extern int LoadMapToPictureFile(int hMap, int handle,
-            ref DorreNixHelper.DFrame dframe, int bitcount, int scale, int resolution,
+            ref AppComHelper.DFrame dframe, int bitcount, int scale, int resolution,
             string filename, int flagIntergraphTIFF, int flagCompress, int handleMainWin,
             int flafAdjustMode);
 
@@ -196,16 +196,16 @@ namespace IxroTor
         // View map Marker
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern void mapView(int hMap, IntPtr handle, int erase,
-            ref DorreNixHelper.DOUBLEPOINT point, PPLACE place);
+            ref AppComHelper.DOUBLEPOINT point, PPLACE place);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern void mapViewMarker(int hMap, IntPtr hwnd,
-            ref DorreNixHelper.DOUBLEPOINT point,
+            ref AppComHelper.DOUBLEPOINT point,
             int linethick, double x, double y, PPLACE place);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern void mapViewSelect(int hMap, IntPtr hwnd,
-            ref DorreNixHelper.DOUBLEPOINT point,
+            ref AppComHelper.DOUBLEPOINT point,
             int select, int color, PPLACE place = PPLACE.MAP);
 
         /// <summary>
@@ -346,7 +346,7 @@ namespace IxroTor
         public static extern int mapWhatListLayoutIs(int hMap, string listname);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapGetTotalBorder(int hMap, ref DorreNixHelper.DFrame frame, PPLACE place);
+        public static extern int mapGetTotalBorder(int hMap, ref AppComHelper.DFrame frame, PPLACE place);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern void mapGeoToPlane(int hMap, ref double Bx, ref double By);
@@ -458,7 +458,7 @@ namespace IxroTor
         public static extern double mapSemanticDoubleValue(int hobj, int number);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapAppendSemantic(int info, int code, string place, int maxsize);
+        public static extern int mapAppendSemantic(int info, int code, string place, int maxsize = 0);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern int mapSetSemanticValue(int info, int number, string place, int maxsize);
@@ -473,7 +473,7 @@ namespace IxroTor
         public static extern int mapPolyCount(int hobj);
 
         [DllImport(GisLibrary, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
-        public static extern int mapObjectFrame(int hobj, ref DorreNixHelper.DFrame frame);
+        public static extern int mapObjectFrame(int hobj, ref AppComHelper.DFrame frame);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern double mapXPlane(int hobj, int number, int subject);
@@ -537,7 +537,7 @@ namespace IxroTor
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern double mapDistancePointSubject(int hMap, int info, int subject,
-            ref DorreNixHelper.DOUBLEPOINT point);
+            ref AppComHelper.DOUBLEPOINT point);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern double mapDistanceObject(int info1, int info2);
@@ -705,7 +705,7 @@ namespace IxroTor
             double distance = 0, int filter = 0, int inside = 1, int visible = 0, int action = 0);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapSelectSeekAreaFrame(int hselect, DorreNixHelper.DFrame dframe,
+        public static extern int mapSelectSeekAreaFrame(int hselect, AppComHelper.DFrame dframe,
             double distance = 0, int filter = 0, int inside = 1, int visible = 0, int action = 0);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
@@ -733,7 +733,7 @@ namespace IxroTor
         public static extern void mapSetSiteViewSelect(int hMap, int hSite, int select);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapWhatObject(int hMap, int info, ref DorreNixHelper.DFrame frame,
+        public static extern int mapWhatObject(int hMap, int info, ref AppComHelper.DFrame frame,
             SEEKTYPE flag, PPLACE place);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
@@ -851,7 +851,7 @@ namespace IxroTor
         public static extern int mapCheckObject(int select, int rscobject);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapWhatObjectBySelect(int hMap, int hObj, ref DorreNixHelper.DFrame frame,
+        public static extern int mapWhatObjectBySelect(int hMap, int hObj, ref AppComHelper.DFrame frame,
             int hSelect, SEEKTYPE flag, PPLACE place);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
@@ -1021,7 +1021,7 @@ namespace IxroTor
         /// null.
         /// </summary>
         public static string[] PaintToJpg(MainDll.CustomPaperSize ps,
-            int hMap, string fileName, DorreNixHelper.DFrame fr, int scale)
+            int hMap, string fileName, AppComHelper.DFrame fr, int scale)
         {
             switch (ps)
             {
@@ -1040,7 +1040,7 @@ namespace IxroTor
                         }
                         catch
                         {
-                            DorreNixHelper.MSF.logWriter("Ошибка сохранения изображения", true);
+                            AppComHelper.MSF.logWriter("Ошибка сохранения изображения", true);
                         }
                     }
                     break;
@@ -1064,7 +1064,7 @@ namespace IxroTor
         }
 
         private static List<string> PartsJpg(int n, int hMap, string fileName,
-            DorreNixHelper.DFrame frame, int scale)
+            AppComHelper.DFrame frame, int scale)
         {
             // Splits the frame into n x n tiles, renders each to fileName1.jpg, fileName2.jpg and
             // so on, then joins them.
@@ -1088,7 +1088,7 @@ namespace IxroTor
                     // and column j. So i walks X down from X2 and j walks Y up from Y1. Example: X
                     // 0..100, Y 0..200, n = 2 gives tile 1 X 50..100, Y 0..100; tile 2 X 50..100,
                     // Y 100..200; tile 3 X 0..50, Y 0..100; tile 4 X 0..50, Y 100..200.
-                    DorreNixHelper.DFrame frg = new DorreNixHelper.DFrame(
+                    AppComHelper.DFrame frg = new AppComHelper.DFrame(
                         x2 - width * (i + 1),
                         y1 + height * j,
                         x2 - width * i,
@@ -1108,7 +1108,7 @@ namespace IxroTor
                     }
                     catch
                     {
-                        DorreNixHelper.MSF.logWriter("Ошибка сохранения изображения", true);
+                        AppComHelper.MSF.logWriter("Ошибка сохранения изображения", true);
                     }
                 }
 
@@ -1124,10 +1124,10 @@ namespace IxroTor
         /// or rendering fails.
         /// </summary>
         public static string[] PaintToBmp(MainDll.CustomPaperSize ps, MainDll.CustomPaperOrientation po,
-            int hMap, string fileName, DorreNixHelper.DFrame fr, int scale, int orient = 0)
+            int hMap, string fileName, AppComHelper.DFrame fr, int scale, int orient = 0)
         {
             //проверка на превышения размера карты по формату листа
-            Size foto = DorreNixHelper.MSF.GetPaperSize(ps, po);
+            Size foto = AppComHelper.MSF.GetPaperSize(ps, po);
             var frSheet = fr.GetFrameFromSheet(foto, scale); //проверить размер формируемого млиста
             switch (orient)
             {
@@ -1136,12 +1136,12 @@ namespace IxroTor
                 // height and the reverse. Any other value skips the check.
                 case 0: case 2:
                     if (fr.Width > frSheet.Width || fr.Height > frSheet.Height)
-                        if(DorreNixHelper.MSF.ShowMessage("Размер формируемой картинки больше размера листа.\n Продолжить формирование?","Внимание!!!",MessageBoxButtons.YesNo) == DialogResult.No)
+                        if(AppComHelper.MSF.ShowMessage("Размер формируемой картинки больше размера листа.\n Продолжить формирование?","Внимание!!!",MessageBoxButtons.YesNo) == DialogResult.No)
                             return null;
                 break;
                 case 1: case 3:
                     if (fr.Width > frSheet.Height || fr.Height > frSheet.Width)
-                        if (DorreNixHelper.MSF.ShowMessage("Размер формируемой картинки больше размера листа.\n Продолжить формирование?", "Внимание!!!", MessageBoxButtons.YesNo) == DialogResult.No)
+                        if (AppComHelper.MSF.ShowMessage("Размер формируемой картинки больше размера листа.\n Продолжить формирование?", "Внимание!!!", MessageBoxButtons.YesNo) == DialogResult.No)
                             return null;
                     break;
             }
@@ -1164,7 +1164,7 @@ namespace IxroTor
                         }
                         catch
                         {
-                            DorreNixHelper.MSF.logWriter("Ошибка сохранения изображения", true);
+                            AppComHelper.MSF.logWriter("Ошибка сохранения изображения", true);
                         }
                     }
                     break;
@@ -1186,7 +1186,7 @@ namespace IxroTor
         }
 
         private static List<string> PartsBmp(int n, int hMap, string fileName,
-            DorreNixHelper.DFrame frame, int scale)
+            AppComHelper.DFrame frame, int scale)
         {
             // Splits the frame the same way as PartsJpg, but each tile is rendered as a bmp and
             // kept as its own jpg.
@@ -1205,7 +1205,7 @@ namespace IxroTor
                 for (int j = 0; j < n; j++)
                 {
                     count++;
-                    DorreNixHelper.DFrame frg = new DorreNixHelper.DFrame(
+                    AppComHelper.DFrame frg = new AppComHelper.DFrame(
                         x2 - width * (i + 1),
                         y1 + height * j,
                         x2 - width * i,
@@ -1229,7 +1229,7 @@ namespace IxroTor
                     catch(Exception ex)
                     {
                         // The error is logged and the loop continues with the next tile.
-                        DorreNixHelper.MSF.WriteError("Ошибка сохранения изображения", ex, true);
+                        AppComHelper.MSF.WriteError("Ошибка сохранения изображения", ex, true);
                     }
                 }
 
@@ -1315,7 +1315,7 @@ namespace IxroTor
             }
             catch (Exception ex)
             {
-                DorreNixHelper.MSF.WriteError("UniteImages", ex, false);
+                AppComHelper.MSF.WriteError("UniteImages", ex, false);
             }
             return string.Empty;
         }
@@ -1361,7 +1361,7 @@ namespace IxroTor
             }
             catch (Exception ex)
             {
-                DorreNixHelper.MSF.WriteError("BmpToJpg", ex, true);
+                AppComHelper.MSF.WriteError("BmpToJpg", ex, true);
             }
             return null;
         }
@@ -1385,8 +1385,8 @@ namespace IxroTor
             int dpi = 200;
             // width and height are millimetres, and dpi / 25.4 is pixels per millimetre. 210 mm at
             // 200 dpi gives about 1653.5 pixels before conversion to int.
-            int w = DorreNixHelper.MSF.ConvertToInt32(width * (dpi / 25.4));
-            int h = DorreNixHelper.MSF.ConvertToInt32(height * (dpi / 25.4));
+            int w = AppComHelper.MSF.ConvertToInt32(width * (dpi / 25.4));
+            int h = AppComHelper.MSF.ConvertToInt32(height * (dpi / 25.4));
 
             using (Metafile metafile = new Metafile(filename + ".emf"))
             {
@@ -1416,8 +1416,8 @@ namespace IxroTor
 
             // dpi * width is integer arithmetic, and dividing by 25.4 turns millimetres into
             // pixels.
-            int w = DorreNixHelper.MSF.ConvertToInt32(dpi * width / 25.4);
-            int h = DorreNixHelper.MSF.ConvertToInt32(dpi * height / 25.4);
+            int w = AppComHelper.MSF.ConvertToInt32(dpi * width / 25.4);
+            int h = AppComHelper.MSF.ConvertToInt32(dpi * height / 25.4);
 
             // Lowers the resolution in steps of 10 dpi until neither side exceeds 7000 pixels;
             // width and height are in millimetres. An A0 sheet of 841 x 1189 mm needs 14043 px at
@@ -1428,8 +1428,8 @@ namespace IxroTor
             {
                 dpi = dpi - 10;
 
-                w = DorreNixHelper.MSF.ConvertToInt32(dpi * width / 25.4);
-                h = DorreNixHelper.MSF.ConvertToInt32(dpi * height / 25.4);
+                w = AppComHelper.MSF.ConvertToInt32(dpi * width / 25.4);
+                h = AppComHelper.MSF.ConvertToInt32(dpi * height / 25.4);
             }
 
             return dpi;
@@ -1437,7 +1437,7 @@ namespace IxroTor
         }
 
 
-        public static bool LoadMapToPicture(int hMap, int handle, ref DorreNixHelper.DFrame dframe, 
+        public static bool LoadMapToPicture(int hMap, int handle, ref AppComHelper.DFrame dframe, 
             int scale, int resolution, string filename)
         {
             try
@@ -1449,7 +1449,7 @@ namespace IxroTor
             }
             catch(Exception ex)
             {
-                DorreNixHelper.MSF.WriteError("LoadMapToPicture", ex, true);
+                AppComHelper.MSF.WriteError("LoadMapToPicture", ex, true);
             }
             return false;
         }
@@ -1579,7 +1579,7 @@ namespace IxroTor
             return (int)mapSemanticDoubleValue(hobj, code);
         }
 
-        public static bool mapSemanticUpdate(int hobj, int code, string place, int maxsize)
+        public static bool mapSemanticUpdate(int hobj, int code, string place, int maxsize = 0)
         {
             // Only the first entry with this code is considered. The value is written when the
             // entry is missing or its text differs under an ordinal, case-sensitive comparison.
@@ -1601,20 +1601,20 @@ namespace IxroTor
             return false;
         }
 
-        public static DorreNixHelper.DOUBLEPOINT mapPointPlane(int hobj, int number, int subject)
+        public static AppComHelper.DOUBLEPOINT mapPointPlane(int hobj, int number, int subject)
         {
-            return new DorreNixHelper.DOUBLEPOINT(mapXPlane(hobj, number, subject),
+            return new AppComHelper.DOUBLEPOINT(mapXPlane(hobj, number, subject),
                                 mapYPlane(hobj, number, subject));
 
         }
 
-        public static int mapAppendPointPlane(int hobj, DorreNixHelper.DOUBLEPOINT point, int subject)
+        public static int mapAppendPointPlane(int hobj, AppComHelper.DOUBLEPOINT point, int subject)
         {
             return mapAppendPointPlane(hobj, point.X, point.Y, subject);
         }
 
 
-        public static int mapUpdatePointPlane(int hobj, DorreNixHelper.DOUBLEPOINT point,
+        public static int mapUpdatePointPlane(int hobj, AppComHelper.DOUBLEPOINT point,
             int number, int subject)
         {
             return mapUpdatePointPlane(hobj, point.X, point.Y, number, subject);

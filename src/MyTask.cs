@@ -1,5 +1,4 @@
 using AppComHelper;
-using GeometryLib;
 using MainDll;
 using MainDll.general;
 using MainDll.MP;
@@ -979,7 +978,7 @@ namespace IxroTor
                 return 0;
             }
 
-            MainPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameMainPanelRu, number);
+            MainPanelID = CreatePanel(MapWindow.GetHandle(), NameMainPanelRu, number);
             if (MainPanelID == 0)
             {
                 return 0;
@@ -1072,7 +1071,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT();
-            PanTask.MovePanel(MainPanelID, ref rect, dockstate, 1);
+            MovePanel(MainPanelID, ref rect, dockstate, 1);
             return 1;
         }
 
@@ -1105,7 +1104,7 @@ namespace IxroTor
                 MapWindow.ReleaseButton(CMB_MP);
                 return;
             }
-            MPPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameMPPanelRu, 0);
+            MPPanelID = CreatePanel(MapWindow.GetHandle(), NameMPPanelRu, 0);
             if (MPPanelID == 0)
             {
                 return;
@@ -1136,7 +1135,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT() { left = 1 };
-            PanTask.MovePanel(MPPanelID, ref rect, dockstate, 1);
+            MovePanel(MPPanelID, ref rect, dockstate, 1);
         }
 
         public void CmKPPanel()
@@ -1152,7 +1151,7 @@ namespace IxroTor
                 MapWindow.ReleaseButton(CMB_KP);
                 return;
             }
-            KPPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameKPPanelRu, 0);
+            KPPanelID = CreatePanel(MapWindow.GetHandle(), NameKPPanelRu, 0);
             if (KPPanelID == 0)
             {
                 return;
@@ -1178,7 +1177,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT() { left = 1 };
-            PanTask.MovePanel(KPPanelID, ref rect, dockstate, 1);
+            MovePanel(KPPanelID, ref rect, dockstate, 1);
         }
 
         public void CmEditPanel()
@@ -1194,7 +1193,7 @@ namespace IxroTor
                 MapWindow.ReleaseButton(CMB_EDIT);
                 return;
             }
-            EditPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameEditPanelRu, 0);
+            EditPanelID = CreatePanel(MapWindow.GetHandle(), NameEditPanelRu, 0);
             if (EditPanelID == 0)
             {
                 return;
@@ -1221,7 +1220,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT() { left = 1 };
-            PanTask.MovePanel(EditPanelID, ref rect, dockstate, 1);
+            MovePanel(EditPanelID, ref rect, dockstate, 1);
         }
 
         public void CmTPPanel()
@@ -1238,7 +1237,7 @@ namespace IxroTor
                 return;
             }
 
-            TPPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameTPPanelRu, 0);
+            TPPanelID = CreatePanel(MapWindow.GetHandle(), NameTPPanelRu, 0);
             if (TPPanelID == 0)
             {
                 return;
@@ -1282,7 +1281,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT() { left = 1 };
-            PanTask.MovePanel(TPPanelID, ref rect, dockstate, 1);
+            MovePanel(TPPanelID, ref rect, dockstate, 1);
         }
 
         public void CmImpExpPanel()
@@ -1298,7 +1297,7 @@ namespace IxroTor
                 MapWindow.ReleaseButton(CMB_EXPORT);
                 return;
             }
-            ImpExpPanelID = PanTask.CreatePanel(MapWindow.GetHandle(), NameImpExpPanelRu, 0);
+            ImpExpPanelID = CreatePanel(MapWindow.GetHandle(), NameImpExpPanelRu, 0);
             if (ImpExpPanelID == 0)
             {
                 return;
@@ -1333,7 +1332,7 @@ namespace IxroTor
 
             int dockstate = 2;
             RECT rect = new RECT() { left = 1 };
-            PanTask.MovePanel(ImpExpPanelID, ref rect, dockstate, 1);
+            MovePanel(ImpExpPanelID, ref rect, dockstate, 1);
 
         }
 
@@ -1533,7 +1532,7 @@ namespace IxroTor
             int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
             try
             {
-                for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                 {
                     for (int i = 0; i < MapAccess.mapPolyCount(objH); i++)
                     {
@@ -1619,7 +1618,7 @@ namespace IxroTor
                 try
                 {
                     Guid ObjectGUID = Guid.NewGuid();
-                    for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                    for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         string name = string.Empty;
                         int n = MapAccess.mapSemanticAmount(objH);
@@ -1773,7 +1772,7 @@ namespace IxroTor
                 try
                 {
                     Guid ObjectGUID = Guid.NewGuid();
-                    for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                    for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         if (MapAccess.mapObjectLocal(objH) == OBJLOCAL.TITLE)
                         {
@@ -2383,7 +2382,7 @@ namespace IxroTor
                     {
                         Guid ObjectGUID = Guid.NewGuid();
                         int sem_ind = 0;
-                        for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                        for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                         {
                             Guid SubObjectGUID = Guid.NewGuid();
                             if (flagMulti)
@@ -2413,7 +2412,7 @@ namespace IxroTor
                         int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                         try
                         {
-                            for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                            for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                             {
                                 if (ObjKey == 0)
                                     ObjKey = MapAccess.mapObjectExcode(objH);
@@ -2434,7 +2433,7 @@ namespace IxroTor
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                             try
                             {
-                                for (MAPFUNC.SEEKTYPE stype = MAPFUNC.SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = MAPFUNC.SEEKTYPE.NEXT)
+                                for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                                 {
                                     MapAccess.mapDeleteObject(objH);
                                 }

@@ -1,5 +1,4 @@
-using IxroTor.AppComHelper;
-using MapInfo_api;
+using AppComHelper;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -3,8 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using IxroTor.AppComHelper;
-using Rainbow.CompIdent;
+using AppComHelper;
 using MainDll;
 
 namespace IxroTor // Библиотека реализации интерфейса панорамного модуля
@@ -278,7 +277,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// command as available with 1, and any other value runs the command and returns -1.
 		/// Exceptions are shown and turned into 0.
 		/// </summary>
-		public int CheckCommand(int aRun, PanTask.TCommandFunc aCommandFunc, int aTopic)
+		public int CheckCommand(int aRun, PanTask.TCommandFunc aCommandFunc, int aTopic = 0)
 		{
 			try
 			{

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorreNixHelper;
+using AppComHelper;
 
 namespace IxroTor
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using MainDll;
 using System.Drawing;
 using IxroTor;
-using RDF;
 
 namespace IxroTor
 {
