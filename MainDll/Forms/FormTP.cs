@@ -1,0 +1,20 @@
+// Technical plan form: the loaded MSF.TechPlan, its saving and its drawings.
+using AppComHelper;
+using MainDll.TP;
+
+namespace MainDll
+{
+	public class FormTP : FormPlan
+	{
+		public FormTP() : base("Технический план")
+		{
+			ClassTP tp = MSF.TechPlan;
+			var p = AddPage("Технический план", tp);
+			AddButton(p, "Сохранить", () => { tp.Save(); return false; });
+			p = AddPage("Чертежи", null);
+			AddButton(p, "Чертеж", () => MSF.ACH.CreateDraftTP(tp, progress));
+			AddButton(p, "Схема расположения", () => MSF.ACH.CreateSchemaTP(tp));
+			AddButton(p, "Схема геодезических построений", () => MSF.ACH.CreateGeodesicTP(tp));
+		}
+	}
+}

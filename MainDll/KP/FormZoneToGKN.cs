@@ -1,0 +1,32 @@
+// Zones map form: the loaded MSF.Zones, picking zones on the map, opening one zone and the drawing.
+using System.Windows.Forms;
+using AppComHelper;
+
+namespace MainDll.KP
+{
+	public class FormZoneToGKN : FormPlan
+	{
+		public FormZoneToGKN(bool isSave) : base("Карта (план)")
+		{
+			ClassZones zs = MSF.Zones;
+			var p = AddPage("Карта (план)", zs);
+			AddButton(p, "Сохранить", () => { zs.Save(); return false; }).Enabled = isSave;
+			AddButton(p, "Выбрать зоны на карте", () => { MSF.ACH.SelectObjectsOnMap(0); return true; });
+			p = AddPage("Зоны", null);
+			ListBox list = new ListBox { Width = 400, Height = 300 };
+			foreach (ClassZone z in zs.Zones)
+				list.Items.Add("Зона " + z.Index);
+			p.Controls.Add(list);
+			AddButton(p, "Открыть зону", () =>
+			{
+				if (list.SelectedIndex < 0)
+					return false;
+				MSF.Zone = zs.Zones[list.SelectedIndex];
+				using (FormZone frm = new FormZone(isSave))
+					return frm.ShowDialog() == DialogResult.OK;
+			});
+			p = AddPage("Чертеж", null);
+			AddButton(p, "Чертеж", () => MSF.ACH.CreateDraftZones(zs, progress));
+		}
+	}
+}
