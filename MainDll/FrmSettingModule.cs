@@ -13,7 +13,8 @@ namespace MainDll
 		private readonly TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(10) };
 
 		/// <summary>
-		/// running: opened from the working module, where the database and the registration apply at the next start.
+		/// running: opened from the working module, where the database and the registration apply at the next start;
+		/// otherwise saving asks the licence server again.
 		/// </summary>
 		public FrmSettingModule(X509Certificate2[] certs, bool running)
 		{
@@ -68,6 +69,10 @@ namespace MainDll
 				MSF.SetSetting(TYPESETTING.SAVEDOCUMENTS, save.Checked ? 1 : 0);
 				MSF.SetSetting(TYPESETTING.PATHDOCUMENTS, path.Text.Trim());
 				MSF.SetSetting("ENGINE", cert.SelectedIndex > 0 ? list[cert.SelectedIndex - 1].Subject : null);
+				MSF.RegKey = key.Text.Trim();
+				MSF.RegType = type.Text.Trim();
+				if (!running && MSF.RegKey.Length > 0 && MSF.RegType.Length > 0)
+					MSF.CreateCHK(host.Text.Trim(), (int)port.Value);
 				MSF.ICO = ico.SelectedIndex;
 				MSF.SavePath = save.Checked ? path.Text.Trim() : null;
 				DialogResult = DialogResult.OK;

@@ -1,9 +1,5 @@
--- Tables of the module's database that MSF, MyTask, MPLF and PanAppComHelper read and write.
+-- Tables of the module's database that MSF, MyTask, MPLF and PanAppComHelper read and write; the plan tables are in plans.sql.
 create table if not exists tfile (ID int auto_increment primary key, NAME varchar(255) not null, BODY longblob);
-create table if not exists tground (ID int auto_increment primary key, SNILS varchar(20), BODY longblob);
-create table if not exists tparcel (ID int auto_increment primary key, GROUND_ID int);
-create table if not exists tproperty (ID int auto_increment primary key, SNILS varchar(20), TYPE int, BODY longblob);
-create table if not exists tzone (ID int auto_increment primary key, SNILS varchar(20), BODY longblob);
 create table if not exists tsgp (ID int auto_increment primary key, NAME varchar(255), BODY longblob, MAP_ID int, MAP_NAME varchar(255), RSC longblob, RSC_NAME varchar(255));
 create table if not exists tmap (ID int auto_increment primary key, SIT longblob, SDA longblob, SHD longblob, SSE longblob);
 create table if not exists tgeobase (ID int auto_increment primary key, PNAME varchar(255), PTYPE varchar(255), CENTER varchar(255), X double, Y double);

@@ -58,7 +58,7 @@ namespace AppComHelper
 				}
 				catch (Exception ex)
 				{
-					LostConnection = IsConnect;
+					LostConnection |= IsConnect;
 					IsConnect = false;
 					WriteError(where, ex);
 					return fail;

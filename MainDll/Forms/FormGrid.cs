@@ -74,6 +74,7 @@ namespace MainDll
 			{
 				if (r.RowState == DataRowState.Deleted)
 					MSF.ExecNonQuery("delete from " + name + " where ID = :0", r["ID", DataRowVersion.Original]);
+				// the grid's new row left untouched
 				else if (r.RowState == DataRowState.Added && c.All(x => Equals(r[x], table.Columns[x].DefaultValue)))
 					r.Delete();
 				else if (r.RowState == DataRowState.Added)

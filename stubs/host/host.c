@@ -492,7 +492,7 @@ static void reset(void)
 	for (i = 0; i < nlay; i++)
 		free(lkey[i]), free(lname[i]);
 	free(mpath);
-	mpath = NULL, mname = rsc = "", nsite = nlay = ncode = nsel = 0, nextsite = HMAP + 1;
+	mpath = NULL, mname = rsc = "", nsite = nlay = ncode = nsel = 0, vtype = 1, nextsite = HMAP + 1;
 }
 
 /* ---- test and start API ---- */
