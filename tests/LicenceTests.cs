@@ -55,6 +55,7 @@ public class LicenceTests
 			{
 				if (!server.HasExited) server.Kill();
 				ExpTask.Empty = false;
+				foreach (string name in new[] { "HOST", "PORT", "REGKEY", "REGTYPE", "ENGINE" }) MSF.SetSetting(name, null);
 			}
 		}
 	}
