@@ -46,7 +46,8 @@ static class Host
 		IntPtr doc = OpenMap(out parm);
 		ExpTask.TestConnection = true;
 		ExpTask.cert = Engineer();
-		MSF.TempPath = Path.GetTempPath();
+		// A folder of the tests' own: MSFClean empties the temp folder.
+		MSF.TempPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "aski-tests")).FullName + "/";
 		MyTask task = new MyTask(doc, parm, Map);
 		task.PACH = new PanAppComHelper(task, new ClassEngine(ExpTask.cert));
 		return task;

@@ -28,14 +28,14 @@ namespace AppComHelper
 		public static DataSet Tables = new DataSet();
 
 		/// <summary>
-		/// Connects with the settings HOST, PORT, DBNAME, DBUSER and DBPASSWORD.
+		/// Connects with the settings HOST (localhost without one), PORT, DBNAME, DBUSER and DBPASSWORD.
 		/// </summary>
 		public static bool TestMySqlConnection()
 		{
 			int port = ConvertToInt32(GetSetting("PORT"));
 			connectionString = new MySqlConnectionStringBuilder
 			{
-				Server = ConvertToString(GetSetting("HOST")),
+				Server = ConvertToString(GetSetting("HOST")).Length > 0 ? ConvertToString(GetSetting("HOST")) : "localhost",
 				Port = port > 0 ? (uint)port : 3306,
 				Database = ConvertToString(GetSetting("DBNAME")),
 				UserID = ConvertToString(GetSetting("DBUSER")),

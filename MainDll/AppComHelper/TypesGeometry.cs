@@ -159,9 +159,10 @@ namespace AppComHelper
 	public static class Geometry
 	{
 		/// <summary>
-		/// Directional angle from one point to another in radians, 0..2π, counted from X (north) towards Y (east).
+		/// Directional angle in radians, 0..2π, counted from X (north) towards Y (east), of the first point seen
+		/// from the second: FormAddition passes a number label, then its point, and puts the label that way.
 		/// </summary>
-		public static double GetDirectionalAngle(DOUBLEPOINT from, DOUBLEPOINT to)
+		public static double GetDirectionalAngle(DOUBLEPOINT to, DOUBLEPOINT from)
 		{
 			double a = Math.Atan2(to.Y - from.Y, to.X - from.X);
 			return a < 0 ? a + 2 * Math.PI : a;

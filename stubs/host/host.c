@@ -567,6 +567,7 @@ EXPORT const char *aski_panel_title(int id) { return P(id) && P(id)->title ? P(i
 EXPORT int aski_button_count(int id) { return P(id) ? P(id)->nb : 0; }
 
 EXPORT int aski_button(int id, int i) { return P(id) && i >= 0 && i < P(id)->nb ? P(id)->b[i].cmd : 0; }
+EXPORT intptr_t aski_button_face(int id, int i) { return P(id) && i >= 0 && i < P(id)->nb ? P(id)->b[i].bmp : 0; }
 
 EXPORT int aski_pressed(int cmd)
 {
@@ -1215,6 +1216,6 @@ EXPORT int SetWindowText(intptr_t hwnd, const char *s)
 	return 1;
 }
 
-EXPORT int WinHelp(intptr_t hwnd, const char *help, int cmd, int data) { return 1; }
+EXPORT int WinHelp(intptr_t hwnd, const char *help, int cmd, int data) { note("help %s %d %d", help, cmd, data); return 1; }
 EXPORT int IsWindowEnabled(intptr_t hwnd) { return 0; }
 EXPORT int SetForegroundWindow(intptr_t hwnd) { return 1; }

@@ -1,0 +1,328 @@
+// The map jobs: merging and splitting multi-contour objects, the selection actions, and the drawing strip (FrmDraftSave, FormAddition).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AppComHelper;
+using IxroTor;
+using MainDll.MP;
+using MainDll.TP;
+using Xunit;
+
+public class MapJobTests
+{
+	const string Head = "name T\nscale 500\nrsc aski.rsc\nlayer UCHASTOK УЧАСТОК\nlayer ZDANIA ЗДАНИЯ, СООРУЖЕНИЯ\nlayer OPISANIE ОПИСАНИЕ\n" +
+		"code 20000001 S UCHASTOK\ncode 40011000 S ZDANIA\ncode 40101001 S OPISANIE\ncode 40102001 P OPISANIE\ncode 40104001 T OPISANIE 2000\n";
+
+	/// <summary>A task whose map is the sample, or the given objects when there are any.</summary>
+	static MyTask Task(string objects = null)
+	{
+		MyTask task = Host.Task();
+		Host.Log();
+		if (objects != null)
+		{
+			string map = Path.Combine(Path.GetTempPath(), "mapjob.map");
+			File.WriteAllText(map, Head + objects);
+			IntPtr window;
+			Host.aski_open_map(map, out window);
+		}
+		return task;
+	}
+
+	/// <summary>A handle to the object of the key on a site, 0 when there is none.</summary>
+	static int Obj(int key, int site = 1)
+	{
+		int h = MapAccess.mapCreateObject(1, 1, KIND.IDFLOAT2, 0);
+		if (MapAccess.mapSeekSiteObject(1, site, h, key) != 0) return h;
+		MapAccess.mapFreeObject(h);
+		return 0;
+	}
+
+	static string Sem(int key, int code, int site = 1)
+	{
+		int h = Obj(key, site), n = MapAccess.mapSemanticNumber(h, code);
+		try { return n == 0 ? null : MapAccess.netSemanticValue(h, n); } finally { MapAccess.mapFreeObject(h); }
+	}
+
+	static DOUBLEPOINT Point(int key, int n, int site = 1, int sub = 0)
+	{
+		int h = Obj(key, site);
+		try { return MapAccess.mapPointPlane(h, n, sub); } finally { MapAccess.mapFreeObject(h); }
+	}
+
+	/// <summary>Answers the modal dialogs in turn; the captions of those answered are in the list.</summary>
+	static Timer Answer(List<string> shown, params DialogResult[] answers)
+	{
+		Queue<DialogResult> q = new Queue<DialogResult>(answers);
+		Timer t = new Timer { Interval = 150 };
+		t.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { shown.Add(f.Text); f.DialogResult = q.Count > 0 ? q.Dequeue() : DialogResult.Cancel; } };
+		t.Start();
+		return t;
+	}
+
+	/// <summary>Clicks the item of the text in the context menu shown last.</summary>
+	static void Menu(string text) =>
+		((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+		.Select(w => w.Target).OfType<ContextMenuStrip>().Last(c => c.Visible).Items.OfType<ToolStripMenuItem>().First(i => i.Text == text).PerformClick();
+
+	static int Run(MyTask task, int command) => utsExpPanTask.utsGetAction(new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) }, command, 1);
+
+	[System.Runtime.InteropServices.DllImport("libaskihost.so")] static extern IntPtr aski_action(int action);
+
+	static HPANACTION Action() => new HPANACTION { Handle = aski_action(PanAction.HAction) };
+
+	static T Button<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
+
+	[Fact]
+	public void MergeOfSelectedObjectsTagsThemOrUnitesThem()
+	{
+		MyTask task = Task();
+		List<string> shown = new List<string>();
+		Host.aski_select(0, 2);
+		Host.aski_select(0, 3);
+		using (Answer(shown, DialogResult.Yes)) Run(task, MyTask.CMB_EDIT_MERGE);
+		Assert.Single(shown);
+		Assert.True(Guid.TryParse(Sem(2, 34005), out Guid g));
+		Assert.Equal(g.ToString(), Sem(3, 34005));
+		Assert.Equal(new[] { "1", "2" }, new[] { Sem(2, 34007), Sem(3, 34007) });
+		Assert.Null(Sem(2, 34006));
+
+		// Cancel, then a "common" object of the parcel and the building, the two deleted: one contour, the parcel's code.
+		Host.aski_select(0, 0);
+		Host.aski_select(0, 1);
+		Host.aski_select(0, 3);
+		using (Answer(shown, DialogResult.Cancel, DialogResult.Yes, DialogResult.Yes)) Run(task, MyTask.CMB_EDIT_MERGE);
+		Assert.Equal(4, shown.Count);
+		Assert.Equal(0, Obj(1));
+		Assert.Equal(0, Obj(3));
+		int merged = Obj(6);
+		Assert.Equal(1000000000, MapAccess.mapObjectExcode(merged));
+		Assert.Equal(OBJLOCAL.SQUARE, MapAccess.mapObjectLocal(merged));
+		Assert.Equal(1, MapAccess.mapPolyCount(merged));
+		Assert.Equal(5, MapAccess.mapPointCount(merged, 0));
+		MapAccess.mapFreeObject(merged);
+		Host.aski_select(0, 0);
+	}
+
+	[Fact]
+	public void DivideSplitsAMultiContourObjectIntoObjects()
+	{
+		MyTask task = Task("object 1 20000001 S\nsem 34005 6f1c2a8e-3b7d-4c55-9a0e-2d4b8f1e7c31\nsem 34007 1\np 0 0\np 0 10\np 10 10\np 10 0\np 0 0\nsub\np 20 0\np 20 5\np 25 5\np 25 0\np 20 0\n" +
+			"object 2 20000001 S\np 40 0\np 40 10\np 50 10\np 40 0\n");
+		List<string> shown = new List<string>();
+		Run(task, MyTask.CMB_EDIT_DIVIDE);
+		HPANACTION act = Action();
+		utsExpPanAction.utsSetup(act);
+		using (Answer(shown, DialogResult.Yes, DialogResult.OK))
+		{
+			int h = Obj(1);
+			utsExpPanAction.utsSelectObject(act, h);
+			MapAccess.mapFreeObject(h);
+			h = Obj(2);
+			utsExpPanAction.utsSelectObject(act, h);
+			MapAccess.mapFreeObject(h);
+		}
+		Assert.Equal(2, shown.Count);
+		foreach (int key in new[] { 1, 3 })
+		{
+			int h = Obj(key);
+			Assert.Equal(1, MapAccess.mapPolyCount(h));
+			Assert.Equal(20000001, MapAccess.mapObjectExcode(h));
+			MapAccess.mapFreeObject(h);
+			Assert.Equal("6f1c2a8e-3b7d-4c55-9a0e-2d4b8f1e7c31", Sem(key, 34005));
+		}
+		Assert.Equal("1", Sem(1, 34007));
+		Assert.Null(Sem(3, 34007));
+		Assert.Equal(10, Point(1, 2).Y);
+		Assert.Equal(20, Point(3, 1).X);
+		Assert.Equal(0, Obj(4));
+		task.FAction?.Quit();
+	}
+
+	[Fact]
+	public void MergeActionTogglesPicksAndTagsAMultiContourPart()
+	{
+		MyTask task = Task();
+		Host.aski_select(0, 0);
+		Run(task, MyTask.CMB_EDIT_MERGE);
+		HPANACTION act = Action();
+		Assert.IsType<TMyActionSelectContoursMerge>(act.action);
+		utsExpPanAction.utsSetup(act);
+		foreach (int key in new[] { 3, 1, 2, 1 })
+		{
+			int h = Obj(key);
+			utsExpPanAction.utsSelectObject(act, h);
+			MapAccess.mapFreeObject(h);
+		}
+		System.Drawing.Point p = new System.Drawing.Point();
+		utsExpPanAction.utsRightDown(act, 0, ref p);
+		Menu("Объединить в многоконтурную часть");
+		Assert.True(Guid.TryParse(Sem(3, 34006), out Guid g));
+		Assert.Equal(g.ToString(), Sem(2, 34006));
+		Assert.Equal(new[] { "1", "2", null }, new[] { Sem(3, 34007), Sem(2, 34007), Sem(1, 34007) });
+		Assert.Null(Sem(3, 34005));
+		Assert.Contains("destroy " + MyTask.CMB_EDIT_MERGE, Host.Log());
+	}
+
+	[Fact]
+	public void ObjectsPickedOnTheMapBecomeParcelsOfTheBoundaryPlan()
+	{
+		MyTask task = Task();
+		ClassGround ground = new ClassGround();
+		ground.NewInit(77, "000-000-000 00");
+		MSF.Ground = ground;
+		List<string> shown = new List<string>();
+		try
+		{
+			Run(task, MyTask.CMB_DRAFTSAVE);
+			HPANACTION act = Action();
+			utsExpPanAction.utsSetup(act);
+			using (Answer(shown, DialogResult.OK))
+				foreach (int key in new[] { 3, 2 })
+				{
+					int h = Obj(key);
+					utsExpPanAction.utsSelectObject(act, h);
+					MapAccess.mapFreeObject(h);
+				}
+			Assert.Single(shown);
+			System.Drawing.Point p = new System.Drawing.Point();
+			utsExpPanAction.utsRightDown(act, 0, ref p);
+			Menu("Выполнить операцию");
+			Assert.Equal("77", Sem(2, MSF.miGroundID));
+			Assert.Null(Sem(3, MSF.miGroundID));
+			Assert.True(Guid.TryParse(Sem(2, 34005), out Guid g));
+			Assert.Equal(g, Assert.Single(ground.Parcels).GUID);
+			Assert.Contains("restart " + MyTask.CMB_START, Host.Log());
+		}
+		finally
+		{
+			MSF.Ground = null;
+		}
+	}
+
+	[Fact]
+	public void ContoursPickedOnTheMapAreAttachedToTheBuildingOfTheTechPlan()
+	{
+		MyTask task = Task();
+		ClassTP tp = new ClassTP();
+		tp.NewInit(55, "000-000-000 00", ObjType.OT_build, WorkTypeTP.ppNew);
+		ClassBuilding building = new ClassBuilding(55, Guid.NewGuid());
+		tp.Buildings.Add(building);
+		MSF.TechPlan = tp;
+		List<string> shown = new List<string>();
+		try
+		{
+			task.PACH.SelectContoursOnMap(building.GUID, Guid.Empty, 3);
+			Run(task, MyTask.CMB_SELECT_CONTOURS);
+			HPANACTION act = Action();
+			utsExpPanAction.utsSetup(act);
+			using (Answer(shown, DialogResult.OK))
+				foreach (int key in new[] { 1, 3 })
+				{
+					int h = Obj(key);
+					utsExpPanAction.utsSelectObject(act, h);
+					MapAccess.mapFreeObject(h);
+				}
+			Assert.Single(shown);
+			System.Drawing.Point p = new System.Drawing.Point();
+			utsExpPanAction.utsRightDown(act, 0, ref p);
+			Menu("Выполнить операцию");
+			Assert.Equal("55", Sem(3, MSF.miTechPlanID));
+			Assert.Equal(building.GUID.ToString(), Sem(3, 34005));
+			Assert.Null(Sem(1, 34005));
+			Assert.Equal(5, Assert.Single(building.Border.Contours).Polygons.Single().PointCount);
+			Assert.Equal(Guid.Empty, task.ObjectGUID);
+			Assert.Contains("destroy " + MyTask.CMB_SELECT_CONTOURS, Host.Log());
+		}
+		finally
+		{
+			MSF.TechPlan = null;
+		}
+	}
+
+	const string Draft = "object 1 40101001 S\nsem 9 1000\np 0 0\np 0 100\np 100 100\np 100 0\np 0 0\n" +
+		"object 2 40102001 P\nsem 32803 7\np 50 50\nobject 7 40104001 T\ntext 1\np 51 50\np 51 52\n";
+
+	/// <summary>The drawing strip as SetDraftsSetting opens it, on a draft site in the temp folder.</summary>
+	static FrmDraftSave Strip(MyTask task, VP vp)
+	{
+		string sit = MSF.TempPath + "draft.sit";
+		File.WriteAllText(sit, "name draft\nscale 1000\nrsc aski.rsc\n" + Draft);
+		task.typemap = "draft";
+		task.HSite = MapAccess.mapOpenSiteForMap(1, sit, 0);
+		task.CmDraftsPanel(vp, null);
+		return Application.OpenForms.OfType<FrmDraftSave>().Single();
+	}
+
+	[Fact]
+	public void DiscardingTheDrawingClosesItsSiteAndDeletesItsFiles()
+	{
+		MyTask task = Task();
+		FrmDraftSave strip = Strip(task, VP.Ground);
+		Button<Button>(strip, "btnSetting").PerformClick();
+		Assert.Single(Application.OpenForms.OfType<FormAddition>());
+		Button<Button>(strip, "btnClose").PerformClick();
+		Assert.Empty(Application.OpenForms.OfType<FormAddition>());
+		Assert.True(strip.IsDisposed);
+		Assert.Equal(0, task.HSite);
+		Assert.Equal(0, MapAccess.mapGetSiteCount(1));
+		Assert.False(File.Exists(MSF.TempPath + "draft.sit"));
+		Assert.Equal(7, task.FormTabControlIndex);
+	}
+
+	[Fact]
+	public void SavingTheDrawingStoresItInThePlan()
+	{
+		MyTask task = Task();
+		int id = MSF.SelectSeq("insert into tground (SNILS) values (:0)", "000-000-000 00");
+		MSF.Ground = ClassGround.Create(id, true);
+		Assert.NotNull(MSF.Ground);
+		try
+		{
+			FrmDraftSave strip = Strip(task, VP.Ground);
+			Button<Button>(strip, "btnSave").PerformClick();
+			Assert.True(strip.IsDisposed);
+			Assert.Equal(0, MapAccess.mapGetSiteCount(1));
+			Assert.False(File.Exists(MSF.TempPath + "draft.sit"));
+			string sit = System.Text.Encoding.UTF8.GetString(ClassGround.Create(id, true).Draft.Sit);
+			Assert.Contains("object 7 40104001 T", sit);
+		}
+		finally
+		{
+			MSF.Ground = null;
+		}
+	}
+
+	static int Height(int excode)
+	{
+		int rsc = MapAccess.mapGetRscIdent(1, 1);
+		return IMGTEXT.Create(MapAccess.mapGetRscObjectParameters(rsc, MapAccess.mapRscObjectCode(1, excode, OBJLOCAL.TITLE))).Height;
+	}
+
+	[Fact]
+	public void TheSettingsStripSetsTextHeightsAndPlacesPointNumbers()
+	{
+		MyTask task = Task();
+		FrmDraftSave strip = Strip(task, VP.Ground);
+		Button<Button>(strip, "btnSetting").PerformClick();
+		FormAddition add = Application.OpenForms.OfType<FormAddition>().Single();
+		Button<NumericUpDown>(add, "numUpDownHeightNumber").Value = 3.2m;
+		Button<NumericUpDown>(add, "numUpDownHeightDefinition").Value = 1.5m;
+		Button<Button>(add, "btnHeightNumber").PerformClick();
+		Assert.Equal(new[] { 3200, 3200, 2000 }, new[] { Height(40101003), Height(40104001), Height(40105001) });
+		Button<Button>(add, "btnHeightDefinition").PerformClick();
+		Assert.Equal(new[] { 3200, 1500, 1500 }, new[] { Height(40101003), Height(40105001), Height(40105002) });
+
+		// The number of the point in the selected inset goes 4 mm at the inset's 1:1000 from the point, on its own side, both vertices.
+		Host.aski_select(task.HSite, 1);
+		for (int i = 0; i < 2; i++)
+		{
+			Button<Button>(add, "btnNumberLocation").PerformClick();
+			Assert.Equal(new[] { 54.0, 50, 54, 50 }, new[] { Point(7, 1, task.HSite).X, Point(7, 1, task.HSite).Y, Point(7, 2, task.HSite).X, Point(7, 2, task.HSite).Y }.Select(v => Math.Round(v, 6)));
+		}
+		Host.aski_select(0, 0);
+		Button<Button>(strip, "btnClose").PerformClick();
+	}
+}
