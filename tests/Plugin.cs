@@ -50,6 +50,7 @@ static class Host
 		MSF.TempPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "aski-tests")).FullName + "/";
 		MyTask task = new MyTask(doc, parm, Map);
 		task.PACH = new PanAppComHelper(task, new ClassEngine(ExpTask.cert));
+		MSF.ACH = task.PACH;
 		return task;
 	}
 }

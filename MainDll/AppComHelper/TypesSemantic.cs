@@ -105,6 +105,7 @@ namespace AppComHelper
 		void UpdateParcelGUID(ClassParcel parcel);
 		void UpdateSubParcelGUID(ClassSubParcel sub);
 		ClassBorder GetMultiContour(int id, ObjType type, int index);
+		ClassBorder GetBorder(ObjType type, string id, System.Guid guid_obj, System.Guid guid_sub);
 		void SelectObjectsOnMap(int index);
 		void CreateObjectOnPlan(ClassBorder border, List<SEMANTIC> semantics, bool draftDef);
 		bool CreateDraftMP(ClassGround ground, ProgressBar progressBar);

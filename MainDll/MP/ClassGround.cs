@@ -124,6 +124,7 @@ namespace MainDll.MP
 		{
 			MPID = groundId;
 			GUID = guid;
+			Border = MSF.ACH.GetBorder(ObjType.Parcel, groundId.ToString(), guid, Guid.Empty);
 		}
 
 		public ClassSubParcel GetSubByGuid(Guid guid)
@@ -157,6 +158,7 @@ namespace MainDll.MP
 			MPID = groundId;
 			ObjGUID = parGuid;
 			GUID = subGuid;
+			Border = MSF.ACH.GetBorder(ObjType.SubParcel, groundId.ToString(), parGuid, subGuid);
 		}
 	}
 }

@@ -101,10 +101,11 @@ namespace MainDll.TP
 		{
 		}
 
-		protected ClassRealty(int id, Guid guid)
+		protected ClassRealty(int id, Guid guid, ObjType type)
 		{
 			TPID = id;
 			GUID = guid;
+			Border = MSF.ACH.GetBorder(type, id.ToString(), guid, Guid.Empty);
 		}
 
 		public void NewInit(WorkTypeTP w)
@@ -124,7 +125,7 @@ namespace MainDll.TP
 		{
 		}
 
-		public ClassBuilding(int id, Guid guid) : base(id, guid)
+		public ClassBuilding(int id, Guid guid) : base(id, guid, ObjType.OT_build)
 		{
 		}
 	}
@@ -135,7 +136,7 @@ namespace MainDll.TP
 		{
 		}
 
-		public ClassConstruction(int id, Guid guid) : base(id, guid)
+		public ClassConstruction(int id, Guid guid) : base(id, guid, ObjType.OT_construction)
 		{
 		}
 	}
@@ -146,7 +147,7 @@ namespace MainDll.TP
 		{
 		}
 
-		public ClassUncompleted(int id, Guid guid) : base(id, guid)
+		public ClassUncompleted(int id, Guid guid) : base(id, guid, ObjType.OT_uncompleted)
 		{
 		}
 	}
