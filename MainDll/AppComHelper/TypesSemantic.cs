@@ -107,6 +107,7 @@ namespace AppComHelper
 		ClassBorder GetMultiContour(int id, ObjType type, int index);
 		ClassBorder GetBorder(ObjType type, string id, System.Guid guid_obj, System.Guid guid_sub);
 		void SelectObjectsOnMap(int index);
+		void SelectContoursOnMap(System.Guid objGuid, System.Guid subGuid, int index);
 		void CreateObjectOnPlan(ClassBorder border, List<SEMANTIC> semantics, bool draftDef);
 		bool CreateDraftMP(ClassGround ground, ProgressBar progressBar);
 		bool CreateSchemaMP(ClassGround ground);

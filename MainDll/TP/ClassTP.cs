@@ -35,8 +35,8 @@ namespace MainDll.TP
 		public bool IsChange => Changed();
 		[XmlIgnore]
 		public List<ClassBorder> ObjectBorders => Objects.Select(o => o.Border).ToList();
-
-		private IEnumerable<ClassRealty> Objects => Buildings.Concat<ClassRealty>(Constructions).Concat(Uncompleteds);
+		[XmlIgnore]
+		public IEnumerable<ClassRealty> Objects => Buildings.Concat<ClassRealty>(Constructions).Concat(Uncompleteds);
 
 		protected override string Table => "tproperty";
 
