@@ -73,6 +73,25 @@ public class MapJobTests
 
 	static HPANACTION Action() => new HPANACTION { Handle = aski_action(PanAction.HAction) };
 
+	/// <summary>The user's clicks on the objects with these keys.</summary>
+	static void Pick(HPANACTION act, params int[] keys)
+	{
+		foreach (int key in keys)
+		{
+			int h = Obj(key);
+			utsExpPanAction.utsSelectObject(act, h);
+			MapAccess.mapFreeObject(h);
+		}
+	}
+
+	/// <summary>A right click and the item of the menu it shows.</summary>
+	static void Execute(HPANACTION act, string item)
+	{
+		System.Drawing.Point p = new System.Drawing.Point();
+		utsExpPanAction.utsRightDown(act, 0, ref p);
+		Menu(item);
+	}
+
 	static T Button<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
 
 	[Fact]
@@ -150,15 +169,8 @@ public class MapJobTests
 		HPANACTION act = Action();
 		Assert.IsType<TMyActionSelectContoursMerge>(act.action);
 		utsExpPanAction.utsSetup(act);
-		foreach (int key in new[] { 3, 1, 2, 1 })
-		{
-			int h = Obj(key);
-			utsExpPanAction.utsSelectObject(act, h);
-			MapAccess.mapFreeObject(h);
-		}
-		System.Drawing.Point p = new System.Drawing.Point();
-		utsExpPanAction.utsRightDown(act, 0, ref p);
-		Menu("Объединить в многоконтурную часть");
+		Pick(act, 3, 1, 2, 1);
+		Execute(act, "Объединить в многоконтурную часть");
 		Assert.True(Guid.TryParse(Sem(3, 34006), out Guid g));
 		Assert.Equal(g.ToString(), Sem(2, 34006));
 		Assert.Equal(new[] { "1", "2", null }, new[] { Sem(3, 34007), Sem(2, 34007), Sem(1, 34007) });
@@ -180,16 +192,9 @@ public class MapJobTests
 			HPANACTION act = Action();
 			utsExpPanAction.utsSetup(act);
 			using (Answer(shown, DialogResult.OK))
-				foreach (int key in new[] { 3, 2 })
-				{
-					int h = Obj(key);
-					utsExpPanAction.utsSelectObject(act, h);
-					MapAccess.mapFreeObject(h);
-				}
+				Pick(act, 3, 2);
 			Assert.Single(shown);
-			System.Drawing.Point p = new System.Drawing.Point();
-			utsExpPanAction.utsRightDown(act, 0, ref p);
-			Menu("Выполнить операцию");
+			Execute(act, "Выполнить операцию");
 			Assert.Equal("77", Sem(2, MSF.miGroundID));
 			Assert.Null(Sem(3, MSF.miGroundID));
 			Assert.True(Guid.TryParse(Sem(2, 34005), out Guid g));
@@ -219,16 +224,9 @@ public class MapJobTests
 			HPANACTION act = Action();
 			utsExpPanAction.utsSetup(act);
 			using (Answer(shown, DialogResult.OK))
-				foreach (int key in new[] { 1, 3 })
-				{
-					int h = Obj(key);
-					utsExpPanAction.utsSelectObject(act, h);
-					MapAccess.mapFreeObject(h);
-				}
+				Pick(act, 1, 3);
 			Assert.Single(shown);
-			System.Drawing.Point p = new System.Drawing.Point();
-			utsExpPanAction.utsRightDown(act, 0, ref p);
-			Menu("Выполнить операцию");
+			Execute(act, "Выполнить операцию");
 			Assert.Equal("55", Sem(3, MSF.miTechPlanID));
 			Assert.Equal(building.GUID.ToString(), Sem(3, 34005));
 			Assert.Null(Sem(1, 34005));
