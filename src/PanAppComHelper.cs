@@ -602,7 +602,7 @@ namespace IxroTor
         }
         if (type == AppComHelper.ObjType.Zone)
         {
-          excode = 34300;
+          excode = 34301;
         }
         if (type == AppComHelper.ObjType.Cadastral || type == AppComHelper.ObjType.SubCadastral)
         {
@@ -629,9 +629,9 @@ namespace IxroTor
         {
           // For zones, each contour is its own object, keyed by id, zone index and its 0-based
           // position in 34002.
-          MapAccess.mapSelectSemanticClear(context);
           for (int contourIndex = 0; contourIndex < border.Contours.Count; ++contourIndex)
           {
+            MapAccess.mapSelectSemanticClear(context);
             MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, excode, id.ToString());
             MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, 34001, index.ToString());
             MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, 34002, contourIndex.ToString());
@@ -1080,6 +1080,7 @@ namespace IxroTor
           MapAccess.mapSemanticCleare(h, 34007);
           MapAccess.mapSemanticCleare(h, 34008);
           MapAccess.mapSemanticCleare(h, 34009);
+          MapAccess.mapCommitObject(h);
         }
       }
       finally

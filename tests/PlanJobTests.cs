@@ -14,23 +14,23 @@ using MainDll.MP;
 using MainDll.TP;
 using Xunit;
 
-public class PlanJobTests
+public partial class PlanJobTests
 {
 	[DllImport("libaskihost.so")] static extern IntPtr aski_action(int action);
 
 	// keys: 1 parcel, 2 building, 3 structure, 4 unfinished object, 5 zone, 6 part of a parcel, 7 parcel naming a missing plan
-	const string MapText = "name T\nscale 500\nrsc aski.rsc\nlayer U УЧАСТОК\nlayer C ЧАСТИ_УЧАСТКА\nlayer Z ЗДАНИЯ, СООРУЖЕНИЯ\nlayer K ЗОНЫ\n" +
-		"code 1000000001 S U\ncode 1000000003 S C\ncode 40011000 S Z\ncode 20001001 S Z\ncode 20002001 S Z\ncode 1000000100 S K\n" +
+	const string MapText = "name T\nscale 500\nrsc aski.rsc\nlayer U УЧАСТОК\nlayer C ЧАСТИ_УЧАСТКА\nlayer Z ЗДАНИЯ, СООРУЖЕНИЯ\nlayer K ЗОНЫ\nlayer S КАДАСТРОВЫЙ_УЧАСТОК\n" +
+		"code 1000000001 S U\ncode 1000000003 S C\ncode 40011000 S Z\ncode 20001001 S Z\ncode 20002001 S Z\ncode 1000000100 S K\ncode 1000000200 S S\n" +
 		"object 1 1000000001 S\n{0}object 2 40011000 S\n{1}object 3 20001001 S\n{2}object 4 20002001 S\n{3}object 5 1000000100 S\n{4}object 6 1000000003 S\n{5}object 7 1000000001 S\nsem 34009 999999999\n{6}";
 
 	static MyTask task;
 
-	static MyTask Task()
+	static MyTask Task(string more = "")
 	{
 		foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
 			f.Close();
 		string path = Path.Combine(Path.GetTempPath(), "plans.map");
-		File.WriteAllText(path, string.Format(MapText, Enumerable.Range(0, 7).Select(i => Square(489000 + 100 * i, 2212000)).ToArray()));
+		File.WriteAllText(path, string.Format(MapText, Enumerable.Range(0, 7).Select(i => Square(489000 + 100 * i, 2212000)).ToArray()) + more);
 		IntPtr window;
 		IntPtr doc = Host.aski_open_map(path, out window);
 		TASKPARM parm = new TASKPARM();

@@ -122,6 +122,22 @@ namespace AppComHelper
 		void AddGeoBasesFromMap();
 		object[] GetGeoBasesFromMap(string fileName);
 		string SaveSGPMap(int id);
+		bool InsertSGPMap(int id, string name, string fileName);
+		string[] CreateDraftPicture(ClassMap map, DOUBLEPOINT dp, ref MainDll.CustomPaperSize customPaperSize, ref MainDll.CustomPaperOrientation customPaperOrientation, bool visibleMaps = false);
+		string[] CreateSchemaPicture(VP vp, string typeMap, ref MainDll.CustomPaperSize customPaperSize, ref MainDll.CustomPaperOrientation customPaperOrientation);
+		string[] CreateGeodesicPicture(VP vp, ref MainDll.CustomPaperSize customPaperSize, ref MainDll.CustomPaperOrientation customPaperOrientation);
+		string[] CreateRedistributionPicture(ref MainDll.CustomPaperSize customPaperSize, ref MainDll.CustomPaperOrientation customPaperOrientation, bool isA4);
+		void SetBorder(ObjType type, int id, System.Guid guid_obj, System.Guid guid_sub, ClassBorder border);
+		void SetMultiContour(object id, ClassBorder border, ObjType type, int index);
+		ClassContour[] GetSelectContours(ObjType type, int _id, System.Guid _guid_obj, System.Guid _guid_sub);
+		void GetSelectObjects(ProgressBar progressBar);
+		void GetSelectObjects(ref ClassZone zone);
+		void GetSelectObjects();
+		void GetSelectSubObjects(ref ClassParcel parcel);
+		void GetSelectParents(ref ClassTP techPlan);
+		void CleareObject(System.Guid guid_object, System.Guid guid_sub, System.Guid guid_contour);
+		void ClearSelected();
+		ClassCadastral GetCadastarlMultyContour(string number);
 	}
 
 	public static class TYPESETTING

@@ -1,4 +1,4 @@
-// Lists the saved boundary plans, tech plans and zones maps; Open loads the chosen one into OBJ and returns Yes.
+// Lists the engineer's own saved boundary plans, tech plans and zones maps; Open loads the chosen one into OBJ and returns Yes.
 using System.Windows.Forms;
 using AppComHelper;
 using MainDll.KP;
@@ -18,7 +18,7 @@ namespace MainDll
 			grid.AllowUserToAddRows = grid.AllowUserToDeleteRows = false;
 			ComboBox kind = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 250 };
 			kind.Items.AddRange(new object[] { "Межевые планы", "Технические планы", "Карты (планы)" });
-			kind.SelectedIndexChanged += (s, e) => Fill(tables[kind.SelectedIndex]);
+			kind.SelectedIndexChanged += (s, e) => Fill(tables[kind.SelectedIndex], " and SNILS = :1", MSF.ACH.Enginer.ShotSnils);
 			AddButton("Открыть", (s, e) =>
 			{
 				if (grid.CurrentRow == null)

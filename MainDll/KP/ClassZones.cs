@@ -1,6 +1,7 @@
 // The zones map: the zones picked on the map with their borders, and the drawings.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using AppComHelper;
 using MainDll.general;
@@ -38,11 +39,13 @@ namespace MainDll.KP
 		}
 	}
 
+	[TypeConverter(typeof(PlanConverter))]
 	public class ClassZone
 	{
 		private ClassMap draft;
 
 		public Guid GUID { get; set; }
+		[ReadOnly(true)]
 		public int Index { get; set; }
 
 		// Kept before Border, so that reading a saved zone does not stamp its border anew.

@@ -1,4 +1,4 @@
-// Zones map form: the loaded MSF.Zones, picking zones on the map, opening one zone and the drawing.
+// Zones map form: the loaded MSF.Zones, picking zones on the map or taking the selected ones, opening one zone, the drawing and its picture.
 using System.Windows.Forms;
 using AppComHelper;
 
@@ -12,6 +12,8 @@ namespace MainDll.KP
 			var p = AddPage("Карта (план)", zs);
 			AddButton(p, "Сохранить", () => { zs.Save(); return false; }).Enabled = isSave;
 			AddButton(p, "Выбрать зоны на карте", () => { MSF.ACH.SelectObjectsOnMap(0); return true; });
+			AddButton(p, "Зоны из выделенных на карте", () => { MSF.ACH.GetSelectObjects(); return false; });
+			AddButton(p, "Снять выделение", () => { MSF.ACH.ClearSelected(); return false; });
 			p = AddPage("Зоны", null);
 			ListBox list = new ListBox { Width = 400, Height = 300 };
 			foreach (ClassZone z in zs.Zones)
@@ -27,6 +29,7 @@ namespace MainDll.KP
 			});
 			p = AddPage("Чертеж", null);
 			AddButton(p, "Чертеж", () => MSF.ACH.CreateDraftZones(zs, progress));
+			AddButton(p, "Изображение чертежа", () => Pictures(MSF.ACH.CreateSchemaPicture(VP.Zones, "draft", ref paperSize, ref paperOrientation)));
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Plan geometry: a border of contours, a contour of rings (the first outer, the rest holes), a ring of points.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using AppComHelper;
@@ -14,6 +15,7 @@ namespace MainDll.general
 		/// <summary>
 		/// Geometry print taken when a drawing was saved; IsChange compares it with the present one.
 		/// </summary>
+		[Browsable(false)]
 		public int Stamp { get; set; }
 
 		public ClassBorder()

@@ -1,5 +1,6 @@
 // Base of the plans kept in the database (boundary plan, technical plan, zones map): a row with the engineer's SNILS and the plan as XML in BODY.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using AppComHelper;
@@ -7,11 +8,14 @@ using MainDll.MP;
 
 namespace MainDll.general
 {
+	[TypeConverter(typeof(PlanConverter))]
 	public abstract class ClassPlan
 	{
 		private ClassMap draft;
 
+		[ReadOnly(true)]
 		public int ID { get; set; }
+		[ReadOnly(true)]
 		public string SNILS { get; set; }
 
 		/// <summary>
