@@ -3338,6 +3338,12 @@ namespace IxroTor
                         // isNew and type pass straight through from GetZoneID. A new zone is built
                         // with the type the user picked, and an existing one is read with znNone.
                         Zones = MainDll.KP.ClassZones.Create(ZonesID, isNew, type);
+                        // The picked object becomes zone 0 of a new map.
+                        if (isNew)
+                        {
+                            MSF.Zones = Zones;
+                            PACH.ZoneAppendSemantic(GetZoneConturGUID(aObj, ZonesID), aObj);
+                        }
                     }
                     if (Zones != null)
                     {

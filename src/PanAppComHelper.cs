@@ -1212,8 +1212,8 @@ namespace IxroTor
         }
         MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), (byte) 18);
         // 34001 gets the count taken before the Add, which equals the new zone's index in
-        // MSF.Zones.Zones.
-        MapAccess.mapAppendSemantic(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
+        // MSF.Zones.Zones; an index of an earlier map is replaced.
+        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
         MapAccess.mapCommitObject(selObj);
         MSF.Zones.Zones.Add(classZone);
 

@@ -85,7 +85,7 @@ public class MapJobTests
 	}
 
 	/// <summary>A right click and the item of the menu it shows.</summary>
-	static void Execute(HPANACTION act, string item)
+	internal static void Execute(HPANACTION act, string item)
 	{
 		System.Drawing.Point p = new System.Drawing.Point();
 		utsExpPanAction.utsRightDown(act, 0, ref p);

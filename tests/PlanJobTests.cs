@@ -202,6 +202,28 @@ public class PlanJobTests
 	}
 
 	[Fact]
+	public void ZonesMapNumbersThePickedZoneFirstAndTheAddedOnesNext()
+	{
+		Task();
+		// zone 8 still carries its index in an earlier map
+		string path = Path.Combine(Path.GetTempPath(), "plans.map");
+		File.AppendAllText(path, "object 8 1000000100 S\nsem 34001 3\n" + Square(490000, 2212000));
+		Host.aski_open_map(path, out IntPtr window);
+		Host.Log();
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), f => { if (f is FormZoneToGKN) Click(f, "Выбрать зоны на карте"); else Answer(f); });
+		Assert.Contains("restart " + MyTask.CMB_DRAFTSAVE, Host.Log());
+		HPANACTION act = new HPANACTION { Handle = aski_action(Command(MyTask.CMB_DRAFTSAVE)) };
+		utsExpPanAction.utsSetup(act);
+		utsExpPanAction.utsSelectObject(act, Obj(8));
+		// a clash of indexes shows its message
+		Assert.Empty(Run(() => MapJobTests.Execute(act, "Выполнить операцию"), f => f.Close()));
+		ClassZones zs = MSF.Zones;
+		Assert.Equal(new[] { Sem(5, MSF.miZoneGUID), Sem(8, MSF.miZoneGUID) }, zs.Zones.Select(z => z.GUID.ToString()));
+		Assert.Equal(new[] { "0", "1" }, new[] { Sem(5, MSF.miXID), Sem(8, MSF.miXID) });
+		Assert.All(ClassZones.Create(zs.ID, false, ZoneType.znNone).Zones, z => Assert.False(z.Border.Empty));
+	}
+
+	[Fact]
 	public void SearchOpensTheSavedTechPlan()
 	{
 		Task();
