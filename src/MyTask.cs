@@ -1337,19 +1337,19 @@ namespace IxroTor
         }
 
         /// <summary>
-        /// Reopens whichever document is loaded, in a fixed priority: boundary plan, then tech
-        /// plan, then zones. If none is loaded, nothing opens.
+        /// Reopens the plan in work (MSF.GetVP): the boundary plan, the tech plan or the zones,
+        /// whatever other plans are still loaded. If none is loaded, nothing opens.
         /// </summary>
         public void CmStart()
         {
             // Many handlers assign MSF.ACH just before opening a form, so the shared MSF state
             // points at this task's helper.
             MSF.ACH = PACH;
-            if (MSF.Ground != null)
+            if (MSF.GetVP == VP.Ground)
             {
                 CallFrmMegPlan();
             }
-            else if (MSF.TechPlan != null)
+            else if (MSF.GetVP == VP.TechPlan)
             {
                 CallFrmTechPlan();
             }

@@ -261,6 +261,18 @@ public class PlanJobTests
 		Assert.False(save);
 	}
 
+	[Fact]
+	public void StartReopensThePlanPickedLastWhileABoundaryPlanIsLoaded()
+	{
+		Task();
+		Run(() => Pick(MyTask.CMB_MP_U, 1), Answer);
+		Run(() => Pick(MyTask.CMB_TP_B, 2), Answer);
+		Assert.Equal(new[] { "FormTP" }, Run(() => Command(MyTask.CMB_START), f => f.Close()));
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), Answer);
+		Assert.Equal(new[] { "FormZoneToGKN" }, Run(() => Command(MyTask.CMB_START), f => f.Close()));
+		Assert.NotNull(MSF.Ground);
+	}
+
 	static List<string> Column(int command, string column)
 	{
 		List<string> cells = null;
