@@ -75,6 +75,7 @@ namespace IxroTor
                 else if (vp == AppComHelper.VP.Zone)
                 {
                     if (myTask.typemap == "draft") AppComHelper.MSF.Zone.Draft = mm;
+                    AppComHelper.MSF.Zones.Save();
                 }
                 else if (vp == AppComHelper.VP.Zones)
                 {

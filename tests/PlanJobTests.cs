@@ -384,4 +384,31 @@ public class PlanJobTests
 		Assert.Equal(4, site.Count(l => l.StartsWith("object ") && l.Contains(" 4010200")));
 		Assert.Contains(site, l => l.StartsWith("object ") && l.Contains(" 40103001 L"));
 	}
+
+	[Fact]
+	public void ZoneDrawingIsStoredWithTheZonesMap()
+	{
+		Task();
+		File.Delete(MSF.TempPath + "draft.sit");
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), f =>
+		{
+			if (f is FormZoneToGKN || f is FormZone)
+				All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+			if (f is FormZoneToGKN)
+			{
+				All(f).OfType<ListBox>().Single().SelectedIndex = 0;
+				Click(f, "Открыть зону");
+			}
+			else if (f is FormZone)
+				Click(f, "Чертеж");
+			else if (f is MainDll.FrmSelectOp)
+				Click(f, "OK");
+			else if (f is FormTypeZones)
+				Answer(f);
+		});
+		Host.Log();
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		Assert.Contains("restart " + MyTask.CMB_START, Host.Log());
+		Assert.False(ClassZones.Create(MSF.Zones.ID, false, ZoneType.znNone).Zones.Single().Draft?.Empty ?? true);
+	}
 }
