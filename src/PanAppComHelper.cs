@@ -1801,7 +1801,7 @@ namespace IxroTor
             {
               // Each cadastral block is labelled once, at the top-left corner of the first parcel
               // frame that has it.
-              if (!string.IsNullOrEmpty(classParcel.CadastralBlock) || classParcel.CadastralBlock.Length >= 12 && classParcel.CadastralBlock.Substring(6, 6) != "000000")
+              if (!string.IsNullOrEmpty(classParcel.CadastralBlock) && classParcel.CadastralBlock.Length >= 12 && classParcel.CadastralBlock.Substring(6, 6) != "000000")
               {
                 DOUBLEPOINT topLeft = classParcel.Border.Frame.TopLeft();
                 AppComHelper.TitleDraft titleDraft = new AppComHelper.TitleDraft(classParcel.CadastralBlock, AppComHelper.ExistenceType.Existing, new AppComHelper.EDGE(topLeft, topLeft), 0);

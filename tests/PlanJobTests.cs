@@ -411,4 +411,27 @@ public class PlanJobTests
 		Assert.Contains("restart " + MyTask.CMB_START, Host.Log());
 		Assert.False(ClassZones.Create(MSF.Zones.ID, false, ZoneType.znNone).Zones.Single().Draft?.Empty ?? true);
 	}
+
+	[Fact]
+	public void LocationSchemeLabelsTheBlocksOfTheParcelsThatHaveOne()
+	{
+		Task();
+		Run(() => Pick(MyTask.CMB_MP_U, 1), Answer);
+		ClassGround g = MSF.Ground;
+		g.Parcels.Add(new ClassParcel(g.ID, Guid.NewGuid()) { CadastralBlock = "32:28:0031105", Border = g.Parcels[0].Border });
+		g.Draft = new MainDll.general.ClassMap { Type = "draft", Sit = System.Text.Encoding.UTF8.GetBytes("name draft\nscale 500\nrsc aski.rsc\n") };
+		Run(() => Command(MyTask.CMB_START), f =>
+		{
+			if (f is FormMegPlan)
+			{
+				All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+				Click(f, "Схема расположения");
+				// a scheme that fails leaves the form open
+				f.Close();
+			}
+		});
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		string[] site = System.Text.Encoding.UTF8.GetString(ClassGround.Create(g.ID, true).Schema.Sit).Split('\n');
+		Assert.Single(site, l => l.StartsWith("object ") && l.Contains(" 40105002 "));
+	}
 }
