@@ -1337,19 +1337,19 @@ namespace IxroTor
         }
 
         /// <summary>
-        /// Reopens whichever document is loaded, in a fixed priority: boundary plan, then tech
-        /// plan, then zones. If none is loaded, nothing opens.
+        /// Reopens the plan in work (MSF.GetVP): the boundary plan, the tech plan or the zones,
+        /// whatever other plans are still loaded. If none is loaded, nothing opens.
         /// </summary>
         public void CmStart()
         {
             // Many handlers assign MSF.ACH just before opening a form, so the shared MSF state
             // points at this task's helper.
             MSF.ACH = PACH;
-            if (MSF.Ground != null)
+            if (MSF.GetVP == VP.Ground)
             {
                 CallFrmMegPlan();
             }
-            else if (MSF.TechPlan != null)
+            else if (MSF.GetVP == VP.TechPlan)
             {
                 CallFrmTechPlan();
             }
@@ -3338,6 +3338,12 @@ namespace IxroTor
                         // isNew and type pass straight through from GetZoneID. A new zone is built
                         // with the type the user picked, and an existing one is read with znNone.
                         Zones = MainDll.KP.ClassZones.Create(ZonesID, isNew, type);
+                        // The picked object becomes zone 0 of a new map.
+                        if (isNew)
+                        {
+                            MSF.Zones = Zones;
+                            PACH.ZoneAppendSemantic(GetZoneConturGUID(aObj, ZonesID), aObj);
+                        }
                     }
                     if (Zones != null)
                     {

@@ -1213,8 +1213,8 @@ namespace IxroTor
         }
         MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), (byte) 18);
         // 34001 gets the count taken before the Add, which equals the new zone's index in
-        // MSF.Zones.Zones.
-        MapAccess.mapAppendSemantic(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
+        // MSF.Zones.Zones; an index of an earlier map is replaced.
+        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
         MapAccess.mapCommitObject(selObj);
         MSF.Zones.Zones.Add(classZone);
 
@@ -1802,7 +1802,7 @@ namespace IxroTor
             {
               // Each cadastral block is labelled once, at the top-left corner of the first parcel
               // frame that has it.
-              if (!string.IsNullOrEmpty(classParcel.CadastralBlock) || classParcel.CadastralBlock.Length >= 12 && classParcel.CadastralBlock.Substring(6, 6) != "000000")
+              if (!string.IsNullOrEmpty(classParcel.CadastralBlock) && classParcel.CadastralBlock.Length >= 12 && classParcel.CadastralBlock.Substring(6, 6) != "000000")
               {
                 DOUBLEPOINT topLeft = classParcel.Border.Frame.TopLeft();
                 AppComHelper.TitleDraft titleDraft = new AppComHelper.TitleDraft(classParcel.CadastralBlock, AppComHelper.ExistenceType.Existing, new AppComHelper.EDGE(topLeft, topLeft), 0);

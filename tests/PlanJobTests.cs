@@ -202,6 +202,28 @@ public partial class PlanJobTests
 	}
 
 	[Fact]
+	public void ZonesMapNumbersThePickedZoneFirstAndTheAddedOnesNext()
+	{
+		Task();
+		// zone 8 still carries its index in an earlier map
+		string path = Path.Combine(Path.GetTempPath(), "plans.map");
+		File.AppendAllText(path, "object 8 1000000100 S\nsem 34001 3\n" + Square(490000, 2212000));
+		Host.aski_open_map(path, out IntPtr window);
+		Host.Log();
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), f => { if (f is FormZoneToGKN) Click(f, "Выбрать зоны на карте"); else Answer(f); });
+		Assert.Contains("restart " + MyTask.CMB_DRAFTSAVE, Host.Log());
+		HPANACTION act = new HPANACTION { Handle = aski_action(Command(MyTask.CMB_DRAFTSAVE)) };
+		utsExpPanAction.utsSetup(act);
+		utsExpPanAction.utsSelectObject(act, Obj(8));
+		// a clash of indexes shows its message
+		Assert.Empty(Run(() => MapJobTests.Execute(act, "Выполнить операцию"), f => f.Close()));
+		ClassZones zs = MSF.Zones;
+		Assert.Equal(new[] { Sem(5, MSF.miZoneGUID), Sem(8, MSF.miZoneGUID) }, zs.Zones.Select(z => z.GUID.ToString()));
+		Assert.Equal(new[] { "0", "1" }, new[] { Sem(5, MSF.miXID), Sem(8, MSF.miXID) });
+		Assert.All(ClassZones.Create(zs.ID, false, ZoneType.znNone).Zones, z => Assert.False(z.Border.Empty));
+	}
+
+	[Fact]
 	public void SearchOpensTheSavedTechPlan()
 	{
 		Task();
@@ -237,6 +259,18 @@ public partial class PlanJobTests
 		bool save = true;
 		Assert.Equal(new[] { "FormZoneToGKN" }, Run(() => Command(MyTask.CMB_START), f => { save = All(f).OfType<Button>().First(b => b.Text == "Сохранить").Enabled; f.Close(); }));
 		Assert.False(save);
+	}
+
+	[Fact]
+	public void StartReopensThePlanPickedLastWhileABoundaryPlanIsLoaded()
+	{
+		Task();
+		Run(() => Pick(MyTask.CMB_MP_U, 1), Answer);
+		Run(() => Pick(MyTask.CMB_TP_B, 2), Answer);
+		Assert.Equal(new[] { "FormTP" }, Run(() => Command(MyTask.CMB_START), f => f.Close()));
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), Answer);
+		Assert.Equal(new[] { "FormZoneToGKN" }, Run(() => Command(MyTask.CMB_START), f => f.Close()));
+		Assert.NotNull(MSF.Ground);
 	}
 
 	static List<string> Column(int command, string column)
@@ -349,5 +383,55 @@ public partial class PlanJobTests
 		string[] site = System.Text.Encoding.UTF8.GetString(ClassGround.Create(g.ID, true).Draft.Sit).Split('\n');
 		Assert.Equal(4, site.Count(l => l.StartsWith("object ") && l.Contains(" 4010200")));
 		Assert.Contains(site, l => l.StartsWith("object ") && l.Contains(" 40103001 L"));
+	}
+
+	[Fact]
+	public void ZoneDrawingIsStoredWithTheZonesMap()
+	{
+		Task();
+		File.Delete(MSF.TempPath + "draft.sit");
+		Run(() => Pick(MyTask.CMB_KP_Z, 5), f =>
+		{
+			if (f is FormZoneToGKN || f is FormZone)
+				All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+			if (f is FormZoneToGKN)
+			{
+				All(f).OfType<ListBox>().Single().SelectedIndex = 0;
+				Click(f, "Открыть зону");
+			}
+			else if (f is FormZone)
+				Click(f, "Чертеж");
+			else if (f is MainDll.FrmSelectOp)
+				Click(f, "OK");
+			else if (f is FormTypeZones)
+				Answer(f);
+		});
+		Host.Log();
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		Assert.Contains("restart " + MyTask.CMB_START, Host.Log());
+		Assert.False(ClassZones.Create(MSF.Zones.ID, false, ZoneType.znNone).Zones.Single().Draft?.Empty ?? true);
+	}
+
+	[Fact]
+	public void LocationSchemeLabelsTheBlocksOfTheParcelsThatHaveOne()
+	{
+		Task();
+		Run(() => Pick(MyTask.CMB_MP_U, 1), Answer);
+		ClassGround g = MSF.Ground;
+		g.Parcels.Add(new ClassParcel(g.ID, Guid.NewGuid()) { CadastralBlock = "32:28:0031105", Border = g.Parcels[0].Border });
+		g.Draft = new MainDll.general.ClassMap { Type = "draft", Sit = System.Text.Encoding.UTF8.GetBytes("name draft\nscale 500\nrsc aski.rsc\n") };
+		Run(() => Command(MyTask.CMB_START), f =>
+		{
+			if (f is FormMegPlan)
+			{
+				All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+				Click(f, "Схема расположения");
+				// a scheme that fails leaves the form open
+				f.Close();
+			}
+		});
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		string[] site = System.Text.Encoding.UTF8.GetString(ClassGround.Create(g.ID, true).Schema.Sit).Split('\n');
+		Assert.Single(site, l => l.StartsWith("object ") && l.Contains(" 40105002 "));
 	}
 }
