@@ -707,7 +707,7 @@ namespace IxroTor
                         return 1;
                     case CMB_EXPORT_GKN:
                         ce.Enable = true;
-                        ce.SetText("Импорт из TXT и ввод координат с клавиатуры");
+                        ce.SetText(ImpExpButtonArrayName[0]);
                         return 1;
                     case CMB_EXPORT_XML:
                         ce.Enable = true;
@@ -860,7 +860,7 @@ namespace IxroTor
                         return 1;
                     case CMB_EXPORT_WEB:
                         ce.Enable = true;
-                        ce.SetText("Экспорт MID/MIF");
+                        ce.SetText(ImpExpButtonArrayName[2]);
                         return 1;
                     case CMB_MP_U:
                         ce.Enable = true;
@@ -2056,9 +2056,9 @@ namespace IxroTor
                     }
                     if (MyTask.ImpExpPanelID != 0)  //Импорт-Экспорт
                     {
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.txt24);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.gkn24);
                         SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[1], Resources.xml24);
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.mif24);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.Web24);
                     }
                 }
                 else if (MSF.ICO == 0)
@@ -2098,9 +2098,9 @@ namespace IxroTor
                     }
                     if (MyTask.ImpExpPanelID != 0)  //Импорт-Экспорт
                     {
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.txt48);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.gkn48);
                         SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[1], Resources.xml48);
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.mif48);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.Web48);
                     }
                 }
                 else if (MSF.ICO == 2)
@@ -2140,9 +2140,9 @@ namespace IxroTor
                     }
                     if (MyTask.ImpExpPanelID != 0)  //Импорт-Экспорт
                     {
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.txt36);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[0], Resources.gkn36);
                         SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[1], Resources.xml36);
-                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.mif36);
+                        SetButtonFace(MyTask.ImpExpPanelID, ImpExpButtonArray[2], Resources.Web36);
                     }
                 }
             }

@@ -29,4 +29,18 @@ public class MyTaskPanelTests
 			Assert.Equal(before, Host.aski_panel_count());
 		}
 	}
+
+	[Fact]
+	public void ImportExportButtonsAreCaptionedByWhatTheyOpen()
+	{
+		MyTask task = Host.Task();
+		HPANTASK h = new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) };
+		// the GKN request menu and the status of the GKN requests
+		foreach (var (command, caption) in new[] { (MyTask.CMB_EXPORT_GKN, "Запрос сведений ГКН"), (MyTask.CMB_EXPORT_WEB, "Проверить стадию выполнения электронных заявок") })
+		{
+			TEXT text = new TEXT("host");
+			utsExpPanTask.utsEnableAction(h, command, ref text);
+			Assert.Equal(caption, text.text);
+		}
+	}
 }
