@@ -364,4 +364,37 @@ public class MenuJobTests
 			MSF.TempPath = temp;
 		}
 	}
+
+	[Fact]
+	public void DocumentsBookStoresANewRowAndShowsASaveThatFails()
+	{
+		MyTask task = Host.Task();
+		string mark = "d" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		List<string> texts = new List<string>();
+		System.Data.DataRow bad = null;
+		Action<Form> book = f => f.BeginInvoke((Action)(() =>
+		{
+			var table = (System.Data.DataTable)Grid(f).DataSource;
+			Action save = () => f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(x => x.Text == "Сохранить").PerformClick();
+			table.Rows.Add()["NAME"] = mark;
+			save();
+			(bad = table.Rows.Add())["NAME"] = mark + "b";
+			bad["NUMBER"] = new string('9', 101);
+			save();
+			f.Close();
+		}));
+		try
+		{
+			Assert.Equal(2, Run(Item(task, "Документы", "Документы").PerformClick, book, Answer(texts)));
+			// the row without a type takes the column's default; the one too long for NUMBER is kept in the grid and reported
+			Assert.Equal(0, MSF.SelectInt32("select TYPE from tdocument where NAME = :0", mark));
+			Assert.Equal(0, MSF.SelectInt32("select count(*) from tdocument where NAME = :0", mark + "b"));
+			Assert.Contains("Не сохранено", Assert.Single(texts));
+			Assert.Equal(System.Data.DataRowState.Added, bad.RowState);
+		}
+		finally
+		{
+			MSF.ExecNonQuery("delete from tdocument where NAME like :0", mark + "%");
+		}
+	}
 }

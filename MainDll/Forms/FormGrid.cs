@@ -64,25 +64,34 @@ namespace MainDll
 		}
 
 		/// <summary>
-		/// Writes the added, changed and deleted rows back to the table.
+		/// Writes the added, changed and deleted rows back to the table; the rows that fail stay as they are and are reported.
 		/// </summary>
 		protected void SaveTable()
 		{
 			grid.EndEdit();
 			string[] c = cols.Where(x => !x.Equals("ID", StringComparison.OrdinalIgnoreCase)).ToArray();
+			int failed = 0;
 			foreach (DataRow r in table.Rows.Cast<DataRow>().ToArray())
 			{
+				int done = 1;
+				// an empty cell of a new row leaves the column to its default
+				string[] v = c.Where(x => r.RowState != DataRowState.Added || !(r[x] is DBNull)).ToArray();
 				if (r.RowState == DataRowState.Deleted)
-					MSF.ExecNonQuery("delete from " + name + " where ID = :0", r["ID", DataRowVersion.Original]);
+					done = MSF.ExecNonQuery("delete from " + name + " where ID = :0", r["ID", DataRowVersion.Original]) + 1;
 				// the grid's new row left untouched
 				else if (r.RowState == DataRowState.Added && c.All(x => Equals(r[x], table.Columns[x].DefaultValue)))
 					r.Delete();
-				else if (r.RowState == DataRowState.Added)
-					r["ID"] = MSF.SelectSeq(string.Format("insert into {0} ({1}) values ({2})", name, string.Join(", ", c), string.Join(", ", c.Select((x, i) => ":" + i))), c.Select(x => r[x]).ToArray());
+				else if (r.RowState == DataRowState.Added && (done = MSF.SelectSeq(string.Format("insert into {0} ({1}) values ({2})", name, string.Join(", ", v), string.Join(", ", v.Select((x, i) => ":" + i))), v.Select(x => r[x]).ToArray())) > 0)
+					r["ID"] = done;
 				else if (r.RowState == DataRowState.Modified)
-					MSF.ExecNonQuery(string.Format("update {0} set {1} where ID = :{2}", name, string.Join(", ", c.Select((x, i) => x + " = :" + i)), c.Length), c.Select(x => r[x]).Concat(new[] { r["ID"] }).ToArray());
+					done = MSF.ExecNonQuery(string.Format("update {0} set {1} where ID = :{2}", name, string.Join(", ", c.Select((x, i) => x + " = :" + i)), c.Length), c.Select(x => r[x]).Concat(new[] { r["ID"] }).ToArray()) + 1;
+				if (done <= 0)
+					failed++;
+				else if (r.RowState != DataRowState.Detached)
+					r.AcceptChanges();
 			}
-			table.AcceptChanges();
+			if (failed > 0)
+				throw new DataException(string.Format("Не сохранено строк: {0} (причина в журнале)", failed));
 		}
 	}
 }
