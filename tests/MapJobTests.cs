@@ -128,35 +128,35 @@ public class MapJobTests
 	[Fact]
 	public void DivideSplitsAMultiContourObjectIntoObjects()
 	{
-		MyTask task = Task("object 1 20000001 S\nsem 34005 6f1c2a8e-3b7d-4c55-9a0e-2d4b8f1e7c31\nsem 34007 1\np 0 0\np 0 10\np 10 10\np 10 0\np 0 0\nsub\np 20 0\np 20 5\np 25 5\np 25 0\np 20 0\n" +
-			"object 2 20000001 S\np 40 0\np 40 10\np 50 10\np 40 0\n");
+		// 1: one object of two contours, the smaller first; 2: one contour; 4 and 5: a multi-contour part of the parcel that 6 is also a part of
+		const string parcel = "sem 34005 6f1c2a8e-3b7d-4c55-9a0e-2d4b8f1e7c31\n", part = "sem 34006 0b7e6c44-58e1-4f7a-9d2c-3a1f5e8b9c20\n";
+		MyTask task = Task("object 1 20000001 S\nsem 34005 1d2c3b4a-0000-4000-8000-000000000001\nsem 34007 1\np 20 0\np 20 5\np 25 5\np 25 0\np 20 0\nsub\np 0 0\np 0 10\np 10 10\np 10 0\np 0 0\n" +
+			"object 2 20000001 S\np 40 0\np 40 10\np 50 10\np 40 0\n" +
+			"object 4 20000001 S\n" + parcel + part + "sem 34007 1\np 60 0\np 60 5\np 65 5\np 60 0\nobject 5 20000001 S\n" + parcel + part + "sem 34007 2\np 70 0\np 70 5\np 75 5\np 70 0\n" +
+			"object 6 20000001 S\n" + parcel + "sem 34007 3\np 80 0\np 80 5\np 85 5\np 80 0\n");
 		List<string> shown = new List<string>();
 		Run(task, MyTask.CMB_EDIT_DIVIDE);
 		HPANACTION act = Action();
 		utsExpPanAction.utsSetup(act);
-		using (Answer(shown, DialogResult.Yes, DialogResult.OK))
-		{
-			int h = Obj(1);
-			utsExpPanAction.utsSelectObject(act, h);
-			MapAccess.mapFreeObject(h);
-			h = Obj(2);
-			utsExpPanAction.utsSelectObject(act, h);
-			MapAccess.mapFreeObject(h);
-		}
-		Assert.Equal(2, shown.Count);
-		foreach (int key in new[] { 1, 3 })
+		using (Answer(shown, DialogResult.Yes, DialogResult.OK, DialogResult.Yes))
+			Pick(act, 1, 2, 5);
+		Assert.Equal(3, shown.Count);
+		// single objects in the contour order, no longer linked
+		foreach (int key in new[] { 1, 7 })
 		{
 			int h = Obj(key);
 			Assert.Equal(1, MapAccess.mapPolyCount(h));
 			Assert.Equal(20000001, MapAccess.mapObjectExcode(h));
 			MapAccess.mapFreeObject(h);
-			Assert.Equal("6f1c2a8e-3b7d-4c55-9a0e-2d4b8f1e7c31", Sem(key, 34005));
+			Assert.Null(Sem(key, 34005));
+			Assert.Null(Sem(key, 34007));
 		}
-		Assert.Equal("1", Sem(1, 34007));
-		Assert.Null(Sem(3, 34007));
-		Assert.Equal(10, Point(1, 2).Y);
-		Assert.Equal(20, Point(3, 1).X);
-		Assert.Equal(0, Obj(4));
+		Assert.Equal(20, Point(1, 1).X);
+		Assert.Equal(0, Point(7, 1).X);
+		Assert.Equal(0, Obj(8));
+		// the part's objects are parts of the parcel still, but not one part
+		Assert.Equal(new[] { null, null, null, null, "3" }, new[] { Sem(4, 34006), Sem(5, 34006), Sem(4, 34007), Sem(5, 34007), Sem(6, 34007) });
+		Assert.All(new[] { 4, 5, 6 }, key => Assert.NotNull(Sem(key, 34005)));
 		task.FAction?.Quit();
 	}
 

@@ -61,7 +61,7 @@ namespace AppComHelper
 
 		/// <summary>
 		/// Groups area rings into contours: a ring inside an even number of others starts a contour, the
-		/// others are holes of the innermost ring that holds them.
+		/// others are holes of the innermost ring that holds them. The contours keep the order of their outer rings.
 		/// </summary>
 		public static ClassBorder GetMultiContourByPolys(List<ClassPolygon> polys)
 		{
@@ -87,7 +87,7 @@ namespace AppComHelper
 					contours.Add(contour);
 				}
 			}
-			return new ClassBorder(contours);
+			return new ClassBorder(contours.OrderBy(c => polys.IndexOf(c.Polygons[0])).ToList());
 		}
 
 		private static bool Inside(ClassPolygon poly, DOUBLEPOINT p)
