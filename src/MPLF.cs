@@ -768,7 +768,8 @@ namespace IxroTor
 		public static int GetExcode(List<SEMANTIC> semantics, ContourType conType, LandType landType)
 		{
 			// The last Code semantic wins. Without one the type stays Unknown, and the default
-			// branch gives the 1000000000-series codes. A null list throws.
+			// branch gives the 1000000000-series codes. A null list throws. The callers draw
+			// contours and pass their shape (Line, Point, Square): a drawn contour is a new one.
 			ObjType objType = ObjType.Unknown;
 
 			foreach (var semantic in semantics)
@@ -777,7 +778,7 @@ namespace IxroTor
 					objType = (ObjType)MSF.ConvertToInt32(semantic.Value);
 			}
 
-			return GetExcode(objType, conType, landType);
+			return GetExcode(objType, conType < ContourType.New ? ContourType.New : conType, landType);
 		}
 
 		public static int CreateObject(int hMap, int hSite, int excode, OBJLOCAL local, List<SEMANTIC> semantics, ClassContour contour, bool draftDef, int k)

@@ -350,4 +350,29 @@ public class PlanJobTests
 		Assert.Equal(4, site.Count(l => l.StartsWith("object ") && l.Contains(" 4010200")));
 		Assert.Contains(site, l => l.StartsWith("object ") && l.Contains(" 40103001 L"));
 	}
+
+	[Fact]
+	public void SchemeOnTheCadastralPlanDrawsTheFormedParcelsUnderTheirCode()
+	{
+		Task();
+		string snils = task.PACH.Enginer.ShotSnils;
+		ClassGround g = new ClassGround();
+		g.NewInit(MSF.SelectSeq("insert into tground (SNILS) values (:0)", snils), snils);
+		ClassParcel parcel = new ClassParcel(g.ID, Guid.NewGuid()) { Kind = 1, Definition = ":ЗУ1" };
+		parcel.Border.Contours.Add(new ClassContour(new ClassPolygon { Points = new[] { 0, 20, 20, 0, 0 }.Zip(new[] { 0, 0, 20, 20, 0 }, (x, y) => new ClassPoint(new DOUBLEPOINT(489000 + x, 2212000 + y))).ToList() }));
+		g.Parcels.Add(parcel);
+		MSF.Ground = g;
+		Run(() => Command(MyTask.CMB_START), f =>
+		{
+			if (f is FormMegPlan)
+			{
+				All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+				Click(f, "СРЗУ на КПТ");
+			}
+		});
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		// the parcel being formed is drawn as a new contour (GetExcode's topographic code), its title beside it
+		string[] site = System.Text.Encoding.UTF8.GetString(ClassGround.Create(g.ID, true).SRZUonKPT.Sit).Split('\n');
+		Assert.Equal(new[] { "1000000002 S", "40105002 T" }, site.Where(l => l.StartsWith("object ")).Select(l => l.Substring(l.IndexOf(' ', 7) + 1)).OrderBy(l => l));
+	}
 }
