@@ -45,7 +45,7 @@ namespace IxroTor
                 // The map site is closed and HSite reset before the map is read for saving.
                 MapAccess.mapCloseSiteForMap(HMap, myTask.HSite);
                 myTask.HSite = 0;
-                var mm = new MainDll.general.ClassMap(myTask.typemap, 0);
+                var mm = new MainDll.general.ClassMap(myTask.typemap, 0, MapAccess.netGetMapPath(HMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(HMap, HMap)));
                 // A newly created draft passes on its point type before the map is stored.
                 if (dmp != null && dmp.isCreate)
                 {

@@ -323,4 +323,38 @@ public class MapJobTests
 		Host.aski_select(0, 0);
 		Button<Button>(strip, "btnClose").PerformClick();
 	}
+
+	[Fact]
+	public void TextHeightsSetInTheDrawingComeBackWithTheSavedDrawing()
+	{
+		MyTask task = Task();
+		int id = MSF.SelectSeq("insert into tground (SNILS) values (:0)", "000-000-000 00");
+		MSF.Ground = ClassGround.Create(id, true);
+		try
+		{
+			FrmDraftSave strip = Strip(task, VP.Ground);
+			Button<Button>(strip, "btnSetting").PerformClick();
+			FormAddition add = Application.OpenForms.OfType<FormAddition>().Single();
+			Button<NumericUpDown>(add, "numUpDownHeightNumber").Value = 3.2m;
+			Button<Button>(add, "btnHeightNumber").PerformClick();
+			Button<Button>(strip, "btnSave").PerformClick();
+			// the map opened anew has its own heights; the plan's drawing, opened as saved, brings those set for it
+			task = Task();
+			Assert.Equal(2000, Height(40104001));
+			MSF.Ground = ClassGround.Create(id, true);
+			using (Timer t = new Timer { Interval = 150 })
+			{
+				t.Tick += (s, e) => { foreach (MainDll.FrmSelectOp f in Application.OpenForms.OfType<MainDll.FrmSelectOp>().Where(f => f.Visible).ToList()) { f.Controls[0].Controls.OfType<RadioButton>().ElementAt(1).Checked = true; ((Button)f.AcceptButton).PerformClick(); } };
+				t.Start();
+				Assert.True(task.PACH.CreateDraftMP(MSF.Ground, new ProgressBar()));
+			}
+			Assert.Equal(new[] { 3200, 3200 }, new[] { Height(40101003), Height(40104001) });
+			Button<Button>(Application.OpenForms.OfType<FrmDraftSave>().Single(), "btnClose").PerformClick();
+		}
+		finally
+		{
+			MSF.Ground = null;
+			File.Delete(MSF.TempPath + "aski.rsc");
+		}
+	}
 }

@@ -34,12 +34,17 @@ namespace MainDll.general
 		}
 
 		/// <summary>
-		/// The map site files of the given type in the temp folder.
+		/// The map site files of the given type in the temp folder, and the classifier file rsc the site is drawn with.
 		/// </summary>
-		public ClassMap(string type, int n)
+		public ClassMap(string type, int n, string rsc = null)
 		{
 			Type = type + Part(n);
 			Set(i => File.Exists(MSF.TempPath + Type + exts[i]) ? File.ReadAllBytes(MSF.TempPath + Type + exts[i]) : null);
+			if (File.Exists(rsc))
+			{
+				Rsc_Name = Path.GetFileName(rsc);
+				Rsc = File.ReadAllBytes(rsc);
+			}
 		}
 
 		private static string Part(int n)

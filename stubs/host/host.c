@@ -315,7 +315,51 @@ static char *withext(const char *p, const char *ext)
 	return s;
 }
 
-/* writes the site file and its three companion files */
+/* the file of the classifier named by rsc (its last part) in the folder of file p */
+static char *rscfile(const char *p, const char *rsc)
+{
+	char *s;
+	const char *d = strrchr(p, '/'), *n = rsc + strlen(rsc);
+	while (n > rsc && n[-1] != '/' && n[-1] != '\\')
+		n--;
+	asprintf(&s, "%.*s%s", d ? (int)(d - p + 1) : 0, p, n);
+	return s;
+}
+
+/* writes the classifier, as the header lines of a map file, to its file beside the map */
+static void rsave(void)
+{
+	char *b = rscfile(mpath, rsc);
+	FILE *f = *rsc ? fopen(b, "w") : NULL;
+	int i, h;
+	for (i = 0; f && i < nlay; i++)
+		fprintf(f, "layer %s %s\n", lkey[i], lname[i]);
+	for (i = 0; f && i < ncode; i++)
+	{
+		memcpy(&h, code[i].parm + 12, 4);
+		fprintf(f, code[i].img == IMGTEXT ? "code %d %c %s %d\n" : "code %d %c %s\n", code[i].ex, "LSPT"[code[i].loc & 3], code[i].lay >= 0 ? lkey[code[i].lay] : "-", h);
+	}
+	if (f)
+		fclose(f);
+	free(b);
+}
+
+/* takes the text heights of the classifier file of the site's rsc that lies beside its file */
+static void rload(Site *s)
+{
+	char *b = rscfile(s->path, s->rsc ? s->rsc : ""), *l = NULL, lc;
+	size_t cap = 0;
+	int ex, h, k;
+	FILE *f = s->rsc && *s->rsc ? fopen(b, "r") : NULL;
+	while (f && getline(&l, &cap, f) > 0)
+		if (sscanf(l, "code %d %c %*s %d", &ex, &lc, &h) == 3 && (k = lookup(ex, locof(lc))))
+			code[k - 1].img = IMGTEXT, memcpy(code[k - 1].parm + 12, &h, 4);
+	if (f)
+		fclose(f);
+	free(l), free(b);
+}
+
+/* writes the site file, its three companion files and the classifier */
 static void ssave(Site *s)
 {
 	const char *ext[] = { "sda", "shd", "sse" };
@@ -334,6 +378,7 @@ static void ssave(Site *s)
 			fprintf(f, "aski %s\n", ext[i]), fclose(f);
 		free(b);
 	}
+	rsave();
 }
 
 /* select contexts */
@@ -606,6 +651,7 @@ EXPORT int mapOpenSiteForMap(int hMap, const char *name, int mode)
 	site[nsite] = snew(nextsite++, name);
 	load(f, site[nsite], 0);
 	fclose(f);
+	rload(site[nsite]);
 	return site[nsite++]->id;
 }
 
