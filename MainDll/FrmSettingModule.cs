@@ -1,4 +1,4 @@
-// The module's settings: database, registration, button icons, documents folder and the default certificate.
+// The module's settings: database, cadastral service, registration, button icons, documents folder and the default certificate.
 using System;
 using System.Drawing;
 using System.Linq;
@@ -25,6 +25,7 @@ namespace MainDll
 			StartPosition = FormStartPosition.CenterScreen;
 			TextBox host = Add("Сервер базы данных", new TextBox { Text = MSF.ConvertToString(MSF.GetSetting("HOST")), Width = 250 });
 			NumericUpDown port = Add("Порт", new NumericUpDown { Maximum = 65535, Value = Math.Max(0, Math.Min(65535, MSF.ConvertToInt32(MSF.GetSetting("PORT")))) });
+			TextBox cadastre = Add("Адрес кадастрового сервиса", new TextBox { Text = MSF.ConvertToString(MSF.GetSetting("CADASTRE")), Width = 250 });
 			TextBox db = Add("База данных", new TextBox { Text = MSF.ConvertToString(MSF.GetSetting("DBNAME")), Width = 250 });
 			TextBox user = Add("Пользователь", new TextBox { Text = MSF.ConvertToString(MSF.GetSetting("DBUSER")), Width = 250 });
 			TextBox password = Add("Пароль", new TextBox { Text = MSF.ConvertToString(MSF.GetSetting("DBPASSWORD")), Width = 250, UseSystemPasswordChar = true });
@@ -59,6 +60,7 @@ namespace MainDll
 			{
 				MSF.SetSetting("HOST", host.Text.Trim());
 				MSF.SetSetting("PORT", (int)port.Value);
+				MSF.SetSetting("CADASTRE", cadastre.Text.Trim());
 				MSF.SetSetting("DBNAME", db.Text.Trim());
 				MSF.SetSetting("DBUSER", user.Text.Trim());
 				MSF.SetSetting("DBPASSWORD", password.Text);

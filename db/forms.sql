@@ -12,3 +12,4 @@ create table if not exists tnews (ID int auto_increment primary key, CREATED dat
 create table if not exists tsites (ID int auto_increment primary key, NAME varchar(255), URL varchar(255));
 insert into tsites (NAME, URL) select * from (select 'Росреестр', 'https://rosreestr.gov.ru' union all select 'Публичная кадастровая карта', 'https://pkk.rosreestr.ru') s where not exists (select 1 from tsites);
 create table if not exists trequest (ID int auto_increment primary key, SNILS varchar(20), TYPE int, GKN int, NUMBER varchar(100), FILE varchar(255), VARIANT int, STATE varchar(100), CREATED datetime);
+alter table trequest add column if not exists SERVICENUMBER varchar(50);

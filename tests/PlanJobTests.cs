@@ -1,4 +1,4 @@
-// The plan jobs: plans made from objects picked on the map, saved and reopened, found, drawn, GKN extracts and requests.
+// The plan jobs: plans made from objects picked on the map, saved and reopened, found, drawn, and GKN extracts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,9 +23,9 @@ public class PlanJobTests
 		"code 1000000001 S U\ncode 1000000003 S C\ncode 40011000 S Z\ncode 20001001 S Z\ncode 20002001 S Z\ncode 1000000100 S K\n" +
 		"object 1 1000000001 S\n{0}object 2 40011000 S\n{1}object 3 20001001 S\n{2}object 4 20002001 S\n{3}object 5 1000000100 S\n{4}object 6 1000000003 S\n{5}object 7 1000000001 S\nsem 34009 999999999\n{6}";
 
-	static MyTask task;
+	internal static MyTask task;
 
-	static MyTask Task()
+	internal static MyTask Task()
 	{
 		foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
 			f.Close();
@@ -51,7 +51,7 @@ public class PlanJobTests
 
 	static string Square(double x, double y) => string.Format("p {0} {1}\np {0} {2}\np {3} {2}\np {3} {1}\np {0} {1}\n", x, y, y + 20, x - 20);
 
-	static int Command(int command) => utsExpPanTask.utsGetAction(new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) }, command, 1);
+	internal static int Command(int command) => utsExpPanTask.utsGetAction(new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) }, command, 1);
 
 	static int Obj(int key)
 	{
@@ -69,12 +69,12 @@ public class PlanJobTests
 	/// <summary>The host's click on object key while command's action runs.</summary>
 	static int Pick(int command, int key) => utsExpPanAction.utsSelectObject(new HPANACTION { Handle = aski_action(Command(command)) }, Obj(key));
 
-	static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
+	internal static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
 
-	static void Click(Form f, string text) => All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
+	internal static void Click(Form f, string text) => All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
 
 	/// <summary>Runs act while a timer hands each form that opens to drive; returns the forms' type names in order.</summary>
-	static List<string> Run(Action act, Action<Form> drive)
+	internal static List<string> Run(Action act, Action<Form> drive)
 	{
 		List<string> seen = new List<string>();
 		HashSet<Form> done = new HashSet<Form>();
@@ -257,48 +257,6 @@ public class PlanJobTests
 		Assert.Contains(tp0.ToString(), flats);
 		Assert.DoesNotContain(tp1.ToString(), flats);
 		Assert.Contains(z.ToString(), Column(MyTask.CMB_KP_B, "ID"));
-	}
-
-	[Fact]
-	public void GknRequestIsQueuedAndListed()
-	{
-		Task();
-		string number = "32:28:" + Guid.NewGuid().ToString("N").Substring(0, 8);
-		MethodInfoInvoke("kvzuMenuItem_Click", f =>
-		{
-			if (f is MainDll.WebClient.FormRequest)
-			{
-				List<TextBox> boxes = All(f).OfType<TextBox>().ToList();
-				boxes[0].Text = number;
-				boxes[1].Text = "/tmp/kv.zip";
-				Click(f, "OK");
-			}
-			else
-				Click(f, "Поставить в очередь");
-		});
-		object[] row = MSF.SelectColums("select SNILS, TYPE, GKN, FILE, VARIANT from trequest where NUMBER = :0", number);
-		Assert.Equal(new[] { task.PACH.Enginer.ShotSnils, ((int)ReqType.Request_GKN).ToString(), ((int)GknType.gt_kvzu_v10).ToString(), "/tmp/kv.zip", "0" }, row.Select(Convert.ToString));
-		Assert.Contains(number, Column(MyTask.CMB_EXPORT_WEB, "NUMBER"));
-	}
-
-	static void MethodInfoInvoke(string handler, Action<Form> drive) =>
-		Run(() => typeof(MyTask).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(task, new object[] { null, EventArgs.Empty }), drive);
-
-	[Fact]
-	public void ApplicationListsKeepToTheirKindAndEngineer()
-	{
-		Task();
-		string mp = Guid.NewGuid().ToString("N"), tp = Guid.NewGuid().ToString("N"), other = Guid.NewGuid().ToString("N");
-		string sql = "insert into trequest (SNILS, TYPE, NUMBER) values (:0, :1, :2)";
-		MSF.SelectSeq(sql, task.PACH.Enginer.ShotSnils, (int)ReqType.Queue_MP, mp);
-		MSF.SelectSeq(sql, task.PACH.Enginer.ShotSnils, (int)ReqType.Queue_TP, tp);
-		MSF.SelectSeq(sql, "000-000-000 00", (int)ReqType.Queue_MP, other);
-		List<string> mps = Column(MyTask.CMB_MP_WEB, "NUMBER"), tps = Column(MyTask.CMB_TP_WEB, "NUMBER");
-		Assert.Contains(mp, mps);
-		Assert.DoesNotContain(tp, mps);
-		Assert.DoesNotContain(other, mps);
-		Assert.Contains(tp, tps);
-		Assert.DoesNotContain(mp, tps);
 	}
 
 	[Fact]

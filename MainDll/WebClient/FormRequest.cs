@@ -1,4 +1,4 @@
-// Base of the GKN request dialogs: the applicant, the cadastral number and the zip file for the answer.
+// Base of the GKN request dialogs: the applicant, the cadastral number and the zip file of the request.
 using System.Windows.Forms;
 using MainDll.general;
 
@@ -37,37 +37,45 @@ namespace MainDll.WebClient
 			};
 			Button cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel };
 			p.Controls.AddRange(new Control[] { new Label { Text = "Заявитель: " + e.FIO, AutoSize = true },
-				new Label { Text = numberTitle, AutoSize = true }, number, new Label { Text = "Файл ответа", AutoSize = true }, file, browse, ok, cancel });
+				new Label { Text = numberTitle, AutoSize = true }, number, new Label { Text = "Файл запроса", AutoSize = true }, file, browse, ok, cancel });
 			Controls.Add(p);
 			AcceptButton = ok;
 			CancelButton = cancel;
+		}
+
+		/// <summary>
+		/// The document's name, as its request dialog is titled.
+		/// </summary>
+		public static string Title(GknType g)
+		{
+			return new[] { "Кадастровый план территории", "Справка о кадастровой стоимости земельного участка", "Кадастровый паспорт земельного участка", "Кадастровая выписка о земельном участке" }[(int)g];
 		}
 	}
 
 	public class FormRequestKPT : FormRequest
 	{
-		public FormRequestKPT(ClassEngine e) : base(e, "Кадастровый план территории", "Номер кадастрового квартала")
+		public FormRequestKPT(ClassEngine e) : base(e, Title(GknType.gt_kpt_v05), "Номер кадастрового квартала")
 		{
 		}
 	}
 
 	public class FormRequestKS : FormRequest
 	{
-		public FormRequestKS(ClassEngine e) : base(e, "Справка о кадастровой стоимости земельного участка", "Кадастровый номер земельного участка")
+		public FormRequestKS(ClassEngine e) : base(e, Title(GknType.gt_voks_v10), "Кадастровый номер земельного участка")
 		{
 		}
 	}
 
 	public class FormRequestKP : FormRequest
 	{
-		public FormRequestKP(ClassEngine e) : base(e, "Кадастровый паспорт земельного участка", "Кадастровый номер земельного участка")
+		public FormRequestKP(ClassEngine e) : base(e, Title(GknType.gt_kpzu_v05), "Кадастровый номер земельного участка")
 		{
 		}
 	}
 
 	public class FormRequestKV : FormRequest
 	{
-		public FormRequestKV(ClassEngine e) : base(e, "Кадастровая выписка о земельном участке", "Кадастровый номер земельного участка")
+		public FormRequestKV(ClassEngine e) : base(e, Title(GknType.gt_kvzu_v10), "Кадастровый номер земельного участка")
 		{
 		}
 	}
