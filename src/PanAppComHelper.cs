@@ -1213,8 +1213,10 @@ namespace IxroTor
         }
         MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), (byte) 18);
         // 34001 gets the count taken before the Add, which equals the new zone's index in
-        // MSF.Zones.Zones; an index of an earlier map is replaced.
+        // MSF.Zones.Zones; an index of an earlier map is replaced. The object is the zone's first
+        // contour (34002 = 0), as GetZoneID tags a picked zone, so SetMultiContour finds it.
         MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
+        MapAccess.mapSemanticUpdate(selObj, 34002, "0", (byte) 18);
         MapAccess.mapCommitObject(selObj);
         MSF.Zones.Zones.Add(classZone);
 
