@@ -201,6 +201,53 @@ public partial class PlanJobTests
 	}
 
 	[Fact]
+	public void GeodesicSchemeIsDrawnFromTheNetworkPointsTakenIntoThePlan()
+	{
+		Task();
+		Run(() => Pick(MyTask.CMB_MP_U, 1), f => f.Close());
+		ClassGround g = MSF.Ground;
+		string[] names = { "пп " + g.ID, "ОМЗ " + g.ID };
+		MSF.ExecNonQuery("insert into tgeobase (PNAME, X, Y) values (:0, 489030, 2212040), (:1, 489100, 2212100)", names[0], names[1]);
+		Action<Form> drawings = f => All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+		OnForm(f => { drawings(f); Click(f, "Чертеж"); }, f => { if (f is FrmSelectOp) Click(f, "OK"); });
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		OnForm(f =>
+		{
+			// the form comes back on the drawings' tab
+			All(f).OfType<TabControl>().Single().SelectedIndex = 0;
+			Click(f, "Пункты геодезической сети...");
+			// the survey was made from the first point, set in the grid
+			GridItem survey = Rows(f).Single(r => r.Label == "Survey" && r.Parent.Value == g.Geodesics[0]);
+			survey.PropertyDescriptor.SetValue(g.Geodesics[0], true);
+			Press(f, g.Geodesics[1], "Удалить из плана");
+			Click(f, "Пункты геодезической сети...");
+			drawings(f);
+			Click(f, "Схема геодезических построений");
+		}, f =>
+		{
+			if (f is FrmGeoBases)
+			{
+				DataGridView rows = All(f).OfType<DataGridView>().Single();
+				foreach (DataGridViewRow r in rows.Rows)
+					r.Selected = names.Contains(r.Cells["PNAME"].Value) && (g.Geodesics.Count == 0 || !Equals(r.Cells["PNAME"].Value, names[0]));
+				Click(f, "Добавить в план");
+			}
+			else
+				f.DialogResult = DialogResult.No;
+		});
+		All(Application.OpenForms.OfType<FrmDraftSave>().Single()).OfType<Button>().Single(b => b.Name == "btnSave").PerformClick();
+		ClassGround saved = ClassGround.Create(g.ID, true);
+		Assert.Equal(new[] { names[0], names[1] }, saved.Geodesics.Select(p => p.PName));
+		Assert.True(saved.Geodesics[0].Survey);
+		string[] site = System.Text.Encoding.UTF8.GetString(saved.Geodesic.Sit).Split('\n');
+		Func<string, int> count = code => site.Count(l => l.StartsWith("object ") && l.EndsWith(" " + code));
+		// both points with their names, the line between them, a survey line to each point of the parcel's contour (new points all,
+		// the closing one repeating the first), and the shortest one (to 489000, 2212020) measured
+		Assert.Equal(new[] { 2, 1, 5 }, new[] { "40110 P", "40220 L", "40230 L" }.Select(count));
+		Assert.Subset(new HashSet<string>(site), new HashSet<string>(names.Select(n => "text " + n).Append("text " + Math.Sqrt(30 * 30 + 20 * 20).ToString("F2"))));
+	}
+
+	[Fact]
 	public void TechPlanTakesItsParentParcelsFromTheSelection()
 	{
 		Task(More);
@@ -219,12 +266,23 @@ public partial class PlanJobTests
 	{
 		Task(More);
 		MSF.Zones = ClassZones.Create(MSF.SelectSeq("insert into tzone (SNILS) values (:0)", task.PACH.Enginer.ShotSnils), true, ZoneType.znTerritorial);
+		ClassZone opened = null;
 		OnForm(f =>
 		{
+			if (f is FormZone)
+			{
+				opened = MSF.Zone;
+				return;
+			}
 			Select(5);
 			Click(f, "Зоны из выделенных на карте");
+			// the zone just taken opens from the list
+			All(f).OfType<TabControl>().Single().SelectedIndex = 1;
+			All(f).OfType<ListBox>().Single().SelectedIndex = 0;
+			Click(f, "Открыть зону");
 		});
 		ClassZone zone = MSF.Zones.Zones.Single();
+		Assert.Same(zone, opened);
 		Assert.False(zone.Border.Empty);
 		MSF.Zone = zone;
 		int h = Obj(5);

@@ -97,7 +97,8 @@ namespace MainDll
 
 		/// <summary>
 		/// Removes what is selected in the grid from the plan: a contour of an object or of its part, a part, an object with its
-		/// parts, or outside the objects a registered parcel. The map objects of what is removed lose their ties to the plan.
+		/// parts, or outside the objects a registered parcel or a point of the geodesic network. The map objects of what is
+		/// removed lose their ties to the plan.
 		/// </summary>
 		protected void RemoveSelected<TObj, TSub>(Func<TObj, Guid> guid, Func<TSub, Guid> subGuid, Func<TObj, List<TSub>> subs) where TObj : class where TSub : class
 		{
@@ -105,7 +106,10 @@ namespace MainDll
 			TSub sub = Selected<TSub>();
 			Guid g = obj == null ? Guid.Empty : guid(obj), s = sub == null ? Guid.Empty : subGuid(sub);
 			if (obj == null)
-				Remove<ClassCadastral>();
+			{
+				if (Remove<ClassCadastral>() == null)
+					Remove<ClassGeodesic>();
+			}
 			else if (Remove<ClassContour>() is ClassContour contour)
 				MSF.ACH.CleareObject(g, s, contour.GUID);
 			else if (Remove<TSub>() != null)
@@ -130,6 +134,16 @@ namespace MainDll
 				else if (sgp.Empty)
 					sgp.ID = MSF.SelectInt32("select max(ID) from tsgp where NAME = :0", name);
 			}
+			return false;
+		}
+
+		/// <summary>
+		/// Adds the points the user chooses in the geodesic network book to the plan's network.
+		/// </summary>
+		protected bool AddGeodesics(List<ClassGeodesic> geodesics)
+		{
+			using (FrmGeoBases frm = new FrmGeoBases(geodesics))
+				frm.ShowDialog();
 			return false;
 		}
 

@@ -35,6 +35,7 @@ namespace MainDll
 			AddButton(p, "Удалить из плана", () => { RemoveSelected<ClassRealty, ClassSubProperty>(x => x.GUID, x => x.GUID, x => x.Subs); return false; });
 			AddButton(p, "Снять выделение", () => { MSF.ACH.ClearSelected(); return false; });
 			AddButton(p, "Карта СГП...", () => LoadSGP(tp.SGP));
+			AddButton(p, "Пункты геодезической сети...", () => AddGeodesics(tp.Geodesics));
 			p = AddPage("Чертежи", null);
 			AddButton(p, "Чертеж", () => MSF.ACH.CreateDraftTP(tp, progress));
 			AddButton(p, "Схема расположения", () => MSF.ACH.CreateSchemaTP(tp));

@@ -1,14 +1,24 @@
-// Points of the geodesic network kept in tgeobase: edit them, copy the points selected on the map, or read them from a map file.
+// Points of the geodesic network kept in tgeobase: edit them, copy the points selected on the map, or read them from a map file;
+// opened from a plan, take the chosen points into the plan's network.
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using AppComHelper;
+using MainDll.general;
 
 namespace MainDll
 {
 	public class FrmGeoBases : FormGrid
 	{
-		public FrmGeoBases() : base("Пункты геодезической сети")
+		public FrmGeoBases(List<ClassGeodesic> geodesics = null) : base("Пункты геодезической сети")
 		{
+			if (geodesics != null)
+				AddButton("Добавить в план", (s, e) =>
+				{
+					foreach (DataGridViewRow r in grid.Rows.Cast<DataGridViewRow>().Where(r => r.Selected && !r.IsNewRow))
+						geodesics.Add(new ClassGeodesic { PName = MSF.ConvertToString(r.Cells["PNAME"].Value), Ord = new DOUBLEPOINT((double)MSF.ConvertToDecimal(r.Cells["X"].Value), (double)MSF.ConvertToDecimal(r.Cells["Y"].Value)) });
+					DialogResult = DialogResult.OK;
+				});
 			Fill("tgeobase");
 			AddButton("Сохранить", (s, e) => SaveTable());
 			AddButton("Добавить выделенные на карте", (s, e) =>

@@ -9,15 +9,21 @@ namespace MainDll.KP
 		public FormZoneToGKN(bool isSave) : base("Карта (план)")
 		{
 			ClassZones zs = MSF.Zones;
+			ListBox list = new ListBox { Width = 400, Height = 300 };
+			// the zones the map holds, again after zones are taken from the selection
+			void Fill()
+			{
+				list.Items.Clear();
+				foreach (ClassZone z in zs.Zones)
+					list.Items.Add("Зона " + z.Index);
+			}
 			var p = AddPage("Карта (план)", zs);
 			AddButton(p, "Сохранить", () => { zs.Save(); return false; }).Enabled = isSave;
 			AddButton(p, "Выбрать зоны на карте", () => { MSF.ACH.SelectObjectsOnMap(0); return true; });
-			AddButton(p, "Зоны из выделенных на карте", () => { MSF.ACH.GetSelectObjects(); return false; });
+			AddButton(p, "Зоны из выделенных на карте", () => { MSF.ACH.GetSelectObjects(); Fill(); return false; });
 			AddButton(p, "Снять выделение", () => { MSF.ACH.ClearSelected(); return false; });
 			p = AddPage("Зоны", null);
-			ListBox list = new ListBox { Width = 400, Height = 300 };
-			foreach (ClassZone z in zs.Zones)
-				list.Items.Add("Зона " + z.Index);
+			Fill();
 			p.Controls.Add(list);
 			AddButton(p, "Открыть зону", () =>
 			{

@@ -52,6 +52,7 @@ namespace MainDll.MP
 				return false;
 			});
 			AddButton(p, "Карта СГП...", () => LoadSGP(g.SGP));
+			AddButton(p, "Пункты геодезической сети...", () => AddGeodesics(g.Geodesics));
 			p = AddPage("Чертежи", null);
 			AddButton(p, "Чертеж", () => MSF.ACH.CreateDraftMP(g, progress));
 			AddButton(p, "Схема расположения", () => MSF.ACH.CreateSchemaMP(g));
