@@ -183,8 +183,8 @@ namespace IxroTor
                             {
                                 var number = MapAccess.netSemanticLongValue(mapAreaPointId, semanticNum);
                                 // The point's number semantic is used as the key to find its
-                                // number label.
-                                MapAccess.mapSeekSiteObject(myTask.HMap, myTask.HSite, mapAreaNumberId, number);
+                                // number label; a point without a label is left alone.
+                                if (MapAccess.mapSeekSiteObject(myTask.HMap, myTask.HSite, mapAreaNumberId, number) == 0) continue;
                                 var pPoint = MapAccess.mapPointPlane(mapAreaPointId, 1, 0);
                                 var dAngle = Geometry.GetDirectionalAngle(MapAccess.mapPointPlane(mapAreaNumberId, 1, 0), pPoint);
                                 // The label is offset 4 * scale / 1000 from the point's first
@@ -205,10 +205,12 @@ namespace IxroTor
             }
             finally
             {
-                // The three object handles are freed even if the loop throws.
+                // The three object handles and the select context are freed even if the loop
+                // throws.
                 MapAccess.mapFreeObject(mapAreaId);
                 MapAccess.mapFreeObject(mapAreaNumberId);
                 MapAccess.mapFreeObject(mapAreaPointId);
+                MapAccess.mapDeleteSelectContext(mapSelectId);
             }
         }
 

@@ -241,7 +241,7 @@ public class MapJobTests
 	}
 
 	const string Draft = "object 1 40101001 S\nsem 9 1000\np 0 0\np 0 100\np 100 100\np 100 0\np 0 0\n" +
-		"object 2 40102001 P\nsem 32803 7\np 50 50\nobject 7 40104001 T\ntext 1\np 51 50\np 51 52\n";
+		"object 2 40102001 P\nsem 32803 7\np 50 50\nobject 3 40102001 P\nsem 32803 9\np 20 20\nobject 7 40104001 T\ntext 1\np 51 50\np 51 52\n";
 
 	/// <summary>The drawing strip as SetDraftsSetting opens it, on a draft site in the temp folder.</summary>
 	static FrmDraftSave Strip(MyTask task, VP vp)
@@ -313,7 +313,8 @@ public class MapJobTests
 		Button<Button>(add, "btnHeightDefinition").PerformClick();
 		Assert.Equal(new[] { 3200, 1500, 1500 }, new[] { Height(40101003), Height(40105001), Height(40105002) });
 
-		// The number of the point in the selected inset goes 4 mm at the inset's 1:1000 from the point, on its own side, both vertices.
+		// The number of the point in the selected inset goes 4 mm at the inset's 1:1000 from the point, on its own side, both vertices;
+		// the point without a number moves none.
 		Host.aski_select(task.HSite, 1);
 		for (int i = 0; i < 2; i++)
 		{
