@@ -664,8 +664,8 @@ namespace IxroTor
 
         /// <summary>
         /// Fills the caption, enabled state and pressed state for one command. A lost database
-        /// connection closes the task here. A command that GetAction does not handle is reported as
-        /// 0 before any text is set.
+        /// connection closes the task here. On the main panel, a command that GetAction does not
+        /// handle is reported as 0 before any text is set.
         /// </summary>
         public override int EnableAction(ref TCommandEnabler ce)
         {
@@ -674,7 +674,7 @@ namespace IxroTor
                 Quit();
             }
 
-            if (GetAction(ce.Ident, 0) == 0)
+            if (visibleMainPanel && GetAction(ce.Ident, 0) == 0)
             {
                 return 0;
             }
@@ -2178,7 +2178,7 @@ namespace IxroTor
 
         private void EngineMenuItem_Click(object sender, EventArgs e)
         {
-            if (PACH.Enginer == null)
+            if (PACH?.Enginer == null)
             {
                 return;
             }
@@ -2833,7 +2833,7 @@ namespace IxroTor
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapAppendSemantic(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -3301,15 +3301,20 @@ namespace IxroTor
                 // tzone row behind.
                 id = MSF.SelectSeq("insert into tzone (SNILS) values (:0)", PACH.Enginer.ShotSnils);
                 // Writes the new zone ID, plus X and Y semantics set to "0", onto the object, and
-                // repeats until the zone ID semantic can be read back. An insert that returned 0
-                // leaves the loop at once, and 0 is returned.
+                // repeats until the zone ID semantic can be read back. An insert that returned 0,
+                // or a zone ID that the object's classifier does not take, leaves the loop at
+                // once, and 0 is returned.
                 do
                 {
                     if (id == 0)
                     {
                         break;
                     }
-                    MapAccess.mapAppendSemantic(aObj, MSF.miZONESID, id.ToString());
+                    if (MapAccess.mapAppendSemantic(aObj, MSF.miZONESID, id.ToString()) == 0)
+                    {
+                        id = 0;
+                        break;
+                    }
                     MapAccess.mapAppendSemantic(aObj, MSF.miXID, "0");
                     MapAccess.mapAppendSemantic(aObj, MSF.miYID, "0");
                     MapAccess.mapCommitObject(aObj);

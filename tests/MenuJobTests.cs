@@ -200,6 +200,9 @@ public class MenuJobTests
 		Assert.Equal(1, Run(Item(task, "Кадастровый инженер").PerformClick, f => { shown = f.Controls.OfType<PropertyGrid>().Single().SelectedObject; f.Close(); }));
 		Assert.Same(task.PACH.Enginer, shown);
 		Assert.Same(task.PACH, MSF.ACH);
+		// a task without an engineer shows none
+		task.PACH = null;
+		Assert.Equal(0, Run(Item(task, "Кадастровый инженер").PerformClick));
 	}
 
 	[Fact]
@@ -305,6 +308,11 @@ public class MenuJobTests
 		text = new TEXT("host");
 		Assert.Equal(0, utsExpPanTask.utsEnableAction(h, 1, ref text));
 		Assert.Equal("host", text.text);
+		// while a drawing is edited, Save is the command
+		task.VisibleMainPanel = false;
+		Assert.Equal(1, utsExpPanTask.utsEnableAction(h, MyTask.CMB_SAVE, ref text) & 1);
+		Assert.Equal("Сохранить", text.text);
+		task.VisibleMainPanel = true;
 		Host.Log();
 		Assert.True(MSF.TestMySqlConnection());
 		try
