@@ -1372,12 +1372,13 @@ namespace IxroTor
       {
         MapAccess.mapDeleteSelectContext(context);
       }
+      MapAccess.mapFreeObject(h);
       return 0;
     }
 
     /// <summary>
     /// Returns null when the number is already in MSF.Ground or when any exception occurs; the
-    /// exception is swallowed. Without a loaded ground, the cadastral is always built.
+    /// exception is logged. Without a loaded ground, the cadastral is always built.
     /// </summary>
     public ClassCadastral GetCadastarlMultyContour(string number)
     {
@@ -1391,8 +1392,9 @@ namespace IxroTor
           return classCadastral;
 				}
       }
-      catch
+      catch (Exception ex)
       {
+        MSF.WriteError("GetCadastarlMultyContour", ex, false);
       }
       return null;
     }
@@ -2016,6 +2018,7 @@ namespace IxroTor
               MapAccess.mapDeleteSelectContext(context);
             }
             MapAccess.mapCloseSiteForMap(this.hMap, siteDraft);
+            siteDraft = 0;
             MPLF.MapDeleteFile(MSF.TempPath, "draft");
           }
 
@@ -2048,6 +2051,7 @@ namespace IxroTor
               MapAccess.mapDeleteSelectContext(context);
             }
             MapAccess.mapCloseSiteForMap(this.hMap, siteFull);
+            siteFull = 0;
           }
           else if (ground.Geodesics != null)
           {
@@ -2909,6 +2913,7 @@ namespace IxroTor
               MapAccess.mapSelectSemanticClear(context1);
             }
           }
+          MapAccess.mapDeleteSelectContext(context1);
 
           int context2 = MapAccess.mapCreateSiteSelectContext(this.hMap, siteFull);
           int hObj1 = MapAccess.mapCreateSiteObject(this.hMap, siteFull, KIND.IDDOUBLE2, 0);
