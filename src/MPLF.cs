@@ -1282,7 +1282,8 @@ namespace IxroTor
 					row[2] = MapAccess.mapGetSiteEditFlag(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
 					obj.Add(row);
 				}
-				for (int i = 0; i < obj.Count; i++)
+				// Closed from the last, because closing a site numbers the ones after it anew.
+				for (int i = obj.Count - 1; i >= 0; i--)
 					MapAccess.mapCloseSiteForMap(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
 
 				// Returns null both when there are no sites and when an exception was logged.

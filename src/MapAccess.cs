@@ -248,7 +248,7 @@ namespace IxroTor
         public static extern int mapGetSiteBright(int hMap, int hSite);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapSetSiteBright(int hMap, int hSite, long bright);
+        public static extern int mapSetSiteBright(int hMap, int hSite, int bright);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern int mapGetSiteContrast(int hMap, int hSite);
@@ -434,7 +434,7 @@ namespace IxroTor
         private static extern IntPtr mapSemanticName(int hobj, int number);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern int mapSemanticCodeValue(int info, int code, out string place, int maxsize, int number);
+        public static extern int mapSemanticCodeValue(int info, int code, StringBuilder place, int maxsize, int number);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern int mapSemanticCode(int info, int number);
@@ -709,7 +709,7 @@ namespace IxroTor
             double distance = 0, int filter = 0, int inside = 1, int visible = 0, int action = 0);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
-        public static extern string mapGetSiteName(int hMap, int hSite);
+        private static extern IntPtr mapGetSiteName(int hMap, int hSite);
 
         [DllImport(GisLibrary, CharSet = CharSet.Ansi)]
         public static extern double mapGetSiteX1(int hMap, int hSite);
@@ -1033,10 +1033,10 @@ namespace IxroTor
                             // Arguments in order: 24 bits per pixel, the given scale, resolution
                             // 300, flagIntergraphTIFF 0, flagCompress 90, no main window,
                             // flafAdjustMode 0. A nonzero result counts as success, and the name
-                            // returned carries no extension.
+                            // returned is the jpg written.
                             if (LoadMapToPictureFile(hMap, 0, ref fr, 24,
                                 scale, 300, fileName + ".jpg", 0, 90, 0, 0) != 0)
-                                return new string[] { fileName };
+                                return new string[] { fileName + ".jpg" };
                         }
                         catch
                         {
@@ -1097,9 +1097,8 @@ namespace IxroTor
 
                     try
                     {
-                        // A zero result abandons the whole set and returns null, and tiles already
-                        // written stay on disk. An exception is only logged and the loop goes on,
-                        // so that tile is missing from parts.
+                        // A zero result or an exception, which is logged, abandons the whole set
+                        // and returns null, and tiles already written stay on disk.
                         if (LoadMapToPictureFile(hMap, 0, ref frg, 24,
                             scale, 300, fileName + count + ".jpg", 0, 90, 0, 0) != 0)
                             parts.Add(fileName + count + ".jpg");
@@ -1109,6 +1108,7 @@ namespace IxroTor
                     catch
                     {
                         AppComHelper.MSF.logWriter("Ошибка сохранения изображения", true);
+                        return null;
                     }
                 }
 
@@ -1292,6 +1292,7 @@ namespace IxroTor
                                 graphics.DrawImage(img[count++], j * width, i * height);
                             }
                         }
+                        graphics.Dispose();
 
                         // Saved with the default JPEG settings, unlike BmpToJpg, which passes its
                         // own encoder parameters.
@@ -1640,6 +1641,17 @@ namespace IxroTor
         {
 
             IntPtr ptr = mapGetSiteFileName(hMap, hSite);
+            if (ptr == IntPtr.Zero)
+                return string.Empty;
+            else
+            {
+                return Marshal.PtrToStringAnsi(ptr);
+            }
+        }
+
+        public static string netGetSiteName(int hMap, int hSite)
+        {
+            IntPtr ptr = mapGetSiteName(hMap, hSite);
             if (ptr == IntPtr.Zero)
                 return string.Empty;
             else

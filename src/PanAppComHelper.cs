@@ -3668,7 +3668,7 @@ namespace IxroTor
               // built. Example: "500_0_1" gives scale 500, paper size 0 and orientation 1. A name
               // with fewer than three parts makes the index access throw; the outer catch logs it
               // and the method returns null.
-              string[] siteNameParts = MapAccess.mapGetSiteName(this.hMap, siteHandle).Split('_');
+              string[] siteNameParts = MapAccess.netGetSiteName(this.hMap, siteHandle).Split('_');
               if (siteNameParts != null)
               {
                 scale1 = MSF.ConvertToInt32(siteNameParts[0]);

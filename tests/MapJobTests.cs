@@ -357,4 +357,27 @@ public class MapJobTests
 			File.Delete(MSF.TempPath + "aski.rsc");
 		}
 	}
+
+	[Fact]
+	public void SitesClosedForAPictureAreEachClosedAndOpenedAgain()
+	{
+		Task();
+		for (int i = 1; i <= 3; i++)
+		{
+			File.WriteAllText(MSF.TempPath + i + ".sit", "name site" + i + "\nscale 500\nrsc aski.rsc\n");
+			MapAccess.mapOpenSiteForMap(1, MSF.TempPath + i + ".sit", 0);
+		}
+		object[] maps = MPLF.CloseSiteForMap(1);
+		Assert.Equal(3, maps.Length);
+		Assert.Equal(0, MapAccess.mapGetSiteCount(1));
+		MPLF.OpenSiteForMap(1, maps);
+		Assert.Equal("site2", MapAccess.netGetSiteName(1, MapAccess.mapGetSiteIdent(1, 2)));
+	}
+
+	[Fact]
+	public void ASheetPictureIsNamedAsTheJpgWritten()
+	{
+		Task();
+		Assert.True(File.Exists(Assert.Single(MapAccess.PaintToJpg(MainDll.CustomPaperSize.A4, 1, MSF.TempPath + "sheet", new DFrame(0, 0, 10, 10), 500))));
+	}
 }

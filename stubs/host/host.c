@@ -631,13 +631,13 @@ EXPORT const char *mapGetListName(int hMap, int n) { return mname; }
 EXPORT int mapGetSiteCount(int hMap) { return nsite ? nsite - 1 : 0; }
 EXPORT int mapGetSiteIdent(int hMap, int n) { return n == 0 ? HMAP : n > 0 && n < nsite ? site[n]->id : 0; }
 EXPORT const char *mapGetSiteFileName(int hMap, int hSite) { return findsite(hSite) ? findsite(hSite)->path : NULL; }
-EXPORT char *mapGetSiteName(int hMap, int hSite) { return dup(findsite(hSite) ? findsite(hSite)->name : ""); }
+EXPORT const char *mapGetSiteName(int hMap, int hSite) { return findsite(hSite) && findsite(hSite)->name ? findsite(hSite)->name : ""; }
 EXPORT int mapGetSiteEditFlag(int hMap, int hSite) { return findsite(hSite) ? findsite(hSite)->edit : 0; }
 EXPORT int mapGetSiteViewFlag(int hMap, int hSite) { return findsite(hSite) ? findsite(hSite)->view : 0; }
 EXPORT int mapSetSiteEditFlag(int hMap, int hSite, int f) { return findsite(hSite) ? findsite(hSite)->edit = f, 1 : 0; }
 EXPORT int mapSetSiteViewFlag(int hMap, int hSite, int f) { return findsite(hSite) ? findsite(hSite)->view = f, 1 : 0; }
 EXPORT int mapSetSiteViewOrder(int hMap, int n, int order) { return 1; }
-EXPORT int mapSetSiteBright(int hMap, int hSite, int64_t bright) { return 1; }
+EXPORT int mapSetSiteBright(int hMap, int hSite, int bright) { return 1; }
 
 EXPORT int mapOpenSiteForMap(int hMap, const char *name, int mode)
 {
@@ -1132,6 +1132,11 @@ EXPORT int LoadMapToPicture(int hMap, int handle, DFRAME *f, int bits, int sc, i
 		fwrite(row, 1, r, o);
 	free(row);
 	return fclose(o) == 0;
+}
+
+EXPORT int LoadMapToPictureFile(int hMap, int handle, DFRAME *f, int bits, int sc, int dpi, const char *name, int tiff, int compress, int wnd, int adjust)
+{
+	return LoadMapToPicture(hMap, handle, f, bits, sc, dpi, name, wnd);
 }
 
 /* ---- PConvert.dll ---- */
