@@ -56,7 +56,10 @@ namespace IxroTor
 		public void Dispose()
 		{
 			// The task's reference is cleared first so the task no longer holds a disposed action.
-			this.ActionTask.FAction = null;
+			if (this.ActionTask != null)
+			{
+				this.ActionTask.FAction = null;
+			}
 			Dispose(true);
 			GC.SuppressFinalize(this);
 			GC.Collect();

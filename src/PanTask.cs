@@ -152,6 +152,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 				// The library is released here, and mapTask stays zero, so the task never becomes
 				// active.
 				ImpClass.FreeLibrary(LF);
+				LF = IntPtr.Zero;
 				MessageBox.Show("Error LoadLibrary: " + ee.Message);
 				return;
 			}
@@ -198,6 +199,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			if (LF != IntPtr.Zero)
 			{
 				ImpClass.FreeLibrary(LF);
+				LF = IntPtr.Zero;
 			}
 			if (FAction != null)
 			{
@@ -349,13 +351,13 @@ namespace IxroTor // Библиотека реализации интерфей�
 		//helpname – имя файла интерактивной cправки (hlp).
 		public virtual void ViewHelp(Int32 topic, string helpname = "")
 		{
-			// An empty name falls back to the name taken from TASKPARM. If that is empty too, no
-			// help is shown.
+			// An empty name falls back to the name taken from TASKPARM. If that is empty or null
+			// too, no help is shown.
 			if (helpname == "")
 			{
 				helpname = this.AppHelpName;
 			}
-			if (helpname == "")
+			if (String.IsNullOrEmpty(helpname))
 			{
 				return;
 			}

@@ -229,7 +229,9 @@ namespace IxroTor
 
         public void CreateProgress(string title)
         {
-            MainMessage(ImpClass.WM_PROGRESSBAR, (IntPtr)(-1), Marshal.StringToHGlobalAnsi(title));
+            IntPtr text = Marshal.StringToHGlobalAnsi(title);
+            MainMessage(ImpClass.WM_PROGRESSBAR, (IntPtr)(-1), text);
+            Marshal.FreeHGlobal(text);
         }
         public int SetProgressPercent(int value, string title)
         {
@@ -240,7 +242,10 @@ namespace IxroTor
                 value = 0;
             // Returns 0 only when the main window answers with the WM_PROGRESSBAR id itself; any
             // other reply gives 1, including the zero sent back when there is no main window.
-            if (MainMessage(ImpClass.WM_PROGRESSBAR, (IntPtr)value, Marshal.StringToHGlobalAnsi(title)) != (IntPtr)ImpClass.WM_PROGRESSBAR)
+            IntPtr text = Marshal.StringToHGlobalAnsi(title);
+            IntPtr answer = MainMessage(ImpClass.WM_PROGRESSBAR, (IntPtr)value, text);
+            Marshal.FreeHGlobal(text);
+            if (answer != (IntPtr)ImpClass.WM_PROGRESSBAR)
                 return 1;
             else return 0;
         }
@@ -311,8 +316,10 @@ namespace IxroTor
         public void SetWindowTitle(String message) 
         {
             // The text goes to the map window as an ANSI copy in unmanaged memory, with
-            // MWP_SETWINDOWTEXT as the sub-command in wparam.
-            ImpClass.SendMessage(Message.Create(HMapWindow, ImpClass.MT_MAPWINPORT, (IntPtr)ImpClass.MWP_SETWINDOWTEXT, Marshal.StringToHGlobalAnsi(message)));
+            // MWP_SETWINDOWTEXT as the sub-command in wparam, freed when the message returns.
+            IntPtr text = Marshal.StringToHGlobalAnsi(message);
+            ImpClass.SendMessage(Message.Create(HMapWindow, ImpClass.MT_MAPWINPORT, (IntPtr)ImpClass.MWP_SETWINDOWTEXT, text));
+            Marshal.FreeHGlobal(text);
         }
         public void ClearWindowTitle() 
         {
@@ -433,9 +440,9 @@ namespace IxroTor
 
         public void Invalidate(int erase = 0)
         {
-            RECT rect = new RECT();
-            // Any nonzero erase value asks for the background to be erased.
-            ImpClass.InvalidateRect(GetHandle(), ref rect, Convert.ToBoolean(erase));
+            // A null rectangle invalidates the whole window. Any nonzero erase value asks for the
+            // background to be erased.
+            ImpClass.InvalidateRect(GetHandle(), IntPtr.Zero, Convert.ToBoolean(erase));
         }
         public void InvalidateRectWin(ref RECT rect, int erase = 0)
         {
@@ -547,11 +554,12 @@ namespace IxroTor
         /// </summary>
         [DllImport(USER32, ExactSpelling = true, CharSet = CharSet.Auto, SetLastError = true)] public static extern IntPtr ScreenToClient(IntPtr hWnd, ref Point pt);
         [DllImport(USER32)] public static extern bool InvalidateRect(IntPtr hWnd, ref RECT lpRect, bool bErase);
+        [DllImport(USER32)] public static extern bool InvalidateRect(IntPtr hWnd, IntPtr lpRect, bool bErase);
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern bool AppendMenu(IntPtr hMenu, int uFlags, int uIDNewItem, string lpNewItem);
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern bool WinHelp(IntPtr hwndMain, string lpszHelp, int usCommand, int ulData);
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern bool SetWindowText(IntPtr hWnd, string lpString);
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern IntPtr LoadBitmap(IntPtr hIns, string lpBitmapName);
-        [DllImport(USER32)] public static extern bool DeleteObject(object hObject);
+        [DllImport("gdi32.dll")] public static extern bool DeleteObject(IntPtr hObject);
         [DllImport(USER32)] public static extern bool EnableWindow(IntPtr hwnd, bool bEnable);
         [DllImport(USER32)] public static extern bool IsWindowEnabled(IntPtr hwnd);
         [DllImport(USER32, CharSet=CharSet.Unicode)] public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);

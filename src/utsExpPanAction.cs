@@ -225,7 +225,7 @@ namespace IxroTor
         {
             if (hact.action != null)
             {
-                return hact.action.Paint(new HDC(),erase, ref rect);
+                return hact.action.Paint(dc,erase, ref rect);
             }
             return 0;
         }

@@ -18,5 +18,26 @@ public class PanTaskTests
 		}
 		Assert.NotNull(task.ActList.CreateAction);
 		Assert.Same(task, new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) }.task);
+		task.Dispose();
+		Assert.Equal(IntPtr.Zero, task.LF);
+	}
+
+	class Painter : PanAction
+	{
+		public HDC Dc;
+		public Painter() : base(null, 0) { }
+		public override int Paint(HDC dc, int erase, ref RECT rect) { Dc = dc; return 1; }
+	}
+
+	[Fact]
+	public void AnUnboundActionPaintsIntoTheHostsContextAndIsDisposed()
+	{
+		object dc = new HDC();
+		typeof(HDC).GetField("handle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(dc, (IntPtr)7);
+		Painter painter = new Painter();
+		RECT rect = new RECT();
+		Assert.Equal(1, utsExpPanAction.utsPaint(painter, (HDC)dc, 0, ref rect));
+		Assert.Equal(dc, painter.Dc);
+		painter.Dispose();
 	}
 }
