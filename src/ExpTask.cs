@@ -155,6 +155,7 @@ namespace IxroTor
                     }
 
                     //Подстановка недостающих сборок
+                    AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AppDomain_AssemblyResolve);
                     AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AppDomain_AssemblyResolve);
 
                     //Подготовка временной папки
@@ -252,7 +253,8 @@ namespace IxroTor
             RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\AS-KI");
             if (rk != null)
             {
-                return rk.GetValue(SettingName, null);
+                using (rk)
+                    return rk.GetValue(SettingName, null);
             }
             return null;
         }
@@ -285,6 +287,7 @@ namespace IxroTor
             {
                 rk.DeleteValue(SettingName, false);
             }
+            rk.Close();
         }
         //.1. Подстановка недостающих ссылок в памяти
         private static Assembly AppDomain_AssemblyResolve(object sender, ResolveEventArgs args)
@@ -296,7 +299,7 @@ namespace IxroTor
                 if (!String.IsNullOrEmpty(args.Name))
                 {
                     string assemblyName = args.Name.Split(',')[0].Trim();
-                    string assemblyVersion = args.Name.Split(',')[1].Trim();
+                    string assemblyVersion = args.Name.Contains(",") ? args.Name.Split(',')[1].Trim() : "";
 
                     // MainDll must carry the same version as this assembly. The libraries below
                     // without a version test are served for any requested version.
@@ -536,6 +539,7 @@ namespace IxroTor
             if (key != null)
             {
                 int installed = (int)key.GetValue("Install");
+                key.Close();
                 if (installed != 1)
                 {
                     Process.Start("http://www.microsoft.com/ru-ru/download/details.aspx?id=21");
@@ -569,6 +573,7 @@ namespace IxroTor
             if (key != null)
             {
                 int installed = (int)key.GetValue("Install");
+                key.Close();
                 if (installed != 1)
                 {
                     Process.Start("http://www.microsoft.com/ru-ru/download/details.aspx?id=17718");
