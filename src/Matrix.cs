@@ -362,9 +362,13 @@ namespace IxroTor
             var A_plus_k = clone(A_T, n);
             var eps = 1e-9;
 
-            // Only an exactly zero determinant gives null; a nearly singular matrix still enters
-            // the loop.
-            if (det(A, n) != 0)
+            // A singular matrix gives null. det eliminates without row swaps, so for a singular
+            // matrix it can give NaN or a rounding residue; Determinant pivots and gives zero.
+            var A_2 = new double[n, n];
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < n; j++)
+                    A_2[i, j] = A[i][j];
+            if (Determinant(A_2) != 0)
             {
                 // Newton–Schulz iteration X = X(2I − AX), with E supplying the 2I term. It stops
                 // once det(A·X) is within 1e-9 of 1, which tests only the determinant, not each
@@ -400,8 +404,9 @@ namespace IxroTor
                 }
             }
 
-            // Invert returns null when the determinant is exactly zero.
+            // Invert returns null for a singular matrix, and so does this.
             double[][] A_help_1 = IxroTor.Matrix.Invert(A_help);
+            if (A_help_1 == null) return null;
             double[,] A_f = new double[rows, rows];
             for (int i = 0; i < rows; i++)
             {

@@ -1,4 +1,4 @@
-// The map jobs: merging and splitting multi-contour objects, the selection actions, and the drawing strip (FrmDraftSave, FormAddition).
+// The map jobs: merging and splitting multi-contour objects, the selection actions, the drawing strip (FrmDraftSave, FormAddition), and the coordinate conversions and matrices.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -356,5 +356,40 @@ public class MapJobTests
 			MSF.Ground = null;
 			File.Delete(MSF.TempPath + "aski.rsc");
 		}
+	}
+
+	// The coordinate conversions and matrices are internal to the plug-in: reached by name.
+	static Type Internal(string name) => typeof(MyTask).Assembly.GetType("IxroTor." + name);
+
+	static object New(string type, params object[] args) => Activator.CreateInstance(Internal(type), args);
+
+	static object Call(object o, string method, params object[] args) => (o as Type ?? o.GetType()).GetMethod(method).Invoke(o is Type ? null : o, args);
+
+	/// <summary>p taken into the other system by t: shifts, small rotations (rad) and the scale delta, in the estimates' order.</summary>
+	static DOUBLEPOINT3D Moved(DOUBLEPOINT3D p, double[] t) => new DOUBLEPOINT3D(
+		t[0] + (1 + t[6]) * (p.X + t[5] * p.Y - t[4] * p.Z),
+		t[1] + (1 + t[6]) * (-t[5] * p.X + p.Y + t[3] * p.Z),
+		t[2] + (1 + t[6]) * (t[4] * p.X - t[3] * p.Y + p.Z));
+
+	static void Near(double[] want, double[] got)
+	{
+		for (int i = 0; i < 7; i++)
+			Assert.True(Math.Abs(want[i] - got[i]) < (i < 3 ? 0.01 : 1e-9), i + ": " + got[i]);
+	}
+
+	[Fact]
+	public void SingularMatrixHasNoInverse()
+	{
+		Type m = Internal("Matrix");
+		Assert.Null(Call(m, "Invert2", new double[,] { { 1, 2 }, { 2, 4 } }));
+		// elimination without row swaps leaves a rounding residue here, and NaN for a zero first column
+		Assert.Null(Call(m, "Invert2", new double[,] { { 0.1, 0.2, 0.3 }, { 0.4, 0.5, 0.6 }, { 0.7, 0.8, 0.9 } }));
+		object inverse = 0;
+		System.Threading.Thread run = new System.Threading.Thread(() => inverse = Call(m, "Invert2", new double[,] { { 0, 1 }, { 0, 1 } })) { IsBackground = true };
+		run.Start();
+		Assert.True(run.Join(10000));
+		Assert.Null(inverse);
+		// a zero first pivot is no singularity
+		Assert.Equal(new[] { 0, 0.5, 1, 0 }, ((double[,])Call(m, "Invert2", new double[,] { { 0, 1 }, { 2, 0 } })).Cast<double>().Select(v => Math.Round(v, 6)));
 	}
 }
