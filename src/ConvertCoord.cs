@@ -41,7 +41,7 @@ namespace IxroTor
             double eta_1 = xi + Math.Sin(2 * xi) * (0.0025258868500d - 0.0000149186d * Math.Pow(Math.Sin(xi), 2) + 0.00000011904d * Math.Pow(Math.Sin(xi), 4));
             double eta = (point.Y - x_0) / (6378245d * Math.Cos(eta_1));
 
-            double lon = (-1) * Math.Pow(eta, 2) * Math.Pow(Math.Sin(eta_1), 2) * (0.251684631d - 0.003369263d * Math.Pow(Math.Sin(eta_1), 2) + 0.000011276d * Math.Pow(Math.Sin(eta_1), 4) - Math.Pow(eta, 2) * (0.10500614d - 0.04559916d * Math.Pow(Math.Sin(eta_1), 2) + 0.00228901 * Math.Pow(Math.Sin(eta_1), 4) - 0.000029870 * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.042858d - 0.025318d * Math.Pow(Math.Sin(eta_1), 2) + 0.014346d * Math.Pow(Math.Sin(eta_1), 4) - 0.001264d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.01672d - 0.00630d * Math.Pow(Math.Sin(eta_1), 2) + 0.01188d * Math.Pow(Math.Sin(eta_1), 4) - 0.00328d * Math.Pow(Math.Sin(eta_1), 6)))));
+            double lon = (-1) * Math.Pow(eta, 2) * Math.Sin(2 * eta_1) * (0.251684631d - 0.003369263d * Math.Pow(Math.Sin(eta_1), 2) + 0.000011276d * Math.Pow(Math.Sin(eta_1), 4) - Math.Pow(eta, 2) * (0.10500614d - 0.04559916d * Math.Pow(Math.Sin(eta_1), 2) + 0.00228901 * Math.Pow(Math.Sin(eta_1), 4) - 0.000029870 * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.042858d - 0.025318d * Math.Pow(Math.Sin(eta_1), 2) + 0.014346d * Math.Pow(Math.Sin(eta_1), 4) - 0.001264d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.01672d - 0.00630d * Math.Pow(Math.Sin(eta_1), 2) + 0.01188d * Math.Pow(Math.Sin(eta_1), 4) - 0.00328d * Math.Pow(Math.Sin(eta_1), 6)))));
 
             double lat = eta * (1 - 0.0033467108d * Math.Pow(Math.Sin(eta_1), 2) - 0.0000056002d * Math.Pow(Math.Sin(eta_1), 4) - 0.0000000187d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.16778975d + 0.16273586d * Math.Pow(Math.Sin(eta_1), 2) - 0.00052490d * Math.Pow(Math.Sin(eta_1), 4) - 0.00000846d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.0420025d + 0.1487407d * Math.Pow(Math.Sin(eta_1), 2) + 0.005942d * Math.Pow(Math.Sin(eta_1), 4) - 0.000015d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.01225d + 0.09477d * Math.Pow(Math.Sin(eta_1), 2) + 0.03282d * Math.Pow(Math.Sin(eta_1), 4) - 0.00034d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.0038d + 0.0524d * Math.Pow(Math.Sin(eta_1), 2) + 0.0482d * Math.Pow(Math.Sin(eta_1), 4) + 0.0032d * Math.Pow(Math.Sin(eta_1), 6))))));
 
@@ -82,14 +82,16 @@ namespace IxroTor
         // перевод градусов в dms: (**)*pow(60, 2) + (**)*pow(60, 1) + (**)*pow(60, 0)
         public static string DegOfString(double deg, string text)
         {
-            // Math.Floor rounds negative values down, so -0.5 becomes -1° and 30'. Example:
-            // 55.7558 gives 55°, then 45.348' gives 45, then 20.88", printed as 55°45'20.88"
-            // followed by text.
+            // The sign is printed once before the parts of the absolute value, so -0.5 becomes
+            // -0°30'. Example: 55.7558 gives 55°, then 45.348' gives 45, then 20.88", printed as
+            // 55°45'20.88" followed by text.
+            string sign = deg < 0 ? "-" : "";
+            deg = Math.Abs(deg);
             int grad = AppComHelper.MSF.ConvertToInt32(Math.Floor(deg));
             double minuta = (deg - grad) * 60;
             int minuta_int = AppComHelper.MSF.ConvertToInt32(Math.Floor(minuta));
             double sekunda = (minuta - minuta_int) * 60;
-            return string.Format("{0}°{1}'{2}\"{3}", grad, minuta_int.ToString("00"), sekunda.ToString("F2", AppComHelper.MSF.nfi), text);
+            return string.Format("{4}{0}°{1}'{2}\"{3}", grad, minuta_int.ToString("00"), sekunda.ToString("F2", AppComHelper.MSF.nfi), text, sign);
         }
 
         public static void ToGeographic(ref double mercatorX_lon, ref double mercatorY_lat)
@@ -187,12 +189,12 @@ namespace IxroTor
                 AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[i].X - SK1[i + 1].X, SK1[i].Y - SK1[i + 1].Y, SK1[i].Z - SK1[i + 1].Z);
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[i + 1].X, SK2[i].Y - SK2[i + 1].Y, SK2[i].Z - SK2[i + 1].Z);
                 // Line1_3D is the squared SK2 length and Line2_3D the squared SK1 length, so
-                // scale_calc is the SK2 distance over the SK1 distance.
+                // scale_calc is the SK2 distance over the SK1 distance less one, the scale delta.
                 double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
                 double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8);
-                // The ratio is never negative, so this keeps pairs whose SK2 length does not
-                // exceed the SK1 length. Coincident points give NaN or infinity, fail both
+                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                // The delta is never below -1, so this keeps pairs whose SK2 length is at most
+                // twice the SK1 length. Coincident points give NaN or infinity, fail both
                 // comparisons and are dropped rather than throwing.
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
@@ -216,7 +218,7 @@ namespace IxroTor
                     0,
                 });
 
-                    // The scale part is moved to the observation side using this pair's own ratio.
+                    // The scale part is moved to the observation side using this pair's own delta.
                     dL_list.Add(new double[] { (SK2[i + 1].X - SK1[i + 1].X) - (SK2[0].X - SK1[0].X) - (SK1[i + 1].X - SK1[0].X) * scale_calc });
                     dL_list.Add(new double[] { (SK2[i + 1].Y - SK1[i + 1].Y) - (SK2[0].Y - SK1[0].Y) - (SK1[i + 1].Y - SK1[0].Y) * scale_calc });
                     dL_list.Add(new double[] { (SK2[i + 1].Z - SK1[i + 1].Z) - (SK2[0].Z - SK1[0].Z) - (SK1[i + 1].Z - SK1[0].Z) * scale_calc });
@@ -281,7 +283,7 @@ namespace IxroTor
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[i + 1].X, SK2[i].Y - SK2[i + 1].Y, SK2[i].Z - SK2[i + 1].Z);
                 double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
                 double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8);
+                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     // Shift estimate for each kept point: the SK2 point minus the scaled, rotated
@@ -353,7 +355,7 @@ namespace IxroTor
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[0].X - SK2[i].X, SK2[0].Y - SK2[i].Y, SK2[0].Z - SK2[i].Z);
                 double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
                 double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8);
+                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     // Point i is taken relative to point 0, which removes the shift. The fourth
@@ -437,7 +439,7 @@ namespace IxroTor
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[0].X, SK2[i].Y - SK2[0].Y, SK2[i].Z - SK2[0].Z);
                 double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
                 double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8);
+                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     dX_list.Add(SK2[i].X - (1 + scale) * ((A11r * SK1[i].X + A12r * SK1[i].Y + A13r * SK1[i].Z)));
@@ -470,7 +472,8 @@ namespace IxroTor
         /// </returns>
         public static double[] GetParametrs(List<AppComHelper.DOUBLEPOINT3D> SK1, List<AppComHelper.DOUBLEPOINT3D> SK2)
         {
-            // Null for lists of different length or fewer than three points.
+            // Null for lists of different length or fewer than three points, and when fewer than
+            // three points pass the filter below.
             if (SK1.Count != SK2.Count || SK1.Count < 3)
             {
                 return null;
@@ -492,11 +495,11 @@ namespace IxroTor
                         {
                             r = 0;
                         }
-                        // A pair is flagged when its SK2 length exceeds its SK1 length by 1e-4 of
-                        // the SK1 length or more. Shorter SK2 lengths count as agreeing, and so do
-                        // coincident points, whose NaN or infinite ratio is reset to 0. Example:
-                        // 1000 m against 1000.2 m gives r = 0.0002, so that pair is flagged.
-                        M[i, j] = r < 0.0001 ? 0 : 1;
+                        // A pair is flagged when its SK2 length differs from its SK1 length by 1e-4
+                        // of the SK1 length or more, longer or shorter. Coincident points, whose NaN
+                        // or infinite ratio is reset to 0, count as agreeing. Example: 1000 m against
+                        // 1000.2 m gives r = 0.0002, so that pair is flagged.
+                        M[i, j] = Math.Abs(r) < 0.0001 ? 0 : 1;
                     }
                     else
                         M[i, j] = 0;
@@ -551,6 +554,11 @@ namespace IxroTor
                     L_empty.Add(new double[] { SK2[i].Y - SK1[i].Y });
                     L_empty.Add(new double[] { SK2[i].Z - SK1[i].Z });
                 }
+            }
+            // As in the other estimates: at least three kept points, nine rows.
+            if (A_list.Count < 9)
+            {
+                return null;
             }
 
             var A = Matrix.CollectMatrix(A_list);

@@ -378,6 +378,36 @@ public class MapJobTests
 	}
 
 	[Fact]
+	public void GaussKrugerMetresGoBackToTheDegreesTheyCameFrom()
+	{
+		object zone = New("ConvertCoord", 0.0, 39.0, 7500000.0, 0.0, 1.0);
+		DOUBLEPOINT deg = (DOUBLEPOINT)Call(zone, "MetToDeg", Call(zone, "DegToMet", new DOUBLEPOINT(40.5, 55.75)));
+		Assert.Equal(new[] { 40.5, 55.75 }, new[] { Math.Round(deg.X, 7), Math.Round(deg.Y, 7) });
+	}
+
+	[Fact]
+	public void TransformParametersAreFoundFromControlPoints()
+	{
+		double[] t = { 25, -141, -80, 1e-6, -2e-6, 4e-6, 5e-6 };
+		List<DOUBLEPOINT3D> sk1 = new List<DOUBLEPOINT3D> { new DOUBLEPOINT3D(4e6, 1e6, 4.8e6), new DOUBLEPOINT3D(-1e6, 4e6, 4.9e6), new DOUBLEPOINT3D(3e6, -3e6, 4.3e6), new DOUBLEPOINT3D(5e6, 2e6, -3e6), new DOUBLEPOINT3D(1e6, 5.5e6, 3e6) };
+		List<DOUBLEPOINT3D> sk2 = sk1.Select(p => Moved(p, t)).ToList();
+		Type c = Internal("ConvertCoord");
+		using (Answer(new List<string>()))
+		{
+			// a scale above one, taken as its delta
+			Near(t, (double[])Call(c, "GetParametrs3", sk1, sk2));
+			Near(t, (double[])Call(c, "GetParametrs2", sk1, sk2));
+			// a point taken 0.1 % too far from the centre in the source: its target distances are all shorter, and it is left out
+			DOUBLEPOINT3D f = new DOUBLEPOINT3D(2.5e6, 2.5e6, 5.5e6);
+			sk1.Add(new DOUBLEPOINT3D(f.X * 1.001, f.Y * 1.001, f.Z * 1.001));
+			sk2.Add(Moved(f, t));
+			Near(t, (double[])Call(c, "GetParametrs", sk1, sk2));
+			// with it, of three points none passes
+			Assert.Null(Call(c, "GetParametrs", new List<DOUBLEPOINT3D> { sk1[0], sk1[1], sk1[5] }, new List<DOUBLEPOINT3D> { sk2[0], sk2[1], sk2[5] }));
+		}
+	}
+
+	[Fact]
 	public void SingularMatrixHasNoInverse()
 	{
 		Type m = Internal("Matrix");
