@@ -193,11 +193,13 @@ namespace IxroTor
             // infinite or NaN.
             m = Math.Round(Math.Sqrt(L2.X * L2.X + L2.Y * L2.Y + L2.Z * L2.Z) / Math.Sqrt(L1.X * L1.X + L1.Y * L1.Y + L1.Z * L1.Z), 8) - 1;
 
-            double a1 = (L2.Y * L1.Z - L1.Y * L1.Z) / (L1.Y * L1.Y + L1.Z * L1.Z);
-            double a2 = (L2.Y * L1.Z + L1.Y * L1.Z) / (L1.Y * L1.Y + L1.Z * L1.Z);
+            double a1 = (L2.Y * L1.Z - L1.Y * L2.Z) / (L1.Y * L1.Y + L1.Z * L1.Z);
+            double a2 = (L2.Z * L1.X - L1.Z * L2.X) / (L1.Z * L1.Z + L1.X * L1.X);
+            double a3 = (L2.X * L1.Y - L1.X * L2.Y) / (L1.X * L1.X + L1.Y * L1.Y);
 
             wx = Math.Atan(a1);
             wy = Math.Atan(a2);
+            wz = Math.Atan(a3);
 
             // This is the full rotation matrix, not the small-angle form used by the XYZ
             // conversions.
@@ -299,9 +301,9 @@ namespace IxroTor
             double X_ = X;
             double Y_ = Y;
             double Z_ = Z;
-            X = X_ * (1 - SysWGS84.m) + Y_ * (SysWGS84.wz) + Z_ * (-SysWGS84.wy) - SysWGS84.dx;
-            Y = X_ * (-SysWGS84.wz) + Y_ * (1 - SysWGS84.m) + Z_ * (SysWGS84.wx) - SysWGS84.dy;
-            Z = X_ * (SysWGS84.wy) + Y_ * (-SysWGS84.wx) + Z_ * (1 - SysWGS84.m) - SysWGS84.dz;
+            X = X_ * (1 - SysWGS84.m) + Y_ * (-SysWGS84.wz) + Z_ * (SysWGS84.wy) - SysWGS84.dx;
+            Y = X_ * (SysWGS84.wz) + Y_ * (1 - SysWGS84.m) + Z_ * (-SysWGS84.wx) - SysWGS84.dy;
+            Z = X_ * (-SysWGS84.wy) + Y_ * (SysWGS84.wx) + Z_ * (1 - SysWGS84.m) - SysWGS84.dz;
         }
         public void XYZSK42toXYZWGS84(ref double X, ref double Y, ref double Z)
         {

@@ -422,4 +422,21 @@ public class MapJobTests
 		// a zero first pivot is no singularity
 		Assert.Equal(new[] { 0, 0.5, 1, 0 }, ((double[,])Call(m, "Invert2", new double[,] { { 0, 1 }, { 2, 0 } })).Cast<double>().Select(v => Math.Round(v, 6)));
 	}
+
+	[Fact]
+	public void SK42AndWGS84TransformGoesBothWaysAndIsFoundFromTwoPoints()
+	{
+		object sk = New("MySK42andWGS84");
+		Call(sk.GetType().GetField("SysWGS84").GetValue(sk), "AddTransform", 23.57, -140.95, -79.8, 0.0, -0.35, -0.79, -0.22);
+		object[] p = { 37.6, 55.75, 150.0 };
+		Call(sk, "BLHSK42toBLHWGS84", p);
+		Call(sk, "BLHWGS84toBLHSK42", p);
+		Assert.Equal(new[] { 37.6, 55.75, 150 }, new[] { Math.Round((double)p[0], 5), Math.Round((double)p[1], 5), Math.Round((double)p[2], 2) });
+		// two points of one parallel, turned about the axis
+		double[] t = { 25, -141, -80, 0, 0, 4e-6, 5e-6 };
+		DOUBLEPOINT3D a = new DOUBLEPOINT3D(2.8e6, 2.2e6, 5.25e6), b = new DOUBLEPOINT3D(2.75e6, 2.3e6, 5.25e6);
+		object ps = New("ParamsSys");
+		Call(ps, "ParamsSysBy2Coord", a, b, Moved(a, t), Moved(b, t));
+		Near(t, new[] { "dx", "dy", "dz", "wx", "wy", "wz", "m" }.Select(n => (double)ps.GetType().GetField(n).GetValue(ps)).ToArray());
+	}
 }
