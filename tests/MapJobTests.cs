@@ -1,4 +1,4 @@
-// The map jobs: merging and splitting multi-contour objects, the selection actions, and the drawing strip (FrmDraftSave, FormAddition).
+// The map jobs: merging and splitting multi-contour objects, the selection actions, the drawing strip (FrmDraftSave, FormAddition), and the coordinate conversions and matrices.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -380,5 +380,87 @@ public class MapJobTests
 	{
 		Task();
 		Assert.True(File.Exists(Assert.Single(MapAccess.PaintToJpg(MainDll.CustomPaperSize.A4, 1, MSF.TempPath + "sheet", new DFrame(0, 0, 10, 10), 500))));
+	}
+
+	// The coordinate conversions and matrices are internal to the plug-in: reached by name.
+	static Type Internal(string name) => typeof(MyTask).Assembly.GetType("IxroTor." + name);
+
+	static object New(string type, params object[] args) => Activator.CreateInstance(Internal(type), args);
+
+	static object Call(object o, string method, params object[] args) => (o as Type ?? o.GetType()).GetMethod(method).Invoke(o is Type ? null : o, args);
+
+	/// <summary>p taken into the other system by t: shifts, small rotations (rad) and the scale delta, in the estimates' order.</summary>
+	static DOUBLEPOINT3D Moved(DOUBLEPOINT3D p, double[] t) => new DOUBLEPOINT3D(
+		t[0] + (1 + t[6]) * (p.X + t[5] * p.Y - t[4] * p.Z),
+		t[1] + (1 + t[6]) * (-t[5] * p.X + p.Y + t[3] * p.Z),
+		t[2] + (1 + t[6]) * (t[4] * p.X - t[3] * p.Y + p.Z));
+
+	static void Near(double[] want, double[] got)
+	{
+		for (int i = 0; i < 7; i++)
+			Assert.True(Math.Abs(want[i] - got[i]) < (i < 3 ? 0.01 : 1e-9), i + ": " + got[i]);
+	}
+
+	[Fact]
+	public void GaussKrugerMetresGoBackToTheDegreesTheyCameFrom()
+	{
+		object zone = New("ConvertCoord", 0.0, 39.0, 7500000.0, 0.0, 1.0);
+		DOUBLEPOINT deg = (DOUBLEPOINT)Call(zone, "MetToDeg", Call(zone, "DegToMet", new DOUBLEPOINT(40.5, 55.75)));
+		Assert.Equal(new[] { 40.5, 55.75 }, new[] { Math.Round(deg.X, 7), Math.Round(deg.Y, 7) });
+	}
+
+	[Fact]
+	public void TransformParametersAreFoundFromControlPoints()
+	{
+		double[] t = { 25, -141, -80, 1e-6, -2e-6, 4e-6, 5e-6 };
+		List<DOUBLEPOINT3D> sk1 = new List<DOUBLEPOINT3D> { new DOUBLEPOINT3D(4e6, 1e6, 4.8e6), new DOUBLEPOINT3D(-1e6, 4e6, 4.9e6), new DOUBLEPOINT3D(3e6, -3e6, 4.3e6), new DOUBLEPOINT3D(5e6, 2e6, -3e6), new DOUBLEPOINT3D(1e6, 5.5e6, 3e6) };
+		List<DOUBLEPOINT3D> sk2 = sk1.Select(p => Moved(p, t)).ToList();
+		Type c = Internal("ConvertCoord");
+		using (Answer(new List<string>()))
+		{
+			// a scale above one, taken as its delta
+			Near(t, (double[])Call(c, "GetParametrs3", sk1, sk2));
+			Near(t, (double[])Call(c, "GetParametrs2", sk1, sk2));
+			// a point taken 0.1 % too far from the centre in the source: its target distances are all shorter, and it is left out
+			DOUBLEPOINT3D f = new DOUBLEPOINT3D(2.5e6, 2.5e6, 5.5e6);
+			sk1.Add(new DOUBLEPOINT3D(f.X * 1.001, f.Y * 1.001, f.Z * 1.001));
+			sk2.Add(Moved(f, t));
+			Near(t, (double[])Call(c, "GetParametrs", sk1, sk2));
+			// with it, of three points none passes
+			Assert.Null(Call(c, "GetParametrs", new List<DOUBLEPOINT3D> { sk1[0], sk1[1], sk1[5] }, new List<DOUBLEPOINT3D> { sk2[0], sk2[1], sk2[5] }));
+		}
+	}
+
+	[Fact]
+	public void SingularMatrixHasNoInverse()
+	{
+		Type m = Internal("Matrix");
+		Assert.Null(Call(m, "Invert2", new double[,] { { 1, 2 }, { 2, 4 } }));
+		// elimination without row swaps leaves a rounding residue here, and NaN for a zero first column
+		Assert.Null(Call(m, "Invert2", new double[,] { { 0.1, 0.2, 0.3 }, { 0.4, 0.5, 0.6 }, { 0.7, 0.8, 0.9 } }));
+		object inverse = 0;
+		System.Threading.Thread run = new System.Threading.Thread(() => inverse = Call(m, "Invert2", new double[,] { { 0, 1 }, { 0, 1 } })) { IsBackground = true };
+		run.Start();
+		Assert.True(run.Join(10000));
+		Assert.Null(inverse);
+		// a zero first pivot is no singularity
+		Assert.Equal(new[] { 0, 0.5, 1, 0 }, ((double[,])Call(m, "Invert2", new double[,] { { 0, 1 }, { 2, 0 } })).Cast<double>().Select(v => Math.Round(v, 6)));
+	}
+
+	[Fact]
+	public void SK42AndWGS84TransformGoesBothWaysAndIsFoundFromTwoPoints()
+	{
+		object sk = New("MySK42andWGS84");
+		Call(sk.GetType().GetField("SysWGS84").GetValue(sk), "AddTransform", 23.57, -140.95, -79.8, 0.0, -0.35, -0.79, -0.22);
+		object[] p = { 37.6, 55.75, 150.0 };
+		Call(sk, "BLHSK42toBLHWGS84", p);
+		Call(sk, "BLHWGS84toBLHSK42", p);
+		Assert.Equal(new[] { 37.6, 55.75, 150 }, new[] { Math.Round((double)p[0], 5), Math.Round((double)p[1], 5), Math.Round((double)p[2], 2) });
+		// two points of one parallel, turned about the axis
+		double[] t = { 25, -141, -80, 0, 0, 4e-6, 5e-6 };
+		DOUBLEPOINT3D a = new DOUBLEPOINT3D(2.8e6, 2.2e6, 5.25e6), b = new DOUBLEPOINT3D(2.75e6, 2.3e6, 5.25e6);
+		object ps = New("ParamsSys");
+		Call(ps, "ParamsSysBy2Coord", a, b, Moved(a, t), Moved(b, t));
+		Near(t, new[] { "dx", "dy", "dz", "wx", "wy", "wz", "m" }.Select(n => (double)ps.GetType().GetField(n).GetValue(ps)).ToArray());
 	}
 }
