@@ -311,10 +311,9 @@ public partial class PlanJobTests
 		Assert.Equal(0, MapAccess.mapSeekSiteObject(task.HMap, task.HMap, MapAccess.mapCreateObject(task.HMap, 1, KIND.IDDOUBLE2, 0), 10));
 	}
 
-	[Fact]
-	public void DrawingButtonBuildsTheDrawingOfThePlan()
+	/// <summary>A new plan of the engineer's, made the plan in work, with one parcel on a 20 m square.</summary>
+	static ClassGround SquarePlan()
 	{
-		Task();
 		string snils = task.PACH.Enginer.ShotSnils;
 		ClassGround g = new ClassGround();
 		g.NewInit(MSF.SelectSeq("insert into tground (SNILS) values (:0)", snils), snils);
@@ -322,6 +321,14 @@ public partial class PlanJobTests
 		parcel.Border.Contours.Add(new ClassContour(new ClassPolygon { Points = new[] { 0, 20, 20, 0, 0 }.Zip(new[] { 0, 0, 20, 20, 0 }, (x, y) => new ClassPoint(new DOUBLEPOINT(489000 + x, 2212000 + y))).ToList() }));
 		g.Parcels.Add(parcel);
 		MSF.Ground = g;
+		return g;
+	}
+
+	[Fact]
+	public void DrawingButtonBuildsTheDrawingOfThePlan()
+	{
+		Task();
+		ClassGround g = SquarePlan();
 		File.Delete(MSF.TempPath + "draft.sit");
 		List<string> seen = Run(() => Command(MyTask.CMB_START), f =>
 		{
@@ -397,13 +404,9 @@ public partial class PlanJobTests
 	public void SchemeOnTheCadastralPlanDrawsTheFormedParcelsUnderTheirCode()
 	{
 		Task();
-		string snils = task.PACH.Enginer.ShotSnils;
-		ClassGround g = new ClassGround();
-		g.NewInit(MSF.SelectSeq("insert into tground (SNILS) values (:0)", snils), snils);
-		ClassParcel parcel = new ClassParcel(g.ID, Guid.NewGuid()) { Kind = 1, Definition = ":ЗУ1" };
-		parcel.Border.Contours.Add(new ClassContour(new ClassPolygon { Points = new[] { 0, 20, 20, 0, 0 }.Zip(new[] { 0, 0, 20, 20, 0 }, (x, y) => new ClassPoint(new DOUBLEPOINT(489000 + x, 2212000 + y))).ToList() }));
-		g.Parcels.Add(parcel);
-		MSF.Ground = g;
+		ClassGround g = SquarePlan();
+		g.Parcels[0].Kind = 1;
+		g.Parcels[0].Definition = ":ЗУ1";
 		Run(() => Command(MyTask.CMB_START), f =>
 		{
 			if (f is FormMegPlan)
