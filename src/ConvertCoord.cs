@@ -38,17 +38,14 @@ namespace IxroTor
             // latitude in DegToMet, giving a first angle in radians. The next line refines it with
             // a sin(2·xi) series.
             double xi = (point.X - y_0) / (6367558.4968d);
-            double eta_1 = xi + Math.Sin(2 * xi) * (0.0025258868500d - 0.0000149186d * Math.Pow(Math.Sin(xi), 2) + 0.00000011904d * Math.Pow(Math.Sin(xi), 4));
-            double eta = (point.Y - x_0) / (6378245d * Math.Cos(eta_1));
+            double lat_foot = xi + Math.Sin(2 * xi) * (0.0025258868500d - 0.0000149186d * Math.Pow(Math.Sin(xi), 2) + 0.00000011904d * Math.Pow(Math.Sin(xi), 4));
+            double eta = (point.Y - x_0) / (6378245d * Math.Cos(lat_foot));
 
-            double lon = (-1) * Math.Pow(eta, 2) * Math.Sin(2 * eta_1) * (0.251684631d - 0.003369263d * Math.Pow(Math.Sin(eta_1), 2) + 0.000011276d * Math.Pow(Math.Sin(eta_1), 4) - Math.Pow(eta, 2) * (0.10500614d - 0.04559916d * Math.Pow(Math.Sin(eta_1), 2) + 0.00228901 * Math.Pow(Math.Sin(eta_1), 4) - 0.000029870 * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.042858d - 0.025318d * Math.Pow(Math.Sin(eta_1), 2) + 0.014346d * Math.Pow(Math.Sin(eta_1), 4) - 0.001264d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.01672d - 0.00630d * Math.Pow(Math.Sin(eta_1), 2) + 0.01188d * Math.Pow(Math.Sin(eta_1), 4) - 0.00328d * Math.Pow(Math.Sin(eta_1), 6)))));
+            double lat_corr = (-1) * Math.Pow(eta, 2) * Math.Sin(2 * lat_foot) * (0.251684631d - 0.003369263d * Math.Pow(Math.Sin(lat_foot), 2) + 0.000011276d * Math.Pow(Math.Sin(lat_foot), 4) - Math.Pow(eta, 2) * (0.10500614d - 0.04559916d * Math.Pow(Math.Sin(lat_foot), 2) + 0.00228901 * Math.Pow(Math.Sin(lat_foot), 4) - 0.000029870 * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.042858d - 0.025318d * Math.Pow(Math.Sin(lat_foot), 2) + 0.014346d * Math.Pow(Math.Sin(lat_foot), 4) - 0.001264d * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.01672d - 0.00630d * Math.Pow(Math.Sin(lat_foot), 2) + 0.01188d * Math.Pow(Math.Sin(lat_foot), 4) - 0.00328d * Math.Pow(Math.Sin(lat_foot), 6)))));
 
-            double lat = eta * (1 - 0.0033467108d * Math.Pow(Math.Sin(eta_1), 2) - 0.0000056002d * Math.Pow(Math.Sin(eta_1), 4) - 0.0000000187d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.16778975d + 0.16273586d * Math.Pow(Math.Sin(eta_1), 2) - 0.00052490d * Math.Pow(Math.Sin(eta_1), 4) - 0.00000846d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.0420025d + 0.1487407d * Math.Pow(Math.Sin(eta_1), 2) + 0.005942d * Math.Pow(Math.Sin(eta_1), 4) - 0.000015d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.01225d + 0.09477d * Math.Pow(Math.Sin(eta_1), 2) + 0.03282d * Math.Pow(Math.Sin(eta_1), 4) - 0.00034d * Math.Pow(Math.Sin(eta_1), 6) - Math.Pow(eta, 2) * (0.0038d + 0.0524d * Math.Pow(Math.Sin(eta_1), 2) + 0.0482d * Math.Pow(Math.Sin(eta_1), 4) + 0.0032d * Math.Pow(Math.Sin(eta_1), 6))))));
+            double lon_cent = eta * (1 - 0.0033467108d * Math.Pow(Math.Sin(lat_foot), 2) - 0.0000056002d * Math.Pow(Math.Sin(lat_foot), 4) - 0.0000000187d * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.16778975d + 0.16273586d * Math.Pow(Math.Sin(lat_foot), 2) - 0.00052490d * Math.Pow(Math.Sin(lat_foot), 4) - 0.00000846d * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.0420025d + 0.1487407d * Math.Pow(Math.Sin(lat_foot), 2) + 0.005942d * Math.Pow(Math.Sin(lat_foot), 4) - 0.000015d * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.01225d + 0.09477d * Math.Pow(Math.Sin(lat_foot), 2) + 0.03282d * Math.Pow(Math.Sin(lat_foot), 4) - 0.00034d * Math.Pow(Math.Sin(lat_foot), 6) - Math.Pow(eta, 2) * (0.0038d + 0.0524d * Math.Pow(Math.Sin(lat_foot), 2) + 0.0482d * Math.Pow(Math.Sin(lat_foot), 4) + 0.0032d * Math.Pow(Math.Sin(lat_foot), 6))))));
 
-            // The value named lat is the across-meridian angle and goes with lon_0. eta_1 plus the
-            // correction named lon goes with lat_0. This matches the (lon, lat) order that
-            // DegToMet takes.
-            return new AppComHelper.DOUBLEPOINT(rad_to_geo * lat + lon_0, rad_to_geo * (eta_1 + lon) + lat_0);
+            return new AppComHelper.DOUBLEPOINT(rad_to_geo * lon_cent + lon_0, rad_to_geo * (lat_foot + lat_corr) + lat_0);
         }
 
         public AppComHelper.DOUBLEPOINT DegToMet(AppComHelper.DOUBLEPOINT point)
