@@ -105,16 +105,13 @@ namespace IxroTor
             double DEG2RAD = Math.PI / 180;
 
             double DatumRadius = 6378137;
-            double x = mercatorX_lon;
-            double y = mercatorY_lat;
-            double num3 = x / DatumRadius / DEG2RAD;
-            // Wraps the longitude into [-180, 180). Example: x = π·6378137 gives 180°, num2 = 1,
+            double longitude = mercatorX_lon / DatumRadius / DEG2RAD;
+            // Wraps the longitude into [-180, 180). Example: x = π·6378137 gives 180°, turns = 1,
             // and the result is -180.
-            double num2 = Math.Floor((double)((num3 + 180) / 360));
-            double num4 = num3 - (num2 * 360);
+            double turns = Math.Floor((longitude + 180) / 360);
             // Equal to 2·atan(exp(y/R)) − π/2, the form y2lat_m uses.
-            double latitude = (Math.PI / 2) - (2 * Math.Atan(Math.Exp(((-1.0) * y) / DatumRadius)));
-            mercatorX_lon = num4;
+            double latitude = (Math.PI / 2) - (2 * Math.Atan(Math.Exp(-mercatorY_lat / DatumRadius)));
+            mercatorX_lon = longitude - (turns * 360);
             mercatorY_lat = latitude / DEG2RAD;
         }
 
