@@ -123,14 +123,13 @@ namespace IxroTor
                 return;
 
             // 0.017453292519943295 is π/180.
-            double num = mercatorX_lon * 0.017453292519943295;
-            double x = 6378137.0 * num;
-            double a = mercatorY_lat * 0.017453292519943295;
+            double x = 6378137.0 * (mercatorX_lon * 0.017453292519943295);
+            double lat_rad = mercatorY_lat * 0.017453292519943295;
 
             mercatorX_lon = x;
             // At latitude 90 the denominator is zero, and at -90 the log argument is zero, so both
             // poles give an infinite y.
-            mercatorY_lat = 6378137.0 / 2.0 * Math.Log((1.0 + Math.Sin(a)) / (1.0 - Math.Sin(a)));
+            mercatorY_lat = 6378137.0 / 2.0 * Math.Log((1.0 + Math.Sin(lat_rad)) / (1.0 - Math.Sin(lat_rad)));
         }
 
         public static double deg2rad(double d)
