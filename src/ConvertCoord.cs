@@ -181,11 +181,10 @@ namespace IxroTor
             {
                 AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[i].X - SK1[i + 1].X, SK1[i].Y - SK1[i + 1].Y, SK1[i].Z - SK1[i + 1].Z);
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[i + 1].X, SK2[i].Y - SK2[i + 1].Y, SK2[i].Z - SK2[i + 1].Z);
-                // Line1_3D is the squared SK2 length and Line2_3D the squared SK1 length, so
                 // scale_calc is the SK2 distance over the SK1 distance less one, the scale delta.
-                double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
-                double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                double Line2_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
+                double Line1_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
+                double scale_calc = Math.Round(Math.Sqrt(Line2_3D) / Math.Sqrt(Line1_3D), 8) - 1;
                 // The delta is never below -1, so this keeps pairs whose SK2 length is at most
                 // twice the SK1 length. Coincident points give NaN or infinity, fail both
                 // comparisons and are dropped rather than throwing.
@@ -274,9 +273,9 @@ namespace IxroTor
             {
                 AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[i].X - SK1[i + 1].X, SK1[i].Y - SK1[i + 1].Y, SK1[i].Z - SK1[i + 1].Z);
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[i + 1].X, SK2[i].Y - SK2[i + 1].Y, SK2[i].Z - SK2[i + 1].Z);
-                double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
-                double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                double Line2_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
+                double Line1_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
+                double scale_calc = Math.Round(Math.Sqrt(Line2_3D) / Math.Sqrt(Line1_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     // Shift estimate for each kept point: the SK2 point minus the scaled, rotated
@@ -346,9 +345,9 @@ namespace IxroTor
             {
                 AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[0].X - SK1[i].X, SK1[0].Y - SK1[i].Y, SK1[0].Z - SK1[i].Z);
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[0].X - SK2[i].X, SK2[0].Y - SK2[i].Y, SK2[0].Z - SK2[i].Z);
-                double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
-                double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                double Line2_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
+                double Line1_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
+                double scale_calc = Math.Round(Math.Sqrt(Line2_3D) / Math.Sqrt(Line1_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     // Point i is taken relative to point 0, which removes the shift. The fourth
@@ -430,9 +429,9 @@ namespace IxroTor
             {
                 AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[i].X - SK1[0].X, SK1[i].Y - SK1[0].Y, SK1[i].Z - SK1[0].Z);
                 AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[0].X, SK2[i].Y - SK2[0].Y, SK2[i].Z - SK2[0].Z);
-                double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
-                double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                double scale_calc = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                double Line2_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
+                double Line1_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
+                double scale_calc = Math.Round(Math.Sqrt(Line2_3D) / Math.Sqrt(Line1_3D), 8) - 1;
                 if (scale_calc >= -1 && scale_calc <= 1)
                 {
                     dX_list.Add(SK2[i].X - (1 + scale) * ((A11r * SK1[i].X + A12r * SK1[i].Y + A13r * SK1[i].Z)));
@@ -481,9 +480,9 @@ namespace IxroTor
                     {
                         AppComHelper.DOUBLEPOINT3D Line1 = new AppComHelper.DOUBLEPOINT3D(SK1[i].X - SK1[j].X, SK1[i].Y - SK1[j].Y, SK1[i].Z - SK1[j].Z);
                         AppComHelper.DOUBLEPOINT3D Line2 = new AppComHelper.DOUBLEPOINT3D(SK2[i].X - SK2[j].X, SK2[i].Y - SK2[j].Y, SK2[i].Z - SK2[j].Z);
-                        double Line1_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
-                        double Line2_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
-                        double r = Math.Round(Math.Sqrt(Line1_3D) / Math.Sqrt(Line2_3D), 8) - 1;
+                        double Line2_3D = Line2.X * Line2.X + Line2.Y * Line2.Y + Line2.Z * Line2.Z;
+                        double Line1_3D = Line1.X * Line1.X + Line1.Y * Line1.Y + Line1.Z * Line1.Z;
+                        double r = Math.Round(Math.Sqrt(Line2_3D) / Math.Sqrt(Line1_3D), 8) - 1;
                         if (double.IsNaN(r) || double.IsInfinity(r))
                         {
                             r = 0;
