@@ -229,12 +229,12 @@ namespace IxroTor
 
             // Weighted normal equations X = (AᵀWA)⁻¹ AᵀWL, with AᵀW computed once and reused for
             // both products.
-            var AtWA_1 = Matrix.Multiplication(Matrix.Transpose(A), weight_matrix);
+            var AtW = Matrix.Multiplication(Matrix.Transpose(A), weight_matrix);
 
-            var AtWA = Matrix.Clone(Matrix.Multiplication(AtWA_1, A));
+            var AtWA = Matrix.Clone(Matrix.Multiplication(AtW, A));
             Matrix.invert(ref AtWA);
 
-            var AtWL = Matrix.Multiplication(AtWA_1, dL);
+            var AtWL = Matrix.Multiplication(AtW, dL);
 
             var X = Matrix.Multiplication(AtWA, AtWL);
 
@@ -387,12 +387,12 @@ namespace IxroTor
 
             var weight_matrix = Matrix.WeightMatrix(dL);
 
-            var AtWA_1 = Matrix.Multiplication(Matrix.Transpose(A), weight_matrix);
+            var AtW = Matrix.Multiplication(Matrix.Transpose(A), weight_matrix);
 
-            var AtWA = Matrix.Clone(Matrix.Multiplication(AtWA_1, A));
+            var AtWA = Matrix.Clone(Matrix.Multiplication(AtW, A));
             Matrix.invert(ref AtWA);
 
-            var AtWL = Matrix.Multiplication(AtWA_1, dL);
+            var AtWL = Matrix.Multiplication(AtW, dL);
 
             var X = Matrix.Multiplication(AtWA, AtWL);
 
