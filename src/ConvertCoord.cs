@@ -500,7 +500,7 @@ namespace IxroTor
             // These diagnostic boxes are modal, so the method waits until each one is closed.
             MessageBox.Show("M:" + "\n" + Matrix.ShowMatrix(M));
 
-            bool[,] first_J = new bool[pointCount, 1];
+            bool[,] kept = new bool[pointCount, 1];
             for (int i = 0; i < pointCount; i++)
             {
                 int sum = 0;
@@ -513,14 +513,14 @@ namespace IxroTor
                 // one flag gives 1/4 = 0.25 and the point stays, while two flags give 2/4 = 0.5
                 // and it is dropped. The divisor is at least 2 because three points are required
                 // above.
-                first_J[i, 0] = (row_by_all < 0.5);
+                kept[i, 0] = (row_by_all < 0.5);
             }
-            MessageBox.Show("X:" + "\n" + Matrix.ShowMatrix(first_J));
+            MessageBox.Show("X:" + "\n" + Matrix.ShowMatrix(kept));
             var A_list = new List<double[]>();
-            var L_empty = new List<double[]>();
+            var L_list = new List<double[]>();
             for (int i = 0; i < pointCount; i++)
             {
-                if (first_J[i, 0])
+                if (kept[i, 0])
                 {
                     // Each kept point adds three rows of the linearised seven-parameter model.
                     // Columns 0 to 2 hold the shifts, 3 to 5 the small rotations and 6 the scale
@@ -542,9 +542,9 @@ namespace IxroTor
                             -SK1[i].Y,
                             SK1[i].X,
                             0, SK1[i].Z });
-                    L_empty.Add(new double[] { SK2[i].X - SK1[i].X });
-                    L_empty.Add(new double[] { SK2[i].Y - SK1[i].Y });
-                    L_empty.Add(new double[] { SK2[i].Z - SK1[i].Z });
+                    L_list.Add(new double[] { SK2[i].X - SK1[i].X });
+                    L_list.Add(new double[] { SK2[i].Y - SK1[i].Y });
+                    L_list.Add(new double[] { SK2[i].Z - SK1[i].Z });
                 }
             }
             // As in the other estimates: at least three kept points, nine rows.
@@ -554,7 +554,7 @@ namespace IxroTor
             }
 
             var A = Matrix.CollectMatrix(A_list);
-            var L = Matrix.CollectMatrix(L_empty);
+            var L = Matrix.CollectMatrix(L_list);
 
             // W is built from L and then inverted before it is used as the weights.
             var weight_matrix = Matrix.Clone(Matrix.WeightMatrix(L));
@@ -562,10 +562,10 @@ namespace IxroTor
 
             var A_t = Matrix.Transpose(A);
 
-            var MATH2 = Matrix.Clone(Matrix.Multiplication(Matrix.Multiplication(A_t, weight_matrix), A));
-            Matrix.invert(ref MATH2);
+            var AtWA = Matrix.Clone(Matrix.Multiplication(Matrix.Multiplication(A_t, weight_matrix), A));
+            Matrix.invert(ref AtWA);
 
-            var X = Matrix.Multiplication(Matrix.Multiplication(Matrix.Multiplication(MATH2, A_t), weight_matrix), L);
+            var X = Matrix.Multiplication(Matrix.Multiplication(Matrix.Multiplication(AtWA, A_t), weight_matrix), L);
             MessageBox.Show("X:" + "\n" + Matrix.ShowMatrix(X));
             double[] X_array = new double[X.GetLength(0)];
             for (int i = 0; i < X_array.Length; i++)
@@ -573,21 +573,20 @@ namespace IxroTor
                 X_array[i] = X[i, 0];
             }
 
-            var list_empty = new List<double[]>();
+            var V_list = new List<double[]>();
             for (int i = 0; i < pointCount; i++)
             {
-                if (first_J[i, 0])
+                if (kept[i, 0])
                 {
                     // Residuals V = A·X − L, in the same row order as A, so a large entry shows
                     // which point and axis fit worst.
-                    list_empty.Add(new double[] { X_array[0] - SK1[i].Z * X_array[4] + SK1[i].Y * X_array[5] + SK1[i].X * X_array[6] - (SK2[i].X - SK1[i].X) });
-                    list_empty.Add(new double[] { X_array[1] + SK1[i].Z * X_array[3] - SK1[i].X * X_array[5] + SK1[i].Y * X_array[6] - (SK2[i].Y - SK1[i].Y) });
-                    list_empty.Add(new double[] { X_array[2] - SK1[i].Y * X_array[3] + SK1[i].X * X_array[4] + SK1[i].Z * X_array[6] - (SK2[i].Z - SK1[i].Z) });
+                    V_list.Add(new double[] { X_array[0] - SK1[i].Z * X_array[4] + SK1[i].Y * X_array[5] + SK1[i].X * X_array[6] - (SK2[i].X - SK1[i].X) });
+                    V_list.Add(new double[] { X_array[1] + SK1[i].Z * X_array[3] - SK1[i].X * X_array[5] + SK1[i].Y * X_array[6] - (SK2[i].Y - SK1[i].Y) });
+                    V_list.Add(new double[] { X_array[2] - SK1[i].Y * X_array[3] + SK1[i].X * X_array[4] + SK1[i].Z * X_array[6] - (SK2[i].Z - SK1[i].Z) });
                 }
             }
 
-            var List_M = Matrix.CollectMatrix(list_empty);
-            MessageBox.Show("V:" + "\n" + Matrix.ShowMatrix(List_M));
+            MessageBox.Show("V:" + "\n" + Matrix.ShowMatrix(Matrix.CollectMatrix(V_list)));
             return X_array;
         }
 
