@@ -83,8 +83,7 @@ namespace IxroTor
             // Meridian radius of curvature; N below is the prime vertical radius.
             double M = sa * (1 - se2) / Math.Pow(Math.Sqrt(w2), 3);
             double N = sa / Math.Sqrt(w2);
-            double result = (-dx * Sin(B) * Cos(L) - dy * Sin(B) * Sin(L) + dz * Cos(B) + da * (N * Sys1.e2 * Sin(B) * Cos(B)) / Sys1.a + df * (M / (1 - Sys1.f) + N * (1 - Sys1.f)) * Sin(B) * Cos(B)) * ro / (M + H) / 3600;
-            return result;
+            return (-dx * Sin(B) * Cos(L) - dy * Sin(B) * Sin(L) + dz * Cos(B) + da * (N * Sys1.e2 * Sin(B) * Cos(B)) / Sys1.a + df * (M / (1 - Sys1.f) + N * (1 - Sys1.f)) * Sin(B) * Cos(B)) * ro / (M + H) / 3600;
         }
         /// <summary>
         /// Longitude shift in degrees. Cos(B) is in the divisor, so at latitude ±90 the result is
@@ -96,8 +95,7 @@ namespace IxroTor
             double L = Ld * deg_rad;
             double w2 = 1 - se2 * Math.Pow(Math.Sin(B), 2);
             double N = sa / Math.Sqrt(w2);
-            double result = (-dx * Sin(L) + dy * Cos(L)) * ro / ((N + H) * Cos(B)) / 3600;
-            return result;
+            return (-dx * Sin(L) + dy * Cos(L)) * ro / ((N + H) * Cos(B)) / 3600;
         }
         /// <summary>
         /// Height shift in metres, not degrees. Here w2 already holds the square root, unlike in dB
@@ -163,7 +161,7 @@ namespace IxroTor
         /// </summary>
         public double e2
         {
-            get { return (f * (2 - (f))); }
+            get { return f * (2 - f); }
         }
         /// <summary>
         /// Fills this instance from other with negated rotations and scale. The shift is other's
@@ -226,8 +224,7 @@ namespace IxroTor
         public string ParamsStr()
         {
             double ro = 206264.80624709636;
-            string res = string.Format("m = {0}; dx = {1}; dy = {2}; dz = {3}; wx = {4}; wy = {5}; wz = {6};\n", Math.Round(m * 1000000, 2), Math.Round(dx, 2), Math.Round(dy, 2), Math.Round(dz, 2), wx * ro, wy * ro, wz * ro);
-            return res;
+            return string.Format("m = {0}; dx = {1}; dy = {2}; dz = {3}; wx = {4}; wy = {5}; wz = {6};\n", Math.Round(m * 1000000, 2), Math.Round(dx, 2), Math.Round(dy, 2), Math.Round(dz, 2), wx * ro, wy * ro, wz * ro);
         }
     }
 
