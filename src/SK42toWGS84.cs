@@ -98,15 +98,14 @@ namespace IxroTor
             return (-dx * Sin(L) + dy * Cos(L)) * ro / ((N + H) * Cos(B)) / 3600;
         }
         /// <summary>
-        /// Height shift in metres, not degrees. Here w2 already holds the square root, unlike in dB
-        /// and dL.
+        /// Height shift in metres, not degrees.
         /// </summary>
         public double dH(double Bd, double Ld, double H, double dx, double dy, double dz)
         {
             double B = Bd * deg_rad;
             double L = Ld * deg_rad;
-            double w2 = Math.Sqrt(1 - se2 * Math.Pow(Math.Sin(B), 2));
-            double N = sa / w2;
+            double w = Math.Sqrt(1 - se2 * Math.Pow(Math.Sin(B), 2));
+            double N = sa / w;
             return dx * Cos(B) * Cos(L) + dy * Cos(B) * Sin(L) + dz * Sin(B) - da * (Sys1.a / N) + df * (1 - Sys1.f) * N * Math.Pow(Sin(B), 2);
         }
     }
