@@ -433,8 +433,6 @@ namespace IxroTor
                 }
             }
             double det = 1;
-            double[][] temp = new double[1][];
-            temp[0] = new double[n];
             // Gauss–Jordan with partial pivoting. Rows of the jagged copy are swapped by
             // reference, and each swap flips the sign of det.
             for (int k = 0; k < n; k++)
@@ -454,10 +452,9 @@ namespace IxroTor
                 else
                 {
                     //Меняем строки местами
-                    temp[0] = A_help[k];
-                    // temp[0] is only a swap slot for the row references.
+                    double[] temp = A_help[k];
                     A_help[k] = A_help[r];
-                    A_help[r] = temp[0];
+                    A_help[r] = temp;
 
                     //Если требуется, меняем знак определителя
                     if (k != r) det = -det;
