@@ -405,14 +405,14 @@ namespace IxroTor
             }
 
             // Invert returns null for a singular matrix, and so does this.
-            double[][] A_help_1 = IxroTor.Matrix.Invert(A_help);
-            if (A_help_1 == null) return null;
+            double[][] A_inv = Invert(A_help);
+            if (A_inv == null) return null;
             double[,] A_f = new double[rows, rows];
             for (int i = 0; i < rows; i++)
             {
                 for (int j = 0; j < rows; j++)
                 {
-                    A_f[i, j] = A_help_1[i][j];
+                    A_f[i, j] = A_inv[i][j];
                 }
             }
             return A_f;
