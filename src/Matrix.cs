@@ -364,11 +364,11 @@ namespace IxroTor
 
             // A singular matrix gives null. det eliminates without row swaps, so for a singular
             // matrix it can give NaN or a rounding residue; Determinant pivots and gives zero.
-            var A_2 = new double[n, n];
+            var A_2d = new double[n, n];
             for (int i = 0; i < n; i++)
                 for (int j = 0; j < n; j++)
-                    A_2[i, j] = A[i][j];
-            if (Determinant(A_2) != 0)
+                    A_2d[i, j] = A[i][j];
+            if (Determinant(A_2d) != 0)
             {
                 // Newton–Schulz iteration X = X(2I − AX), with E supplying the 2I term. It stops
                 // once det(A·X) is within 1e-9 of 1, which tests only the determinant, not each
