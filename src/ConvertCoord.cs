@@ -250,8 +250,6 @@ namespace IxroTor
             double Qy = X_array[1];
             double Qz = X_array[2];
 
-            // Rotation matrix built from the solved angles. Math.Sin and Math.Cos take radians, so
-            // Qx, Qy and Qz are used as radians.
             double A11r = Math.Cos(Qy) * Math.Cos(Qz);
             double A12r = Math.Cos(Qy) * Math.Sin(Qz);
             double A13r = -Math.Sin(Qy);
@@ -497,7 +495,6 @@ namespace IxroTor
                         M[i, j] = 0;
                 }
             }
-            // These diagnostic boxes are modal, so the method waits until each one is closed.
             MessageBox.Show("M:" + "\n" + Matrix.ShowMatrix(M));
 
             bool[,] kept = new bool[pointCount, 1];

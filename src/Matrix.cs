@@ -8,7 +8,7 @@ namespace IxroTor
     /// </summary>
     class Matrix
     {
-        #region wegiht matrix
+        #region weight matrix
         /// <summary>
         /// Метод создает диагональную весовую матрицу
         /// </summary>
@@ -40,7 +40,6 @@ namespace IxroTor
         /// <returns></returns>
         public static double[,] CollectMatrix(List<double[]> listRate)
         {
-            // An empty list gives null rather than a 0×0 matrix.
             if (listRate.Count == 0) return null;
             int rows = listRate.Count;      // rows of matrix A
             // The column count comes from the first row. Later rows must have at least that many
@@ -181,7 +180,6 @@ namespace IxroTor
         /// <returns></returns>
         public static double[,] Multiplication(double[,] A, double[,] B)
         {
-            // Only the inner dimensions are checked; any mismatch throws a plain Exception.
             if (A.GetLength(1) != B.GetLength(0)) throw new Exception("Матрицы нельзя перемножить");
             double[,] C = new double[A.GetLength(0), B.GetLength(1)];
             // Rows of C run in parallel. Each task writes only its own row i and C starts at zero,
