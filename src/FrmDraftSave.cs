@@ -34,7 +34,7 @@ namespace IxroTor
             this.vp = vp;
             this.dmp = dmp;
             // Any running map action is stopped here; FormClosed starts one again through
-            // StrartAction.
+            // StartAction.
             if (myTask.FAction != null)
                 myTask.FAction.Quit();
         }
@@ -127,7 +127,7 @@ namespace IxroTor
                 case AppComHelper.VP.Zone: myTask.FormTabControlIndex = 8; break;
                 case AppComHelper.VP.Zones: myTask.FormTabControlIndex = 2; break;
             }
-            myTask.StrartAction();
+            myTask.StartAction();
             this.Dispose();
         }
         private int GetDPI()

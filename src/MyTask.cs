@@ -356,7 +356,7 @@ namespace IxroTor
         public string typemap;
         public int HSite;
         /// <summary>
-        /// Sites to reopen. StrartAction reopens them once and then sets this to null.
+        /// Sites to reopen. StartAction reopens them once and then sets this to null.
         /// </summary>
         public object[] HMaps;
         /// <summary>
@@ -2768,7 +2768,7 @@ namespace IxroTor
         /// a second call does not reopen them. Finally the selection is dropped and the main panel
         /// mode is restored before the start command restarts.
         /// </summary>
-        public void StrartAction()
+        public void StartAction()
         {
             MPLF.MapDeleteFile(MSF.TempPath, typemap);
             if (MapAccess.mapGetSiteEditFlag(HMap, HMap) == 0)

@@ -61,7 +61,7 @@ namespace IxroTor
     {
       // The tab index is set before the action starts, so the task acts on that tab.
       myTask.FormTabControlIndex = index;
-      myTask.StrartAction();
+      myTask.StartAction();
     }
 
     /// <summary>

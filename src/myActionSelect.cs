@@ -220,7 +220,7 @@ namespace IxroTor
                         MapAccess.mapFreeObject(h_cr_template);
                     }
                     //обновить KartPlan
-                    myTask.StrartAction();
+                    myTask.StartAction();
                     break;
                 case AppComHelper.VP.VP_kp2:
                     //ищем объекты и ставим семантику
@@ -248,7 +248,7 @@ namespace IxroTor
                         MapAccess.mapFreeObject(hObj);
                     }
                     //обновить KartPlan
-                    myTask.StrartAction();
+                    myTask.StartAction();
                     break;
             }
             //-----------         
@@ -257,9 +257,9 @@ namespace IxroTor
         //------
         private void CancelMenuItem_Click(object sender, EventArgs e)
         {
-            // StrartAction runs before Close, as in the execute handler, so the previous action is
+            // StartAction runs before Close, as in the execute handler, so the previous action is
             // restarted on cancel too.
-            myTask.StrartAction();
+            myTask.StartAction();
             Close();
         }
         //------
@@ -630,7 +630,7 @@ namespace IxroTor
                 MapAccess.mapFreeObject(hFrame);
                 //обновить Tmp copy
                 //----------             
-                myTask.StrartAction();
+                myTask.StartAction();
                 Close();
             }
         }
@@ -639,7 +639,7 @@ namespace IxroTor
         {
             // Cancel writes nothing to the map and leaves ObjectGUID and SubObjectGUID as they
             // are.
-            myTask.StrartAction();
+            myTask.StartAction();
             Close();
         }
         //------
@@ -1207,7 +1207,7 @@ namespace IxroTor
         private void CancelMenuItem_Click(object sender, EventArgs e)
         {
             // Only closes; unlike the cancel handlers of the other two selection classes, it does
-            // not call StrartAction.
+            // not call StartAction.
             Close();
         }
         //------
