@@ -2808,15 +2808,15 @@ namespace IxroTor
         public Guid GetSubObjectGUID(int aObj, int tpID, Guid objGuid)
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miTechPlanID, tpID.ToString());
-            MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), objGuid.ToString());
+            MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), objGuid.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID(MSF.semVersion));
             // Semantic number 0 means the semantic is absent. Text that is not a GUID, for example
             // "abc", is treated the same way.
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -2829,11 +2829,11 @@ namespace IxroTor
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miTechPlanID, tpID.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -3002,13 +3002,13 @@ namespace IxroTor
         public Guid GetSubParcelGUID(int aObj, int mpID, Guid objGuid)
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miGroundID, mpID.ToString());
-            MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), objGuid.ToString());
+            MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), objGuid.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -3021,11 +3021,11 @@ namespace IxroTor
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miGroundID, mpID.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
