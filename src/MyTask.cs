@@ -1617,7 +1617,6 @@ namespace IxroTor
                 int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                 try
                 {
-                    Guid ObjectGUID = Guid.NewGuid();
                     for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         string name = string.Empty;
@@ -1771,7 +1770,6 @@ namespace IxroTor
                 int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                 try
                 {
-                    Guid ObjectGUID = Guid.NewGuid();
                     for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         if (MapAccess.mapObjectLocal(objH) == OBJLOCAL.TITLE)
@@ -2384,7 +2382,6 @@ namespace IxroTor
                         int sem_ind = 0;
                         for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                         {
-                            Guid SubObjectGUID = Guid.NewGuid();
                             if (flagMulti)
                             {
                                 MPLF.SetSemantic(objH, ObjType.otNone, 0, ObjectGUID, Guid.Empty, Guid.Empty, ++sem_ind);
