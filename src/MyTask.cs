@@ -1421,7 +1421,7 @@ namespace IxroTor
 
             ToolStripMenuItem templatMenuItem = new ToolStripMenuItem("Шаблоны условных обозначений");
             #region подменю
-            ToolStripMenuItem testMenuItem = new ToolStripMenuItem(NameMPPanelRu);
+            ToolStripMenuItem TempMPMenuItem = new ToolStripMenuItem(NameMPPanelRu);
             #region подменю
             ToolStripMenuItem TempMPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempMPAddMenuItem.Click += TempMPAddMenuItem_Click;
@@ -1429,7 +1429,7 @@ namespace IxroTor
             TempMPEditMenuItem.Click += TempMPEditMenuItem_Click;
             #endregion
 
-            ToolStripMenuItem test1MenuItem = new ToolStripMenuItem("Техничекий план");
+            ToolStripMenuItem TempTPMenuItem = new ToolStripMenuItem("Техничекий план");
             #region подменю
             ToolStripMenuItem TempTPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempTPAddMenuItem.Click += TempTPAddMenuItem_Click;
@@ -1437,7 +1437,7 @@ namespace IxroTor
             TempTPEditMenuItem.Click += TempTPEditMenuItem_Click;
             #endregion
 
-            ToolStripMenuItem test2MenuItem = new ToolStripMenuItem("Карта (план)");
+            ToolStripMenuItem TempKPMenuItem = new ToolStripMenuItem("Карта (план)");
             #region подменю
             ToolStripMenuItem TempKPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempKPAddMenuItem.Click += TempKPAddMenuItem_Click;
@@ -1465,11 +1465,11 @@ namespace IxroTor
             ToolStripMenuItem checkSelectedObject = new ToolStripMenuItem("Проверить выделенные объекты");
             checkSelectedObject.Click += CheckSelectedObject_Click;
 
-            ToolStripMenuItem myToolStripMenuItem1 = new ToolStripMenuItem("настроить карты");
-            myToolStripMenuItem1.Click += MyToolStripMenuItem1_Click;
+            ToolStripMenuItem setUpMapsMenuItem = new ToolStripMenuItem("настроить карты");
+            setUpMapsMenuItem.Click += SetUpMapsMenuItem_Click;
 
-            ToolStripMenuItem myToolStripMenuItem2 = new ToolStripMenuItem("сбросить настройки карт");
-            myToolStripMenuItem2.Click += MyToolStripMenuItem2_Click;
+            ToolStripMenuItem resetMapsMenuItem = new ToolStripMenuItem("сбросить настройки карт");
+            resetMapsMenuItem.Click += ResetMapsMenuItem_Click;
 
             ToolStripMenuItem createKmlMenuItem = new ToolStripMenuItem("создать kml");
             createKmlMenuItem.Click += CreateKML_Click;
@@ -1501,18 +1501,18 @@ namespace IxroTor
             dataMenuItem.DropDownItems.Add(new ToolStripSeparator());
             dataMenuItem.DropDownItems.Add(DeviceKitMenuItem);
 
-            templatMenuItem.DropDownItems.Add(testMenuItem);
-            templatMenuItem.DropDownItems.Add(test1MenuItem);
-            templatMenuItem.DropDownItems.Add(test2MenuItem);
+            templatMenuItem.DropDownItems.Add(TempMPMenuItem);
+            templatMenuItem.DropDownItems.Add(TempTPMenuItem);
+            templatMenuItem.DropDownItems.Add(TempKPMenuItem);
 
-            testMenuItem.DropDownItems.Add(TempMPAddMenuItem);
-            testMenuItem.DropDownItems.Add(TempMPEditMenuItem);
+            TempMPMenuItem.DropDownItems.Add(TempMPAddMenuItem);
+            TempMPMenuItem.DropDownItems.Add(TempMPEditMenuItem);
 
-            test1MenuItem.DropDownItems.Add(TempTPAddMenuItem);
-            test1MenuItem.DropDownItems.Add(TempTPEditMenuItem);
+            TempTPMenuItem.DropDownItems.Add(TempTPAddMenuItem);
+            TempTPMenuItem.DropDownItems.Add(TempTPEditMenuItem);
 
-            test2MenuItem.DropDownItems.Add(TempKPAddMenuItem);
-            test2MenuItem.DropDownItems.Add(TempKPEditMenuItem);
+            TempKPMenuItem.DropDownItems.Add(TempKPAddMenuItem);
+            TempKPMenuItem.DropDownItems.Add(TempKPEditMenuItem);
 
             SignMenuItem.DropDownItems.Add(SignFileMenuItem);
             SignMenuItem.DropDownItems.Add(SignPathMenuItem);
@@ -1724,7 +1724,7 @@ namespace IxroTor
         /// get brightness 0 and view order 1. Brightness takes the site ident, and view order takes
         /// the 1-based index.
         /// </summary>
-        private void MyToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void SetUpMapsMenuItem_Click(object sender, EventArgs e)
         {
             int ns = MapAccess.mapGetSiteCount(HMap);
             for (int i = 1; i <= ns; i++)
@@ -1745,9 +1745,9 @@ namespace IxroTor
         }
         /// <summary>
         /// Sets every site back to brightness 0 and view order 1, the values
-        /// MyToolStripMenuItem1_Click gives to non-matching sites.
+        /// SetUpMapsMenuItem_Click gives to non-matching sites.
         /// </summary>
-        private void MyToolStripMenuItem2_Click(object sender, EventArgs e)
+        private void ResetMapsMenuItem_Click(object sender, EventArgs e)
         {
             int ns = MapAccess.mapGetSiteCount(HMap);
             for (int i = 1; i <= ns; i++)
