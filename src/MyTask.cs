@@ -1536,7 +1536,7 @@ namespace IxroTor
                 {
                     for (int i = 0; i < MapAccess.mapPolyCount(objH); i++)
                     {
-                        List<int> ii = new List<int>();
+                        List<int> duplicates = new List<int>();
                         for (int j = 1; j <= MapAccess.mapPointCount(objH, i); j++)
                         {
                             // Both axes must differ by less than 0.03. For example, (100.00,
@@ -1546,7 +1546,7 @@ namespace IxroTor
                                 Math.Abs(MapAccess.mapYPlane(objH, j - 1, i) - MapAccess.mapYPlane(objH, j, i)) < 0.03)
                             {
                                 sum++;
-                                ii.Add(j - 1);
+                                duplicates.Add(j - 1);
                                 // Because of the break, one run removes at most one point per
                                 // contour. Running it again removes the next one.
                                 break;
@@ -1554,8 +1554,8 @@ namespace IxroTor
                         }
                         // Points are deleted from the highest index down, so the indexes recorded
                         // earlier stay valid while earlier points are removed.
-                        ii.Reverse();
-                        foreach (int j in ii)
+                        duplicates.Reverse();
+                        foreach (int j in duplicates)
                         {
                             MapAccess.mapDeletePointPlane(objH, j, i);
                         }
@@ -2399,7 +2399,7 @@ namespace IxroTor
                 }
                 else if (MessageBox.Show("Объединить в \"Общий\" объект?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                 {
-                    int ObjKey = 0;
+                    int excode = 0;
                     OBJLOCAL ol = OBJLOCAL.ALL;
                     // The geometric merge needs at least two selected objects. The first object
                     // supplies the classifier code for the new object.
@@ -2411,8 +2411,8 @@ namespace IxroTor
                         {
                             for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                             {
-                                if (ObjKey == 0)
-                                    ObjKey = MapAccess.mapObjectExcode(objH);
+                                if (excode == 0)
+                                    excode = MapAccess.mapObjectExcode(objH);
                                 if (ol == OBJLOCAL.ALL)
                                     ol = MapAccess.mapObjectLocal(objH);
                                 ClipBorder.Merge(MPLF.CreateMultiContour(objH, false));
@@ -2447,12 +2447,12 @@ namespace IxroTor
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                             try
                             {
-                                int _sem_cnt = 0;
+                                int subject = 0;
                                 for (int iCnt = 0; iCnt < ClipBorder.PolyCount; iCnt++)
                                 {
                                     for (int iPnt = 0; iPnt < ClipBorder.Polys[iCnt].PointCount; iPnt++)
                                     {
-                                        MapAccess.mapAppendPointPlane(objH, ClipBorder.Polys[iCnt].Points[iPnt].Coord, _sem_cnt);
+                                        MapAccess.mapAppendPointPlane(objH, ClipBorder.Polys[iCnt].Points[iPnt].Coord, subject);
                                     }
 
                                     // Each contour after the first starts a new subject. For
@@ -2461,12 +2461,12 @@ namespace IxroTor
                                     if (iCnt < ClipBorder.PolyCount - 1)
                                     {
                                         MapAccess.mapCreateSubject(objH);
-                                        _sem_cnt++;
+                                        subject++;
                                     }
                                 }
                                 // The result is always registered as an area object with the first
                                 // object's code, whatever kind of object was selected.
-                                MapAccess.mapRegisterObject(objH, ObjKey, OBJLOCAL.SQUARE);
+                                MapAccess.mapRegisterObject(objH, excode, OBJLOCAL.SQUARE);
                                 MapAccess.mapCommitObject(objH);
                             }
                             finally
