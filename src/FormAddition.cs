@@ -32,19 +32,19 @@ namespace IxroTor
         private void btnHeightNumber_Click(object sender, EventArgs e)
         {
             var idRsc = MapAccess.mapGetRscIdent(myTask.HMap, myTask.HSite);
-            int[] excodesHunt = { 40101003, 40104001, 40104002, 40104003, 40104004 };
-            foreach (var currentExcode in excodesHunt)
+            int[] excodes = { 40101003, 40104001, 40104002, 40104003, 40104004 };
+            foreach (var currentExcode in excodes)
             {
                 // Excodes are converted to classifier object codes for title-localized objects.
-                var codeHunt = MapAccess.mapRscObjectCode(myTask.HMap, currentExcode, OBJLOCAL.TITLE);
-                var imgTypeHunt = MapAccess.mapGetRscObjectFunction(idRsc, codeHunt);
-                var ptrHunt = MapAccess.mapGetRscObjectParameters(idRsc, codeHunt);
+                var incode = MapAccess.mapRscObjectCode(myTask.HMap, currentExcode, OBJLOCAL.TITLE);
+                var imgType = MapAccess.mapGetRscObjectFunction(idRsc, incode);
+                var paramsPtr = MapAccess.mapGetRscObjectParameters(idRsc, incode);
                 // Plain text images, and draw images that hold a text image, get the new height;
                 // other types are left unchanged.
-                switch(imgTypeHunt)
+                switch(imgType)
                 {
                     case IMG.TEXT:
-                        var textParams = IMGTEXT.Create(ptrHunt);
+                        var textParams = IMGTEXT.Create(paramsPtr);
                         // The spinner allows 1.0 to 5.0 in steps of 0.1, so 2.5 is stored as 2500.
                         textParams.Height = (int)(numUpDownHeightNumber.Value * 1000);
                         // The structure is copied to an unmanaged buffer because
@@ -56,7 +56,7 @@ namespace IxroTor
                             // false: the buffer is new from AllocHGlobal, so there is no old
                             // content to release.
                             Marshal.StructureToPtr(textParams, textImg, false);
-                            MapAccess.mapSetRscObjectImage(idRsc, codeHunt, textSize, (int)imgTypeHunt, textImg);
+                            MapAccess.mapSetRscObjectImage(idRsc, incode, textSize, (int)imgType, textImg);
                         }
                         finally
                         {
@@ -66,7 +66,7 @@ namespace IxroTor
                         break;
                     case IMG.DRAW:
                         var outParams = new object();
-                        var drawParams = IMGDRAW.Create(ptrHunt, out outParams);
+                        var drawParams = IMGDRAW.Create(paramsPtr, out outParams);
                         if (drawParams.GetImageType() == IMG.TEXT)
                         {
                             var drawText = (IMGDRAWTEXT)outParams;
@@ -76,7 +76,7 @@ namespace IxroTor
                             try
                             {
                                 Marshal.StructureToPtr(drawText, drawImg, false);
-                                MapAccess.mapSetRscObjectImage(idRsc, codeHunt, drawSize, (int)imgTypeHunt, drawImg);
+                                MapAccess.mapSetRscObjectImage(idRsc, incode, drawSize, (int)imgType, drawImg);
                             }
                             finally
                             {
@@ -97,23 +97,23 @@ namespace IxroTor
         private void btnHeightDefinition_Click(object sender, EventArgs e)
         {
             var idRsc = MapAccess.mapGetRscIdent(myTask.HMap, myTask.HSite);
-            int[] excodesHunt = { 40105001, 40105002, 40105004, 40105005, 40105006, 40105007 };
-            foreach (var currentExcode in excodesHunt)
+            int[] excodes = { 40105001, 40105002, 40105004, 40105005, 40105006, 40105007 };
+            foreach (var currentExcode in excodes)
             {
-                var codeHunt = MapAccess.mapRscObjectCode(myTask.HMap, currentExcode, OBJLOCAL.TITLE);
-                var imgTypeHunt = MapAccess.mapGetRscObjectFunction(idRsc, codeHunt);
-                var ptrHunt = MapAccess.mapGetRscObjectParameters(idRsc, codeHunt);
-                switch (imgTypeHunt)
+                var incode = MapAccess.mapRscObjectCode(myTask.HMap, currentExcode, OBJLOCAL.TITLE);
+                var imgType = MapAccess.mapGetRscObjectFunction(idRsc, incode);
+                var paramsPtr = MapAccess.mapGetRscObjectParameters(idRsc, incode);
+                switch (imgType)
                 {
                     case IMG.TEXT:
-                        var textParams = IMGTEXT.Create(ptrHunt);
+                        var textParams = IMGTEXT.Create(paramsPtr);
                         textParams.Height = (int)(numUpDownHeightDefinition.Value * 1000);
                         var textSize = Marshal.SizeOf(textParams);
                         var textImg = Marshal.AllocHGlobal(textSize);
                         try
                         {
                             Marshal.StructureToPtr(textParams, textImg, false);
-                            MapAccess.mapSetRscObjectImage(idRsc, codeHunt, textSize, (int)imgTypeHunt, textImg);
+                            MapAccess.mapSetRscObjectImage(idRsc, incode, textSize, (int)imgType, textImg);
                         }
                         finally
                         {
@@ -122,7 +122,7 @@ namespace IxroTor
                         break;
                     case IMG.DRAW:
                         var outParams = new object();
-                        var drawParams = IMGDRAW.Create(ptrHunt, out outParams);
+                        var drawParams = IMGDRAW.Create(paramsPtr, out outParams);
                         if (drawParams.GetImageType() == IMG.TEXT)
                         {
                             var drawText = (IMGDRAWTEXT)outParams;
@@ -132,7 +132,7 @@ namespace IxroTor
                             try
                             {
                                 Marshal.StructureToPtr(drawText, drawImg, false);
-                                MapAccess.mapSetRscObjectImage(idRsc, codeHunt, drawSize, (int)imgTypeHunt, drawImg);
+                                MapAccess.mapSetRscObjectImage(idRsc, incode, drawSize, (int)imgType, drawImg);
                             }
                             finally
                             {
