@@ -35,32 +35,24 @@ namespace IxroTor
             int[] excodes = { 40101003, 40104001, 40104002, 40104003, 40104004 };
             foreach (var currentExcode in excodes)
             {
-                // Excodes are converted to classifier object codes for title-localized objects.
                 var incode = MapAccess.mapRscObjectCode(myTask.HMap, currentExcode, OBJLOCAL.TITLE);
                 var imgType = MapAccess.mapGetRscObjectFunction(idRsc, incode);
                 var paramsPtr = MapAccess.mapGetRscObjectParameters(idRsc, incode);
-                // Plain text images, and draw images that hold a text image, get the new height;
-                // other types are left unchanged.
                 switch(imgType)
                 {
                     case IMG.TEXT:
                         var textParams = IMGTEXT.Create(paramsPtr);
                         // The spinner allows 1.0 to 5.0 in steps of 0.1, so 2.5 is stored as 2500.
                         textParams.Height = (int)(numUpDownHeightNumber.Value * 1000);
-                        // The structure is copied to an unmanaged buffer because
-                        // mapSetRscObjectImage takes a pointer and byte size.
                         var textSize = Marshal.SizeOf(textParams);
                         var textImg = Marshal.AllocHGlobal(textSize);
                         try
                         {
-                            // false: the buffer is new from AllocHGlobal, so there is no old
-                            // content to release.
                             Marshal.StructureToPtr(textParams, textImg, false);
                             MapAccess.mapSetRscObjectImage(idRsc, incode, textSize, (int)imgType, textImg);
                         }
                         finally
                         {
-                            // The buffer is freed even if the write throws.
                             Marshal.FreeHGlobal(textImg);
                         }
                         break;
@@ -86,7 +78,6 @@ namespace IxroTor
                         break;
                 }
             }
-            // Redraws the map so the new heights show.
             myTask.MapWindow.UpdateWindow();
         }
 
@@ -157,8 +148,6 @@ namespace IxroTor
             var mapSelectId = MapAccess.mapCreateSiteSelectContext(myTask.HMap, myTask.HSite);
             try
             {
-                // The first pass seeks with FIRST and later passes with NEXT, stopping when no
-                // object is found.
                 for (SEEKTYPE seek = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(myTask.HMap, mapAreaId, seek) > 0; seek = SEEKTYPE.NEXT)
                 {
                     // Only objects with excode 40101001 are treated as insets.
@@ -171,7 +160,6 @@ namespace IxroTor
                     // scale is kept.
                     if (semanticNum != 0) scale = MapAccess.netSemanticLongValue(mapAreaId, semanticNum);
 
-                    // Walks the objects the inset selection put into mapSelectId.
                     for (var seek2 = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(myTask.HMap, myTask.HSite, mapAreaPointId, mapSelectId, seek2) > 0; seek2 = SEEKTYPE.NEXT)
                     {
                         var excode = MapAccess.mapObjectExcode(mapAreaPointId);
@@ -195,7 +183,6 @@ namespace IxroTor
                                 // the whole label moves to the new spot.
                                 MapAccess.mapUpdatePointPlane(mapAreaNumberId, X, Y, 1, 0);
                                 MapAccess.mapUpdatePointPlane(mapAreaNumberId, X, Y, 2, 0);
-                                // Edits to the label are not stored until it is committed.
                                 MapAccess.mapCommitObject(mapAreaNumberId);
                             }
                         }
@@ -205,8 +192,6 @@ namespace IxroTor
             }
             finally
             {
-                // The three object handles and the select context are freed even if the loop
-                // throws.
                 MapAccess.mapFreeObject(mapAreaId);
                 MapAccess.mapFreeObject(mapAreaNumberId);
                 MapAccess.mapFreeObject(mapAreaPointId);

@@ -42,11 +42,9 @@ namespace IxroTor
         {
             try
             {
-                // The map site is closed and HSite reset before the map is read for saving.
                 MapAccess.mapCloseSiteForMap(HMap, myTask.HSite);
                 myTask.HSite = 0;
                 var mm = new MainDll.general.ClassMap(myTask.typemap, 0, MapAccess.netGetMapPath(HMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(HMap, HMap)));
-                // A newly created draft passes on its point type before the map is stored.
                 if (dmp != null && dmp.isCreate)
                 {
                     if (vp == AppComHelper.VP.Ground)
@@ -82,13 +80,10 @@ namespace IxroTor
                     if (myTask.typemap == "draft") AppComHelper.MSF.Zones.Draft = mm;
                     AppComHelper.MSF.Zones.Save();
                 }
-                // Runs after the map has been assigned above.
                 mm.DeleteFile();
             }
             catch (Exception ex)
             {
-                // Errors are only logged. Because cancel is set outside the try, the form still
-                // closes.
                 AppComHelper.MSF.WriteError("CmSave", ex, false);
             }
             cancel = false;
