@@ -514,10 +514,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// The finalizer path passes false, so only the cleanup that is allowed without managed
-        /// objects runs here.
-        /// </summary>
         ~MyTask()
         {
             Dispose(false);
@@ -537,9 +533,6 @@ namespace IxroTor
             return MainPanelID;
         }
 
-        /// <summary>
-        /// Keeps the object handle together with its map key, so both refer to the same object.
-        /// </summary>
         public void SetObject(int aObj)
         {
             HObj = aObj;
@@ -630,8 +623,6 @@ namespace IxroTor
                 case CMB_KP_B:
                     return CheckCommand(run, new TCommandFunc(CmBound));
                 case CMB_EDIT_MERGE:
-                    // With objects already selected on the map, merging runs at once. Otherwise a
-                    // contour selection action starts first.
                     if (MapAccess.mapGetTotalSelectFlag(HMap) != 0)
                     {
                         return CheckCommand(run, new TCommandFunc(CmObjMer));
@@ -678,9 +669,6 @@ namespace IxroTor
             {
                 return 0;
             }
-            // visibleMainPanel chooses between two button sets. When it is true, only the main
-            // commands below get an answer. When it is false, only Save and Cancel do, and every
-            // other command reports 0.
             if (visibleMainPanel) // главная панель
             {
                 switch (ce.Ident)
@@ -1075,10 +1063,6 @@ namespace IxroTor
             return 1;
         }
 
-        /// <summary>
-        /// The save form is modeless. The map is repainted straight after it opens, not when it
-        /// closes.
-        /// </summary>
         public void CmDraftsPanel(VP vp,MainDll.MP.DraftMP dmp)
         {
             FrmDraftSave frm = new FrmDraftSave(this, vp, dmp);
@@ -1303,7 +1287,6 @@ namespace IxroTor
                 return;
             }
             #region кнопки PanelIdent
-            // ICO values other than 0, 1 and 2 leave this panel empty.
             if (MSF.ICO == 0)
             {
                 PanTask.InsertButton(ImpExpPanelID, Resources.gkn48, ImpExpButtonArray[0], 0);
@@ -1359,10 +1342,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// The menu is built anew on each click and shown at the mouse cursor. Each item's position
-        /// follows the Add calls below, not the order in which the items are created.
-        /// </summary>
         public void CmDirect()
         {
             #region меню
@@ -1539,9 +1518,6 @@ namespace IxroTor
                         List<int> duplicates = new List<int>();
                         for (int j = 1; j <= MapAccess.mapPointCount(objH, i); j++)
                         {
-                            // Both axes must differ by less than 0.03. For example, (100.00,
-                            // 200.00) and (100.02, 200.01) match, while (100.00, 200.00) and
-                            // (100.04, 200.00) do not.
                             if (Math.Abs(MapAccess.mapXPlane(objH, j - 1, i) - MapAccess.mapXPlane(objH, j, i)) < 0.03 &&
                                 Math.Abs(MapAccess.mapYPlane(objH, j - 1, i) - MapAccess.mapYPlane(objH, j, i)) < 0.03)
                             {
@@ -1789,10 +1765,6 @@ namespace IxroTor
                 }
             }
         }
-        /// <summary>
-        /// Relies on PACH, which the constructor sets only when an engineer was created. The single
-        /// message reflects the overall result from SignFiles.
-        /// </summary>
         private void SignPathMenuItem_Click(object sender, EventArgs e)
         {
             using (FolderBrowserDialog dlg = new FolderBrowserDialog())
@@ -1818,8 +1790,6 @@ namespace IxroTor
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
                     bool signed = true;
-                    // Every selected file is tried, even after one fails. A single failure turns
-                    // the final message into the error one.
                     foreach (string file in dlg.FileNames)
                     {
                         if (!MSF.SignFile(PACH.Enginer.X509Cert, file))
@@ -2148,7 +2118,6 @@ namespace IxroTor
 
         private void ClientMenuItem_Click(object sender, EventArgs e)
         {
-            // The second argument names the table the form edits. Here the table is tclient.
             MSF.ACH = PACH;
             using (FormManual frm = new FormManual(sender.ToString(), "tclient"))
             {
@@ -2252,7 +2221,6 @@ namespace IxroTor
         private void srzuonkptMenuItem_Click(object sender, EventArgs e)
         {
             MSF.ACH = PACH;
-            // Opens the same tdocument table as the documents item, with mode 2.
             using (FormManual frm = new FormManual(sender.ToString(), "tdocument", 2))
             {
                 frm.ShowDialog();
@@ -2423,8 +2391,6 @@ namespace IxroTor
                             MapAccess.mapFreeObject(objH);
                         }
 
-                        // The single objects are deleted before the merged one is created.
-                        // Answering No keeps them next to it.
                         if (MessageBox.Show("Удалить \"Одиночные\" объекты?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                         {
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
@@ -2441,7 +2407,6 @@ namespace IxroTor
                             }
                         }
 
-                        // Nothing is created when the merged outline is empty.
                         if (!ClipBorder.Empty)
                         {
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
@@ -2455,9 +2420,6 @@ namespace IxroTor
                                         MapAccess.mapAppendPointPlane(objH, ClipBorder.Polys[iCnt].Points[iPnt].Coord, subject);
                                     }
 
-                                    // Each contour after the first starts a new subject. For
-                                    // example, three contours use subjects 0, 1 and 2, and
-                                    // mapCreateSubject is called twice.
                                     if (iCnt < ClipBorder.PolyCount - 1)
                                     {
                                         MapAccess.mapCreateSubject(objH);
@@ -2565,16 +2527,12 @@ namespace IxroTor
                                 {
                                     if (!item.Border.Empty)
                                     {
-                                        // Source objects are drawn onto the plan before their
-                                        // frame is added. The other two kinds are only measured.
                                         item.DraftFromPlane(true);
                                         frame.Unite(item.Border.Frame);
                                     }
                                 }
                             }
 
-                            // If no file gave a usable border, the frame stays empty and the view
-                            // is not moved.
                             if (!frame.Empty)
                             {
                                 PACH.SelectPointOnPlan(frame.Centre);
@@ -2593,8 +2551,6 @@ namespace IxroTor
         public void CmGKN()
         {
             #region меню
-            // Builds a one-off context menu at the cursor with four request types. Each item opens
-            // its own request dialog.
             ContextMenuStrip mainMenu = new ContextMenuStrip();
 
             ToolStripMenuItem kvzuMenuItem = new ToolStripMenuItem("Кадастровая выписка ЗУ");
@@ -2620,9 +2576,6 @@ namespace IxroTor
         //Кадастровый план территории
         private void kptMenuItem_Click(object sender, EventArgs e)
         {
-            // Each request handler fills in a request template only after its dialog returns OK.
-            // Only the registry document kind differs between them: the request type is always
-            // Request_GKN, and the zip name and number come from the dialog.
             using (MainDll.WebClient.FormRequestKPT frm = new MainDll.WebClient.FormRequestKPT(PACH.Enginer))
             {
                 if (frm.ShowDialog() == DialogResult.OK)
@@ -2689,7 +2642,6 @@ namespace IxroTor
                     tmp.Gkn = GknType.gt_kvzu_v10;
                     tmp.ZipFileName = frm.FileName;
                     tmp.Number = frm.Number;
-                    // Only this request passes the extra 0 argument to the send form.
                     using (MainDll.WebClient.FrmWebClientRequest frmWeb = new MainDll.WebClient.FrmWebClientRequest(PACH.Enginer, tmp, 0))
                     {
                         frmWeb.ShowDialog();
@@ -2748,7 +2700,6 @@ namespace IxroTor
         //Закрыть
         private void CmClose()
         {
-            // Errors raised while quitting are logged, not passed back to the panel.
             try
             {
                 Quit();
@@ -2784,10 +2735,6 @@ namespace IxroTor
             MapWindow.UpdateWindow();
         }
 
-        /// <summary>
-        /// Both selection starters restart the matching command, which GetAction turns into a new
-        /// selection action.
-        /// </summary>
         public void StartSelectObjectsOnMap()
         {
             RestartAction(CMB_DRAFTSAVE);
@@ -2948,8 +2895,6 @@ namespace IxroTor
                                 break;
                         }
                         #endregion
-                        // Save runs only on the new-plan branch, so the freshly inserted row gets
-                        // its components stored at once. A loaded plan is not saved here.
                         MSF.TechPlan.Save();
                     }
                 }
@@ -2974,8 +2919,6 @@ namespace IxroTor
             {
                 using (MainDll.FormTP frm = new MainDll.FormTP())
                 {
-                    // The remembered tab is shared by three different forms, so it is clamped to
-                    // this form's last tab. For example, index 7 on a form with 5 tabs becomes 4.
                     if (FormTabControlIndex + 1 > frm.tabControl.TabCount)
                     {
                         FormTabControlIndex = frm.tabControl.TabCount - 1;
@@ -3154,8 +3097,6 @@ namespace IxroTor
                                 MSF.Ground.Parcels.Add(par);
                                 //SubParcels
                                 ClassSubParcel subParcel = new ClassSubParcel(MSF.Ground.ID, parGUID, subGUID);
-                                // Parcels[0] is the parcel added two lines up, since a new ground
-                                // starts with no parcels.
                                 MSF.Ground.Parcels[0].SubParcels.Add(subParcel); //owner
                                 break;
                         }
@@ -3337,8 +3278,6 @@ namespace IxroTor
                     MainDll.KP.ClassZones Zones = null;
                     using (new ClassWait())
                     {
-                        // isNew and type pass straight through from GetZoneID. A new zone is built
-                        // with the type the user picked, and an existing one is read with znNone.
                         Zones = MainDll.KP.ClassZones.Create(ZonesID, isNew, type);
                         // The picked object becomes zone 0 of a new map.
                         if (isNew)
@@ -3410,9 +3349,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// Internal helper, so other code in the assembly can show a plain message box.
-        /// </summary>
         internal static void MessageBoxShow(string name)
         {
             MessageBox.Show(name);
