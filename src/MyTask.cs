@@ -1579,13 +1579,13 @@ namespace IxroTor
 
             CoordinateTransformFactory ctFact = new CoordinateTransformFactory();
             CoordinateReferenceSystemFactory crsFactory = new CoordinateReferenceSystemFactory();
-            CoordinateReferenceSystem cs1 = crsFactory.CreateFromParameters("МСК-32 зона2", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=2250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
+            crsFactory.CreateFromParameters("МСК-32 зона2", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=2250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             crsFactory.CreateFromParameters("МСК-32 зона 1", "+proj=tmerc +lat_0=0 +lon_0=32.48333333333 +k=1 +x_0=1250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             crsFactory.CreateFromParameters("МСК-40 зона 1", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=1250000 +y_0=-5612900.566 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             CoordinateReferenceSystem cs2 = crsFactory.CreateFromParameters("МСК-46 зона 1", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=1250000 +y_0=-5312900.566 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             CoordinateReferenceSystem csWGS = crsFactory.CreateFromParameters("", "+title=long/lat:WGS84 +proj=longlat +ellps=WGS84 +datum=WGS84 +units=degrees");
             // The transform goes from cs2 to csWGS. Only cs2's parameters affect the output.
-            CoordinateTransform my_ct = ctFact.CreateTransform(cs2, csWGS);
+            CoordinateTransform transform = ctFact.CreateTransform(cs2, csWGS);
             List<List<string>> kvs = new List<List<string>>(); List<string> kvn = new List<string>();
 
             if (MapAccess.mapTotalSeekObjectCount(HMap) != 0)
@@ -1623,11 +1623,11 @@ namespace IxroTor
                         // The plane X value goes in as the second argument and Y as the first.
                         // Both are overwritten with the transformed values, which are rounded to 9
                         // decimals below.
-                        my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                        transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                         g.Bbox.Add(Math.Round(latitude, 9)); g.Bbox.Add(Math.Round(longitude, 9));
                         latitude = Border.Frame.X2;
                         longitude = Border.Frame.Y2;
-                        my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                        transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                         g.Bbox.Add(Math.Round(latitude, 9)); g.Bbox.Add(Math.Round(longitude, 9));
 
                         // Every polygon of a contour is flattened into one coordinate list, so
@@ -1641,7 +1641,7 @@ namespace IxroTor
                                 {
                                     latitude = point.Coord.X;
                                     longitude = point.Coord.Y;
-                                    my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                                    transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                                     List<double> lst1 = new List<double>();
                                     lst1.Add(Math.Round(latitude, 9));
                                     lst1.Add(Math.Round(longitude, 9));
