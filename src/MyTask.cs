@@ -356,7 +356,7 @@ namespace IxroTor
         public string typemap;
         public int HSite;
         /// <summary>
-        /// Sites to reopen. StrartAction reopens them once and then sets this to null.
+        /// Sites to reopen. StartAction reopens them once and then sets this to null.
         /// </summary>
         public object[] HMaps;
         /// <summary>
@@ -514,10 +514,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// The finalizer path passes false, so only the cleanup that is allowed without managed
-        /// objects runs here.
-        /// </summary>
         ~MyTask()
         {
             Dispose(false);
@@ -537,9 +533,6 @@ namespace IxroTor
             return MainPanelID;
         }
 
-        /// <summary>
-        /// Keeps the object handle together with its map key, so both refer to the same object.
-        /// </summary>
         public void SetObject(int aObj)
         {
             HObj = aObj;
@@ -630,8 +623,6 @@ namespace IxroTor
                 case CMB_KP_B:
                     return CheckCommand(run, new TCommandFunc(CmBound));
                 case CMB_EDIT_MERGE:
-                    // With objects already selected on the map, merging runs at once. Otherwise a
-                    // contour selection action starts first.
                     if (MapAccess.mapGetTotalSelectFlag(HMap) != 0)
                     {
                         return CheckCommand(run, new TCommandFunc(CmObjMer));
@@ -678,9 +669,6 @@ namespace IxroTor
             {
                 return 0;
             }
-            // visibleMainPanel chooses between two button sets. When it is true, only the main
-            // commands below get an answer. When it is false, only Save and Cancel do, and every
-            // other command reports 0.
             if (visibleMainPanel) // главная панель
             {
                 switch (ce.Ident)
@@ -1075,10 +1063,6 @@ namespace IxroTor
             return 1;
         }
 
-        /// <summary>
-        /// The save form is modeless. The map is repainted straight after it opens, not when it
-        /// closes.
-        /// </summary>
         public void CmDraftsPanel(VP vp,MainDll.MP.DraftMP dmp)
         {
             FrmDraftSave frm = new FrmDraftSave(this, vp, dmp);
@@ -1303,7 +1287,6 @@ namespace IxroTor
                 return;
             }
             #region кнопки PanelIdent
-            // ICO values other than 0, 1 and 2 leave this panel empty.
             if (MSF.ICO == 0)
             {
                 PanTask.InsertButton(ImpExpPanelID, Resources.gkn48, ImpExpButtonArray[0], 0);
@@ -1359,10 +1342,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// The menu is built anew on each click and shown at the mouse cursor. Each item's position
-        /// follows the Add calls below, not the order in which the items are created.
-        /// </summary>
         public void CmDirect()
         {
             #region меню
@@ -1421,7 +1400,7 @@ namespace IxroTor
 
             ToolStripMenuItem templatMenuItem = new ToolStripMenuItem("Шаблоны условных обозначений");
             #region подменю
-            ToolStripMenuItem testMenuItem = new ToolStripMenuItem(NameMPPanelRu);
+            ToolStripMenuItem TempMPMenuItem = new ToolStripMenuItem(NameMPPanelRu);
             #region подменю
             ToolStripMenuItem TempMPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempMPAddMenuItem.Click += TempMPAddMenuItem_Click;
@@ -1429,7 +1408,7 @@ namespace IxroTor
             TempMPEditMenuItem.Click += TempMPEditMenuItem_Click;
             #endregion
 
-            ToolStripMenuItem test1MenuItem = new ToolStripMenuItem("Техничекий план");
+            ToolStripMenuItem TempTPMenuItem = new ToolStripMenuItem("Техничекий план");
             #region подменю
             ToolStripMenuItem TempTPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempTPAddMenuItem.Click += TempTPAddMenuItem_Click;
@@ -1437,7 +1416,7 @@ namespace IxroTor
             TempTPEditMenuItem.Click += TempTPEditMenuItem_Click;
             #endregion
 
-            ToolStripMenuItem test2MenuItem = new ToolStripMenuItem("Карта (план)");
+            ToolStripMenuItem TempKPMenuItem = new ToolStripMenuItem("Карта (план)");
             #region подменю
             ToolStripMenuItem TempKPAddMenuItem = new ToolStripMenuItem("Загрузить");
             TempKPAddMenuItem.Click += TempKPAddMenuItem_Click;
@@ -1465,11 +1444,11 @@ namespace IxroTor
             ToolStripMenuItem checkSelectedObject = new ToolStripMenuItem("Проверить выделенные объекты");
             checkSelectedObject.Click += CheckSelectedObject_Click;
 
-            ToolStripMenuItem myToolStripMenuItem1 = new ToolStripMenuItem("настроить карты");
-            myToolStripMenuItem1.Click += MyToolStripMenuItem1_Click;
+            ToolStripMenuItem setUpMapsMenuItem = new ToolStripMenuItem("настроить карты");
+            setUpMapsMenuItem.Click += SetUpMapsMenuItem_Click;
 
-            ToolStripMenuItem myToolStripMenuItem2 = new ToolStripMenuItem("сбросить настройки карт");
-            myToolStripMenuItem2.Click += MyToolStripMenuItem2_Click;
+            ToolStripMenuItem resetMapsMenuItem = new ToolStripMenuItem("сбросить настройки карт");
+            resetMapsMenuItem.Click += ResetMapsMenuItem_Click;
 
             ToolStripMenuItem createKmlMenuItem = new ToolStripMenuItem("создать kml");
             createKmlMenuItem.Click += CreateKML_Click;
@@ -1501,18 +1480,18 @@ namespace IxroTor
             dataMenuItem.DropDownItems.Add(new ToolStripSeparator());
             dataMenuItem.DropDownItems.Add(DeviceKitMenuItem);
 
-            templatMenuItem.DropDownItems.Add(testMenuItem);
-            templatMenuItem.DropDownItems.Add(test1MenuItem);
-            templatMenuItem.DropDownItems.Add(test2MenuItem);
+            templatMenuItem.DropDownItems.Add(TempMPMenuItem);
+            templatMenuItem.DropDownItems.Add(TempTPMenuItem);
+            templatMenuItem.DropDownItems.Add(TempKPMenuItem);
 
-            testMenuItem.DropDownItems.Add(TempMPAddMenuItem);
-            testMenuItem.DropDownItems.Add(TempMPEditMenuItem);
+            TempMPMenuItem.DropDownItems.Add(TempMPAddMenuItem);
+            TempMPMenuItem.DropDownItems.Add(TempMPEditMenuItem);
 
-            test1MenuItem.DropDownItems.Add(TempTPAddMenuItem);
-            test1MenuItem.DropDownItems.Add(TempTPEditMenuItem);
+            TempTPMenuItem.DropDownItems.Add(TempTPAddMenuItem);
+            TempTPMenuItem.DropDownItems.Add(TempTPEditMenuItem);
 
-            test2MenuItem.DropDownItems.Add(TempKPAddMenuItem);
-            test2MenuItem.DropDownItems.Add(TempKPEditMenuItem);
+            TempKPMenuItem.DropDownItems.Add(TempKPAddMenuItem);
+            TempKPMenuItem.DropDownItems.Add(TempKPEditMenuItem);
 
             SignMenuItem.DropDownItems.Add(SignFileMenuItem);
             SignMenuItem.DropDownItems.Add(SignPathMenuItem);
@@ -1536,17 +1515,14 @@ namespace IxroTor
                 {
                     for (int i = 0; i < MapAccess.mapPolyCount(objH); i++)
                     {
-                        List<int> ii = new List<int>();
+                        List<int> duplicates = new List<int>();
                         for (int j = 1; j <= MapAccess.mapPointCount(objH, i); j++)
                         {
-                            // Both axes must differ by less than 0.03. For example, (100.00,
-                            // 200.00) and (100.02, 200.01) match, while (100.00, 200.00) and
-                            // (100.04, 200.00) do not.
                             if (Math.Abs(MapAccess.mapXPlane(objH, j - 1, i) - MapAccess.mapXPlane(objH, j, i)) < 0.03 &&
                                 Math.Abs(MapAccess.mapYPlane(objH, j - 1, i) - MapAccess.mapYPlane(objH, j, i)) < 0.03)
                             {
                                 sum++;
-                                ii.Add(j - 1);
+                                duplicates.Add(j - 1);
                                 // Because of the break, one run removes at most one point per
                                 // contour. Running it again removes the next one.
                                 break;
@@ -1554,8 +1530,8 @@ namespace IxroTor
                         }
                         // Points are deleted from the highest index down, so the indexes recorded
                         // earlier stay valid while earlier points are removed.
-                        ii.Reverse();
-                        foreach (int j in ii)
+                        duplicates.Reverse();
+                        foreach (int j in duplicates)
                         {
                             MapAccess.mapDeletePointPlane(objH, j, i);
                         }
@@ -1603,13 +1579,13 @@ namespace IxroTor
 
             CoordinateTransformFactory ctFact = new CoordinateTransformFactory();
             CoordinateReferenceSystemFactory crsFactory = new CoordinateReferenceSystemFactory();
-            CoordinateReferenceSystem cs1 = crsFactory.CreateFromParameters("МСК-32 зона2", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=2250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
+            crsFactory.CreateFromParameters("МСК-32 зона2", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=2250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             crsFactory.CreateFromParameters("МСК-32 зона 1", "+proj=tmerc +lat_0=0 +lon_0=32.48333333333 +k=1 +x_0=1250000 +y_0=-5412900.56 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             crsFactory.CreateFromParameters("МСК-40 зона 1", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=1250000 +y_0=-5612900.566 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             CoordinateReferenceSystem cs2 = crsFactory.CreateFromParameters("МСК-46 зона 1", "+proj=tmerc +lat_0=0 +lon_0=35.48333333333 +k=1 +x_0=1250000 +y_0=-5312900.566 +ellps=krass +towgs84=23.57,-140.95,-79.8,0,0.35,0.79,-0.22 +units=m +no_defs");
             CoordinateReferenceSystem csWGS = crsFactory.CreateFromParameters("", "+title=long/lat:WGS84 +proj=longlat +ellps=WGS84 +datum=WGS84 +units=degrees");
             // The transform goes from cs2 to csWGS. Only cs2's parameters affect the output.
-            CoordinateTransform my_ct = ctFact.CreateTransform(cs2, csWGS);
+            CoordinateTransform transform = ctFact.CreateTransform(cs2, csWGS);
             List<List<string>> kvs = new List<List<string>>(); List<string> kvn = new List<string>();
 
             if (MapAccess.mapTotalSeekObjectCount(HMap) != 0)
@@ -1617,7 +1593,6 @@ namespace IxroTor
                 int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                 try
                 {
-                    Guid ObjectGUID = Guid.NewGuid();
                     for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         string name = string.Empty;
@@ -1648,11 +1623,11 @@ namespace IxroTor
                         // The plane X value goes in as the second argument and Y as the first.
                         // Both are overwritten with the transformed values, which are rounded to 9
                         // decimals below.
-                        my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                        transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                         g.Bbox.Add(Math.Round(latitude, 9)); g.Bbox.Add(Math.Round(longitude, 9));
                         latitude = Border.Frame.X2;
                         longitude = Border.Frame.Y2;
-                        my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                        transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                         g.Bbox.Add(Math.Round(latitude, 9)); g.Bbox.Add(Math.Round(longitude, 9));
 
                         // Every polygon of a contour is flattened into one coordinate list, so
@@ -1666,7 +1641,7 @@ namespace IxroTor
                                 {
                                     latitude = point.Coord.X;
                                     longitude = point.Coord.Y;
-                                    my_ct.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
+                                    transform.Transform2(ref longitude, ref latitude); //latitude = Yp; longitude = Xp
                                     List<double> lst1 = new List<double>();
                                     lst1.Add(Math.Round(latitude, 9));
                                     lst1.Add(Math.Round(longitude, 9));
@@ -1725,7 +1700,7 @@ namespace IxroTor
         /// get brightness 0 and view order 1. Brightness takes the site ident, and view order takes
         /// the 1-based index.
         /// </summary>
-        private void MyToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void SetUpMapsMenuItem_Click(object sender, EventArgs e)
         {
             int ns = MapAccess.mapGetSiteCount(HMap);
             for (int i = 1; i <= ns; i++)
@@ -1746,9 +1721,9 @@ namespace IxroTor
         }
         /// <summary>
         /// Sets every site back to brightness 0 and view order 1, the values
-        /// MyToolStripMenuItem1_Click gives to non-matching sites.
+        /// SetUpMapsMenuItem_Click gives to non-matching sites.
         /// </summary>
-        private void MyToolStripMenuItem2_Click(object sender, EventArgs e)
+        private void ResetMapsMenuItem_Click(object sender, EventArgs e)
         {
             int ns = MapAccess.mapGetSiteCount(HMap);
             for (int i = 1; i <= ns; i++)
@@ -1771,7 +1746,6 @@ namespace IxroTor
                 int objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                 try
                 {
-                    Guid ObjectGUID = Guid.NewGuid();
                     for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                     {
                         if (MapAccess.mapObjectLocal(objH) == OBJLOCAL.TITLE)
@@ -1791,10 +1765,6 @@ namespace IxroTor
                 }
             }
         }
-        /// <summary>
-        /// Relies on PACH, which the constructor sets only when an engineer was created. The single
-        /// message reflects the overall result from SignFiles.
-        /// </summary>
         private void SignPathMenuItem_Click(object sender, EventArgs e)
         {
             using (FolderBrowserDialog dlg = new FolderBrowserDialog())
@@ -1820,8 +1790,6 @@ namespace IxroTor
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
                     bool signed = true;
-                    // Every selected file is tried, even after one fails. A single failure turns
-                    // the final message into the error one.
                     foreach (string file in dlg.FileNames)
                     {
                         if (!MSF.SignFile(PACH.Enginer.X509Cert, file))
@@ -2150,7 +2118,6 @@ namespace IxroTor
 
         private void ClientMenuItem_Click(object sender, EventArgs e)
         {
-            // The second argument names the table the form edits. Here the table is tclient.
             MSF.ACH = PACH;
             using (FormManual frm = new FormManual(sender.ToString(), "tclient"))
             {
@@ -2254,7 +2221,6 @@ namespace IxroTor
         private void srzuonkptMenuItem_Click(object sender, EventArgs e)
         {
             MSF.ACH = PACH;
-            // Opens the same tdocument table as the documents item, with mode 2.
             using (FormManual frm = new FormManual(sender.ToString(), "tdocument", 2))
             {
                 frm.ShowDialog();
@@ -2384,7 +2350,6 @@ namespace IxroTor
                         int sem_ind = 0;
                         for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                         {
-                            Guid SubObjectGUID = Guid.NewGuid();
                             if (flagMulti)
                             {
                                 MPLF.SetSemantic(objH, ObjType.otNone, 0, ObjectGUID, Guid.Empty, Guid.Empty, ++sem_ind);
@@ -2402,7 +2367,7 @@ namespace IxroTor
                 }
                 else if (MessageBox.Show("Объединить в \"Общий\" объект?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                 {
-                    int ObjKey = 0;
+                    int excode = 0;
                     OBJLOCAL ol = OBJLOCAL.ALL;
                     // The geometric merge needs at least two selected objects. The first object
                     // supplies the classifier code for the new object.
@@ -2414,8 +2379,8 @@ namespace IxroTor
                         {
                             for (SEEKTYPE stype = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, objH, stype) != 0; stype = SEEKTYPE.NEXT)
                             {
-                                if (ObjKey == 0)
-                                    ObjKey = MapAccess.mapObjectExcode(objH);
+                                if (excode == 0)
+                                    excode = MapAccess.mapObjectExcode(objH);
                                 if (ol == OBJLOCAL.ALL)
                                     ol = MapAccess.mapObjectLocal(objH);
                                 ClipBorder.Merge(MPLF.CreateMultiContour(objH, false));
@@ -2426,8 +2391,6 @@ namespace IxroTor
                             MapAccess.mapFreeObject(objH);
                         }
 
-                        // The single objects are deleted before the merged one is created.
-                        // Answering No keeps them next to it.
                         if (MessageBox.Show("Удалить \"Одиночные\" объекты?", "Внимание!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                         {
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
@@ -2444,32 +2407,28 @@ namespace IxroTor
                             }
                         }
 
-                        // Nothing is created when the merged outline is empty.
                         if (!ClipBorder.Empty)
                         {
                             objH = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                             try
                             {
-                                int _sem_cnt = 0;
+                                int subject = 0;
                                 for (int iCnt = 0; iCnt < ClipBorder.PolyCount; iCnt++)
                                 {
                                     for (int iPnt = 0; iPnt < ClipBorder.Polys[iCnt].PointCount; iPnt++)
                                     {
-                                        MapAccess.mapAppendPointPlane(objH, ClipBorder.Polys[iCnt].Points[iPnt].Coord, _sem_cnt);
+                                        MapAccess.mapAppendPointPlane(objH, ClipBorder.Polys[iCnt].Points[iPnt].Coord, subject);
                                     }
 
-                                    // Each contour after the first starts a new subject. For
-                                    // example, three contours use subjects 0, 1 and 2, and
-                                    // mapCreateSubject is called twice.
                                     if (iCnt < ClipBorder.PolyCount - 1)
                                     {
                                         MapAccess.mapCreateSubject(objH);
-                                        _sem_cnt++;
+                                        subject++;
                                     }
                                 }
                                 // The result is always registered as an area object with the first
                                 // object's code, whatever kind of object was selected.
-                                MapAccess.mapRegisterObject(objH, ObjKey, OBJLOCAL.SQUARE);
+                                MapAccess.mapRegisterObject(objH, excode, OBJLOCAL.SQUARE);
                                 MapAccess.mapCommitObject(objH);
                             }
                             finally
@@ -2568,16 +2527,12 @@ namespace IxroTor
                                 {
                                     if (!item.Border.Empty)
                                     {
-                                        // Source objects are drawn onto the plan before their
-                                        // frame is added. The other two kinds are only measured.
                                         item.DraftFromPlane(true);
                                         frame.Unite(item.Border.Frame);
                                     }
                                 }
                             }
 
-                            // If no file gave a usable border, the frame stays empty and the view
-                            // is not moved.
                             if (!frame.Empty)
                             {
                                 PACH.SelectPointOnPlan(frame.Centre);
@@ -2596,8 +2551,6 @@ namespace IxroTor
         public void CmGKN()
         {
             #region меню
-            // Builds a one-off context menu at the cursor with four request types. Each item opens
-            // its own request dialog.
             ContextMenuStrip mainMenu = new ContextMenuStrip();
 
             ToolStripMenuItem kvzuMenuItem = new ToolStripMenuItem("Кадастровая выписка ЗУ");
@@ -2623,9 +2576,6 @@ namespace IxroTor
         //Кадастровый план территории
         private void kptMenuItem_Click(object sender, EventArgs e)
         {
-            // Each request handler fills in a request template only after its dialog returns OK.
-            // Only the registry document kind differs between them: the request type is always
-            // Request_GKN, and the zip name and number come from the dialog.
             using (MainDll.WebClient.FormRequestKPT frm = new MainDll.WebClient.FormRequestKPT(PACH.Enginer))
             {
                 if (frm.ShowDialog() == DialogResult.OK)
@@ -2692,7 +2642,6 @@ namespace IxroTor
                     tmp.Gkn = GknType.gt_kvzu_v10;
                     tmp.ZipFileName = frm.FileName;
                     tmp.Number = frm.Number;
-                    // Only this request passes the extra 0 argument to the send form.
                     using (MainDll.WebClient.FrmWebClientRequest frmWeb = new MainDll.WebClient.FrmWebClientRequest(PACH.Enginer, tmp, 0))
                     {
                         frmWeb.ShowDialog();
@@ -2751,7 +2700,6 @@ namespace IxroTor
         //Закрыть
         private void CmClose()
         {
-            // Errors raised while quitting are logged, not passed back to the panel.
             try
             {
                 Quit();
@@ -2768,7 +2716,7 @@ namespace IxroTor
         /// a second call does not reopen them. Finally the selection is dropped and the main panel
         /// mode is restored before the start command restarts.
         /// </summary>
-        public void StrartAction()
+        public void StartAction()
         {
             MPLF.MapDeleteFile(MSF.TempPath, typemap);
             if (MapAccess.mapGetSiteEditFlag(HMap, HMap) == 0)
@@ -2787,10 +2735,6 @@ namespace IxroTor
             MapWindow.UpdateWindow();
         }
 
-        /// <summary>
-        /// Both selection starters restart the matching command, which GetAction turns into a new
-        /// selection action.
-        /// </summary>
         public void StartSelectObjectsOnMap()
         {
             RestartAction(CMB_DRAFTSAVE);
@@ -2808,15 +2752,15 @@ namespace IxroTor
         public Guid GetSubObjectGUID(int aObj, int tpID, Guid objGuid)
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miTechPlanID, tpID.ToString());
-            MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), objGuid.ToString());
+            MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), objGuid.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID(MSF.semVersion));
             // Semantic number 0 means the semantic is absent. Text that is not a GUID, for example
             // "abc", is treated the same way.
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -2829,11 +2773,11 @@ namespace IxroTor
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miTechPlanID, tpID.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -2951,8 +2895,6 @@ namespace IxroTor
                                 break;
                         }
                         #endregion
-                        // Save runs only on the new-plan branch, so the freshly inserted row gets
-                        // its components stored at once. A loaded plan is not saved here.
                         MSF.TechPlan.Save();
                     }
                 }
@@ -2977,8 +2919,6 @@ namespace IxroTor
             {
                 using (MainDll.FormTP frm = new MainDll.FormTP())
                 {
-                    // The remembered tab is shared by three different forms, so it is clamped to
-                    // this form's last tab. For example, index 7 on a form with 5 tabs becomes 4.
                     if (FormTabControlIndex + 1 > frm.tabControl.TabCount)
                     {
                         FormTabControlIndex = frm.tabControl.TabCount - 1;
@@ -3002,13 +2942,13 @@ namespace IxroTor
         public Guid GetSubParcelGUID(int aObj, int mpID, Guid objGuid)
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miGroundID, mpID.ToString());
-            MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), objGuid.ToString());
+            MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), objGuid.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miSubParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miSubParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -3021,11 +2961,11 @@ namespace IxroTor
         {
             MapAccess.mapSemanticUpdate(aObj, MSF.miGroundID, mpID.ToString());
             Guid gid = Guid.Empty;
-            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID((int)MSF.semVersion));
+            int sem1 = MapAccess.mapSemanticNumber(aObj, MSF.miParID(MSF.semVersion));
             if (sem1 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, sem1), out gid))
             {
                 gid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, MSF.miParID((int)MSF.semVersion), gid.ToString());
+                MapAccess.mapSemanticUpdate(aObj, MSF.miParID(MSF.semVersion), gid.ToString());
             }
             MapAccess.mapCommitObject(aObj);
             return gid;
@@ -3157,8 +3097,6 @@ namespace IxroTor
                                 MSF.Ground.Parcels.Add(par);
                                 //SubParcels
                                 ClassSubParcel subParcel = new ClassSubParcel(MSF.Ground.ID, parGUID, subGUID);
-                                // Parcels[0] is the parcel added two lines up, since a new ground
-                                // starts with no parcels.
                                 MSF.Ground.Parcels[0].SubParcels.Add(subParcel); //owner
                                 break;
                         }
@@ -3340,8 +3278,6 @@ namespace IxroTor
                     MainDll.KP.ClassZones Zones = null;
                     using (new ClassWait())
                     {
-                        // isNew and type pass straight through from GetZoneID. A new zone is built
-                        // with the type the user picked, and an existing one is read with znNone.
                         Zones = MainDll.KP.ClassZones.Create(ZonesID, isNew, type);
                         // The picked object becomes zone 0 of a new map.
                         if (isNew)
@@ -3413,9 +3349,6 @@ namespace IxroTor
             }
         }
 
-        /// <summary>
-        /// Internal helper, so other code in the assembly can show a plain message box.
-        /// </summary>
         internal static void MessageBoxShow(string name)
         {
             MessageBox.Show(name);
