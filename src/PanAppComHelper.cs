@@ -191,9 +191,9 @@ namespace IxroTor
         MapAccess.mapSelectLayer(hContext, -1, 0);
         switch (type)
         {
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
           case AppComHelper.ObjType.Parcel:
           case AppComHelper.ObjType.SubParcel:
           case (AppComHelper.ObjType)12:
@@ -201,9 +201,9 @@ namespace IxroTor
             int excode = 0;
             switch (type)
             {
-              case (AppComHelper.ObjType)0:
-              case (AppComHelper.ObjType)1:
-              case (AppComHelper.ObjType)2:
+              case AppComHelper.ObjType.OT_build:
+              case AppComHelper.ObjType.OT_construction:
+              case AppComHelper.ObjType.OT_uncompleted:
               case (AppComHelper.ObjType)12:
                 MapAccess.mapSelectLayer(hContext, this.GetNumberLayer(this.hMap, LAYERTYPE.OKS), 1);
                 excode = 34008;
@@ -452,9 +452,9 @@ namespace IxroTor
         int excode = 0;
         switch (type)
         {
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
           case (AppComHelper.ObjType)12:
             excode = 34008;
             break;
@@ -508,7 +508,7 @@ namespace IxroTor
             switch (excode)
             {
               case 32900:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object) id));
                 break;
               case 34008:
                 semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)29, (object) id));
@@ -874,9 +874,9 @@ namespace IxroTor
           string _type = string.Empty;
           switch (type)
           {
-            case (AppComHelper.ObjType)0:
-            case (AppComHelper.ObjType)1:
-            case (AppComHelper.ObjType)2:
+            case AppComHelper.ObjType.OT_build:
+            case AppComHelper.ObjType.OT_construction:
+            case AppComHelper.ObjType.OT_uncompleted:
             case (AppComHelper.ObjType)12:
               excode = 34008;
               _type = "Технического плана";
@@ -1350,9 +1350,9 @@ namespace IxroTor
           case AppComHelper.ObjType.SubParcel:
             excode = 34201;
             break;
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
             excode = 34100;
             break;
           case (AppComHelper.ObjType)12:
@@ -1617,7 +1617,7 @@ namespace IxroTor
             {
               excode = 40105001;
             }
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, hSite, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -1650,7 +1650,7 @@ namespace IxroTor
             // The label object is created first, because the point object stores the label's
             // handle under RhCopyObj.
             AppComHelper.EDGE edge = new AppComHelper.EDGE(defPoint, defPoint);
-            AppComHelper.SEMANTIC semantic1 = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic1 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             int rhCopyObj = MPLF.CreateObjectTitle(this.hMap, hSite, excode2, semantic1, edge);
             ++progressBar.Value;
             AppComHelper.SEMANTIC semantic2 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.RhCopyObj, (object)rhCopyObj);
@@ -1697,7 +1697,7 @@ namespace IxroTor
               {
                 foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
                 {
-                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)structure.Definition);
+                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)structure.Definition);
                   AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                   MPLF.CreateObjectTitle(this.hMap, hSite, 40105002, semantic, _edge);
                 }
@@ -1832,7 +1832,7 @@ namespace IxroTor
               AppComHelper.EDGE lineTitle = list[i].LineTitle;
               string definition = list[i].Definition;
               int excode = 40105002;
-              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)definition);
+              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)definition);
               MPLF.CreateObjectTitle(hMap, siteEmpty, excode, semantic, lineTitle);
             }
           }
@@ -2414,7 +2414,7 @@ namespace IxroTor
             {
               foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
               {
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)structure.Definition);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)structure.Definition);
                 AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, _edge);
               }
@@ -2522,7 +2522,7 @@ namespace IxroTor
 
                 List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                 semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object)str));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object)str));
 								// Objects go into the new site, not the main map; draftDef is
 								// true, as for all objects made here.
 								CreateObjectOnPlan(hMap, siteEmpty, parcel.Border, semantics, true);
@@ -2533,7 +2533,7 @@ namespace IxroTor
                 {
                   List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                   semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                  semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object)subParcel.FullDefinition));
+                  semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object)subParcel.FullDefinition));
                   CreateObjectOnPlan(hMap, siteEmpty, subParcel.Border, semantics, true);
                 }
               }
@@ -2673,7 +2673,7 @@ namespace IxroTor
             {
               excode = 40105001;
             }
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -2694,7 +2694,7 @@ namespace IxroTor
 
             // Unlike the ground draft, the point is created before its label and the two are not
             // linked.
-            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), Point, -1);
+            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), Point, -1);
             ++progressBar.Value;
 
             int excode2 = 40104001;
@@ -2703,7 +2703,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode2 = 40101003;
 
-            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
+            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
             ++progressBar.Value;
           }
 
@@ -2901,7 +2901,7 @@ namespace IxroTor
                 }
                 MapAccess.mapObjectFrame(hObj, ref frame);
                 ClassPoint classPoint = new ClassPoint(frame.Centre);
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object) number);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object) number);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, new AppComHelper.EDGE(classPoint.Coord, classPoint.PointInc(0.0, 1.0)));
               }
               finally
@@ -3412,7 +3412,7 @@ namespace IxroTor
               excode = 40105001;
             }
 
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -3430,7 +3430,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode1 = 40102001;
 
-            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), Point, -1);
+            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), Point, -1);
             ++progressBar.Value;
 
             int excode2 = 40104001;
@@ -3439,7 +3439,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode2 = 40101003;
 
-            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
+            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
             ++progressBar.Value;
           }
 
@@ -3579,7 +3579,7 @@ namespace IxroTor
             // Here the excodes come from the draft items themselves instead of being mapped from a
             // type.
             int excode = listTitle[i].Excode;
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -3590,7 +3590,7 @@ namespace IxroTor
             DOUBLEPOINT DefPoint = points[i].DefPoint;
             int Excode = points[i].Excode;
             int DefExcode = points[i].DefExcode;
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition);
 
             MPLF.CreateObjectPoint(hMap, siteEmpty, Excode, semantic, Point, -1);
             AppComHelper.EDGE edge2 = new AppComHelper.EDGE(DefPoint, DefPoint);
