@@ -113,7 +113,7 @@ namespace IxroTor
           }
           else if (count > 1)
           {
-            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", (object)id, (object)count), true);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, count), true);
           }
         }
         else if (type == AppComHelper.ObjType.Zone && index > -1)
@@ -138,8 +138,8 @@ namespace IxroTor
             // Before the error is logged, the duplicate zone contours are marked in blue in the
             // map window.
             DOUBLEPOINT mapWindowPoint = myTask.MapWindow.GetMapWindowPoint();
-            MapAccess.mapViewSelect(this.hMap, myTask.MapWindow.GetHandle(), ref mapWindowPoint, hContext, this.RGB(0, 0, (int) byte.MaxValue), PPLACE.PLANE);
-            AppComHelper.MSF.logWriter(string.Format("Ошибка у объекта Зона (ZONES = {0}, OBJECT = {1}): может быть только 1 (один) контур.\nКонтуров на карте = {2}", (object)id, (object)index, (object)count), true);
+            MapAccess.mapViewSelect(this.hMap, myTask.MapWindow.GetHandle(), ref mapWindowPoint, hContext, this.RGB(0, 0, byte.MaxValue), PPLACE.PLANE);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка у объекта Зона (ZONES = {0}, OBJECT = {1}): может быть только 1 (один) контур.\nКонтуров на карте = {2}", id, index, count), true);
           }
         }
         else
@@ -156,7 +156,7 @@ namespace IxroTor
               List<ClassContour> classContourList = MPLF.CreateListContour(h, false);
               if (classContourList.Count > 0)
               {
-                border.Contours.AddRange((IEnumerable<MainDll.general.ClassContour>) classContourList);
+                border.Contours.AddRange(classContourList);
               }
             }
           }
@@ -279,8 +279,7 @@ namespace IxroTor
               // A, B, D] after key 4, because 4 is greater than the count of 3.
               if (dictionary.Count > 0)
               {
-                Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-                foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+                foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
                 {
                   if (keyValuePair.Key <= border1.Contours.Count)
                   {
@@ -332,8 +331,7 @@ namespace IxroTor
               }
               if (dictionary.Count > 0)
               {
-                Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-                foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+                foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
                 {
                   if (keyValuePair.Key <= border2.Contours.Count)
                   {
@@ -358,7 +356,7 @@ namespace IxroTor
                 // Each suffix is searched alone. The previous condition is cleared first,
                 // otherwise the conditions would pile up.
                 MapAccess.mapSelectSemanticClear(hContext);
-                string str = string.Format("{0}({1})", (object)id, (object)++counter);
+                string str = string.Format("{0}({1})", id, ++counter);
                 MapAccess.mapSelectSemanticAppend(hContext, SemHow.CMEQUAL, 32900, str);
                 if (MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, hContext, SEEKTYPE.FIRST) != 0)
                 {
@@ -504,28 +502,28 @@ namespace IxroTor
             // No object has this contour GUID, so a new one is created. It gets the type, the id
             // under the semantic that matches excode, the GUIDs and the contour GUID.
             List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
-            semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, (object) type));
+            semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, type));
             switch (excode)
             {
               case 32900:
-                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, id));
                 break;
               case 34008:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)29, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)29, id));
                 break;
               case 34009:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)28, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)28, id));
                 break;
             }
             if (guid_obj != Guid.Empty)
             {
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)25, (object) guid_obj.ToString()));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)25, guid_obj.ToString()));
             }
             if (guid_sub != Guid.Empty)
             {
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)26, (object) guid_sub.ToString()));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)26, guid_sub.ToString()));
             }
-						semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, (object) border.Contours[index].GUID.ToString()));
+						semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, border.Contours[index].GUID.ToString()));
             int contourExcode = MPLF.GetExcode(semantics, border.Contours[index].TypeContour, border.Contours[index].LType);
             OBJLOCAL big = OBJLOCAL.ALL;
             switch (border.Contours[index].TypeContour)
@@ -621,7 +619,7 @@ namespace IxroTor
           }
           if (count > 1)
           {
-            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, (object)count), true);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, count), true);
             return;
           }
         }
@@ -654,10 +652,10 @@ namespace IxroTor
             else
             {
               List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
-              semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, (object) AppComHelper.ObjType.Zone));
+              semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.Zone));
               semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)19, id));
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)14, (object) index));
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)4, (object) contourIndex));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)14, index));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)4, contourIndex));
               int zoneExcode = MPLF.GetExcode(semantics, AppComHelper.ContourType.Square, (AppComHelper.LandType)(-1));
               // In this branch the type is Zone, so the last argument is always 0.
               MPLF.CreateObject(this.hMap, this.hMap, zoneExcode, OBJLOCAL.SQUARE, semantics, border.Contours[contourIndex], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? contourIndex : 0);
@@ -920,7 +918,7 @@ namespace IxroTor
 
                     // An object tagged with another value needs the user's choice. Yes takes it
                     // over, No skips it, and Cancel ends the whole call with null.
-                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", (object)objectKey, (object)_type), "Внимание!", MessageBoxButtons.YesNoCancel);
+                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", objectKey, _type), "Внимание!", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Cancel)
                     {
                       return null;
@@ -941,7 +939,7 @@ namespace IxroTor
                     if (Guid.TryParse(MapAccess.netSemanticValue(h, semNumber), out result) && _guid_sub == result)
                       continue;
 
-                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", (object)objectKey, (object)_type), "Внимание!", MessageBoxButtons.YesNoCancel);
+                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", objectKey, _type), "Внимание!", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Cancel)
                     {
                       return null;
@@ -997,8 +995,7 @@ namespace IxroTor
             // otherwise to the end.
             if (dictionary.Count > 0)
             {
-              Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-              foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+              foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
               {
                 if (keyValuePair.Key <= contours.Count)
                 {
@@ -1121,7 +1118,7 @@ namespace IxroTor
                 MapAccess.mapDeleteSemantic(h, semNumber);
                 semNumber = MapAccess.mapSemanticNumber(h, 34301);
               }
-              MapAccess.mapAppendSemantic(h, 34301, MSF.Zones.ID.ToString(), (byte) 18);
+              MapAccess.mapAppendSemantic(h, 34301, MSF.Zones.ID.ToString(), 18);
 
               int index = 0;
               ClassContour classContour = MPLF.CreateContour(h, out index);
@@ -1129,8 +1126,8 @@ namespace IxroTor
               {
                 // 34002 gets the count taken before the Add, which is the new contour's 0-based
                 // position. Example: a zone with 2 contours tags the third one as 2.
-                MapAccess.mapAppendSemantic(h, 34001, zone.Index.ToString(), (byte) 18);
-                MapAccess.mapAppendSemantic(h, 34002, zone.Border.Contours.Count.ToString(), (byte) 18);
+                MapAccess.mapAppendSemantic(h, 34001, zone.Index.ToString(), 18);
+                MapAccess.mapAppendSemantic(h, 34002, zone.Border.Contours.Count.ToString(), 18);
                 zone.Border.Contours.Add(classContour);
               }
               // The commit also happens when CreateContour returned null, so the 34301 rewrite is
@@ -1211,12 +1208,12 @@ namespace IxroTor
           MapAccess.mapDeleteSemantic(selObj, semNumber);
           semNumber = MapAccess.mapSemanticNumber(selObj, 34301);
         }
-        MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), (byte) 18);
+        MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), 18);
         // 34001 gets the count taken before the Add, which equals the new zone's index in
         // MSF.Zones.Zones; an index of an earlier map is replaced. The object is the zone's first
         // contour (34002 = 0), as GetZoneID tags a picked zone, so SetMultiContour finds it.
-        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
-        MapAccess.mapSemanticUpdate(selObj, 34002, "0", (byte) 18);
+        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), 18);
+        MapAccess.mapSemanticUpdate(selObj, 34002, "0", 18);
         MapAccess.mapCommitObject(selObj);
         MSF.Zones.Zones.Add(classZone);
 
@@ -1408,7 +1405,7 @@ namespace IxroTor
       // Only the ground view collects parts; otherwise the cadastral is left as it is.
       if (MSF.GetVP == AppComHelper.VP.Ground)
       {
-        string mask = string.Format("{0}/*", (object)cadastral.Number);
+        string mask = string.Format("{0}/*", cadastral.Number);
 
         int context = MapAccess.mapCreateSiteSelectContext(this.hMap, this.hMap);
         int h = MapAccess.mapCreateSiteObject(this.hMap, this.hMap, KIND.IDDOUBLE2, 0);
@@ -1572,7 +1569,7 @@ namespace IxroTor
           }
           draft.CreateDraftMP(scale, progressBar);
 
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
@@ -1580,7 +1577,7 @@ namespace IxroTor
           // The site name carries scale, paper size and orientation as "scale_paper_orientation",
           // for example "500_0_1". CreateDraftPicture splits the name on '_' to recover all three,
           // so the two formats must stay in step.
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -1653,7 +1650,7 @@ namespace IxroTor
             AppComHelper.SEMANTIC semantic1 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             int rhCopyObj = MPLF.CreateObjectTitle(this.hMap, hSite, excode2, semantic1, edge);
             ++progressBar.Value;
-            AppComHelper.SEMANTIC semantic2 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.RhCopyObj, (object)rhCopyObj);
+            AppComHelper.SEMANTIC semantic2 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.RhCopyObj, rhCopyObj);
             AppComHelper.SEMANTIC[] semantics = new AppComHelper.SEMANTIC[2]
             {
                             semantic1,
@@ -1682,7 +1679,7 @@ namespace IxroTor
               {
                 excode = 40103004;
               }
-              MPLF.CreateObjectLine(this.hMap, hSite, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, hSite, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -1697,7 +1694,7 @@ namespace IxroTor
               {
                 foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
                 {
-                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)structure.Definition);
+                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, structure.Definition);
                   AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                   MPLF.CreateObjectTitle(this.hMap, hSite, 40105002, semantic, _edge);
                 }
@@ -1832,7 +1829,7 @@ namespace IxroTor
               AppComHelper.EDGE lineTitle = list[i].LineTitle;
               string definition = list[i].Definition;
               int excode = 40105002;
-              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)definition);
+              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
               MPLF.CreateObjectTitle(hMap, siteEmpty, excode, semantic, lineTitle);
             }
           }
@@ -2414,7 +2411,7 @@ namespace IxroTor
             {
               foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
               {
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object)structure.Definition);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, structure.Definition);
                 AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, _edge);
               }
@@ -2522,7 +2519,7 @@ namespace IxroTor
 
                 List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                 semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object)str));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, str));
 								// Objects go into the new site, not the main map; draftDef is
 								// true, as for all objects made here.
 								CreateObjectOnPlan(hMap, siteEmpty, parcel.Border, semantics, true);
@@ -2533,7 +2530,7 @@ namespace IxroTor
                 {
                   List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                   semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                  semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, (object)subParcel.FullDefinition));
+                  semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, subParcel.FullDefinition));
                   CreateObjectOnPlan(hMap, siteEmpty, subParcel.Border, semantics, true);
                 }
               }
@@ -2631,13 +2628,13 @@ namespace IxroTor
             return false;
           }
           draft.CreateDraftTP(scale, progressBar);
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.SquareDraft> listSquare = draft.ListSquare;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -2739,7 +2736,7 @@ namespace IxroTor
                     break;
                 }
                 // Only the first polygon of each area contour is drawn, and it is drawn as a line.
-                MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, listSquare[i].Contour.Polygons[0].Points, -1);
+                MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, listSquare[i].Contour.Polygons[0].Points, -1);
                 ++progressBar.Value;
               }
             }
@@ -2773,7 +2770,7 @@ namespace IxroTor
                   excode = 40103008;
                   break;
               }
-              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -2901,7 +2898,7 @@ namespace IxroTor
                 }
                 MapAccess.mapObjectFrame(hObj, ref frame);
                 ClassPoint classPoint = new ClassPoint(frame.Centre);
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, (object) number);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, number);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, new AppComHelper.EDGE(classPoint.Coord, classPoint.PointInc(0.0, 1.0)));
               }
               finally
@@ -3371,12 +3368,12 @@ namespace IxroTor
           }
           draft.CreateDraftZone(scale, progressBar);
           
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -3461,7 +3458,7 @@ namespace IxroTor
                 excode = 40103002;
               }
 
-              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -3549,12 +3546,12 @@ namespace IxroTor
         {
           draft.CreateDraftZones(scale, progressBar);
           
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -3600,7 +3597,7 @@ namespace IxroTor
           for (int i = 0; i < listEdge.Count; ++i)
           {
             AppComHelper.EDGE _edge = listEdge[i].Edge;
-            MPLF.CreateObjectLine(this.hMap, siteEmpty, listEdge[i].Excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+            MPLF.CreateObjectLine(this.hMap, siteEmpty, listEdge[i].Excode, null, _edge.Points, -1);
             ++progressBar.Value;
           }
         }
@@ -4445,7 +4442,7 @@ namespace IxroTor
 
           if (MultyEnabled && MultyType)
           {
-            semanticsList.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, (object) ++index));
+            semanticsList.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, ++index));
           }
           int Excode = MPLF.GetExcode(semanticsList, contour.TypeContour, contour.LType);
           OBJLOCAL big = OBJLOCAL.ALL;
