@@ -525,25 +525,25 @@ namespace IxroTor
             }
 						semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, border.Contours[index].GUID.ToString()));
             int contourExcode = MPLF.GetExcode(semantics, border.Contours[index].TypeContour, border.Contours[index].LType);
-            OBJLOCAL big = OBJLOCAL.ALL;
+            OBJLOCAL local = OBJLOCAL.ALL;
             switch (border.Contours[index].TypeContour)
             {
               case AppComHelper.ContourType.Line:
-                big = OBJLOCAL.LINE;
+                local = OBJLOCAL.LINE;
                 break;
               case AppComHelper.ContourType.Point:
-                big = OBJLOCAL.POINT;
+                local = OBJLOCAL.POINT;
                 break;
               case AppComHelper.ContourType.Square:
-                big = OBJLOCAL.SQUARE;
+                local = OBJLOCAL.SQUARE;
                 break;
             }
             // Contours other than line, point or area get no map object.
-            if (big != OBJLOCAL.ALL)
+            if (local != OBJLOCAL.ALL)
             {
               // The last argument is the 0-based contour position only for cadastral borders with
               // more than one contour; otherwise it is 0.
-              MPLF.CreateObject(this.hMap, this.hMap, contourExcode, big, semantics, border.Contours[index], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? index : 0);
+              MPLF.CreateObject(this.hMap, this.hMap, contourExcode, local, semantics, border.Contours[index], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? index : 0);
             }
           }
           // The conditions are cleared so that the next contour's GUID search does not also
@@ -772,12 +772,12 @@ namespace IxroTor
 
     private void BorderDirection(ref ClassBorder border)
     {
-      for (int index1 = 0; index1 < border.ContourCount; ++index1)
+      for (int contourIndex = 0; contourIndex < border.ContourCount; ++contourIndex)
       {
-        for (int index2 = 0; index2 < border.Contours[index1].PolyCount; ++index2)
+        for (int polygonIndex = 0; polygonIndex < border.Contours[contourIndex].PolyCount; ++polygonIndex)
         {
           // The first polygon of each contour is set to Left and every further polygon to Right.
-          border.Contours[index1].Polygons[index2].SetDirection(index2 == 0 ? AppComHelper.DIRECTION.Left : AppComHelper.DIRECTION.Right);
+          border.Contours[contourIndex].Polygons[polygonIndex].SetDirection(polygonIndex == 0 ? AppComHelper.DIRECTION.Left : AppComHelper.DIRECTION.Right);
         }
       }
     }
@@ -1807,15 +1807,15 @@ namespace IxroTor
               {
                 DOUBLEPOINT topLeft = classParcel.Border.Frame.TopLeft();
                 AppComHelper.TitleDraft titleDraft = new AppComHelper.TitleDraft(classParcel.CadastralBlock, AppComHelper.ExistenceType.Existing, new AppComHelper.EDGE(topLeft, topLeft), 0);
-                bool flag = false;
+                bool found = false;
                 foreach (AppComHelper.TitleDraft title in list)
                 {
                   if (title.Definition == titleDraft.Definition)
                   {
-                    flag = true;
+                    found = true;
                   }
                 }
-                if (!flag)
+                if (!found)
                 {
                   list.Add(titleDraft);
                 }
@@ -2884,16 +2884,16 @@ namespace IxroTor
                   byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj)];
                   MapAccess.mapGetObjectRecord(hObj, blob, blob.Length);
                   // The parent's copy is registered again as a 40103001 line in the schema.
-                  int siteB = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
+                  int hCopy = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
                   try
                   {
-                    MapAccess.mapRegisterObject(siteB, 40103001, OBJLOCAL.LINE);
-                    MapAccess.mapCommitObject(siteB);
-                    MapAccess.mapObjectFrame(siteB, ref frame);
+                    MapAccess.mapRegisterObject(hCopy, 40103001, OBJLOCAL.LINE);
+                    MapAccess.mapCommitObject(hCopy);
+                    MapAccess.mapObjectFrame(hCopy, ref frame);
                   }
                   finally
                   {
-                    MapAccess.mapFreeObject(siteB);
+                    MapAccess.mapFreeObject(hCopy);
                   }
                 }
                 MapAccess.mapObjectFrame(hObj, ref frame);
@@ -3652,7 +3652,7 @@ namespace IxroTor
               MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
             }
 
-            int val = 0;
+            int fileIndex = 0;
 						if (!map.SaveFile(MSF.TempPath, 0))
 							throw new Exception("Ошибка файлов \"Чертежа\"");
 
@@ -3681,7 +3681,7 @@ namespace IxroTor
               DFrame frameFromSheet = dp.GetFrameFromSheet(size, scale1);
 							// The first image is "draft0"; the insets follow as "draft1", "draft2"
 							// and so on.
-							string[] jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + val++.ToString(), 
+							string[] jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
 																												frameFromSheet, scale1, 0);
 
               // Each entry is the image paths joined by '|' followed by "|scale", so the scale is
@@ -3714,7 +3714,7 @@ namespace IxroTor
 
                       AppComHelper.DFrame frame = MPLF.CreateMultiContour(siteHobj, false).Frame;
                       Size paperSize = new Size(MSF.ConvertToInt32(frameFromSheet.Width * 1000.0 / scale2 + 2.0), MSF.ConvertToInt32(frameFromSheet.Height * 1000.0 / scale2 + 2.0));
-											jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + val++.ToString(), 
+											jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
 																												frame, scale2, 0);
 
 											if(jpgFiles != null)
@@ -3869,15 +3869,15 @@ namespace IxroTor
                     for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                     {
                       int scale = 0;
-                      int siteB = 0;
+                      int orient = 0;
 
                       int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                       
                       if (semNumber != 0)
                       {
                         string semValue = MapAccess.netSemanticValue(siteHobj, semNumber);
-                        // Semantic 9 holds either "scale" or "scale_siteB". Example: "1000_3"
-                        // gives scale 1000 and siteB 3, while "1000" gives scale 1000 and siteB 0.
+                        // Semantic 9 holds either "scale" or "scale_orient". Example: "1000_3"
+                        // gives scale 1000 and orient 3, while "1000" gives scale 1000 and orient 0.
                         // "1000_" leaves one part, so parts[1] throws.
                         if (semValue.Contains("_"))
                         {
@@ -3885,7 +3885,7 @@ namespace IxroTor
                           if (parts != null)
                           {
                             scale = MSF.ConvertToInt32(parts[0]);
-                            siteB = MSF.ConvertToInt32(parts[1]);
+                            orient = MSF.ConvertToInt32(parts[1]);
                           }
                         }
                         else
@@ -3899,7 +3899,7 @@ namespace IxroTor
                       DFrame frame1 = MPLF.CreateMultiContour(siteHobj, false).Frame;
 
 											strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
-																											frame1, scale, siteB);
+																											frame1, scale, orient);
 											if (strArray != null)
 												stringList.Add(GetStrJpgFile(strArray) + "|" + scale.ToString());
 
@@ -3951,7 +3951,7 @@ namespace IxroTor
         try
         {
           List<string> stringList = new List<string>();
-          int val = 0;
+          int fileIndex = 0;
           if (MapAccess.mapGetSiteViewFlag(this.hMap, this.hMap) == 1)
           {
             MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
@@ -4005,7 +4005,7 @@ namespace IxroTor
                 DOUBLEPOINT centre = frame.Centre;
                 DFrame frameFromSheet = centre.GetFrameFromSheet(size, scale2);
 								string[] strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																													str + val++.ToString(), frameFromSheet, scale2, 0);
+																													str + fileIndex++.ToString(), frameFromSheet, scale2, 0);
 
                 if (strArray != null)
                   stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
@@ -4024,10 +4024,10 @@ namespace IxroTor
                         for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                         {
                           int scale3 = 0;
-                          // Together with the val++ below, each inset advances the counter by 2.
+                          // Together with the fileIndex++ below, each inset advances the counter by 2.
                           // File names run geodesic0 for the overview, then geodesic2, geodesic4
                           // and so on for the insets.
-                          ++val;
+                          ++fileIndex;
                           int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                           if (semNumber > 0)
                           {
@@ -4040,7 +4040,7 @@ namespace IxroTor
                           DFrame frame1 = MPLF.CreateMultiContour(siteHobj, false).Frame;
                           DFrame frame2 = frame1.Expand(2.0, scale3);
 													strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																													str + val++.ToString(), frame2, scale3, 0);
+																													str + fileIndex++.ToString(), frame2, scale3, 0);
                           if (strArray != null)
 													{
 														// Every entry is labelled with the scale picked in
@@ -4072,7 +4072,7 @@ namespace IxroTor
                 DOUBLEPOINT centre = frame.Centre;
                 DFrame frameFromSheet = centre.GetFrameFromSheet(size, scale2);
                 string[] strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																												str + val++.ToString(), frameFromSheet, scale2, 0);
+																												str + fileIndex++.ToString(), frameFromSheet, scale2, 0);
 
                 if (strArray != null)
                   stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
@@ -4082,7 +4082,7 @@ namespace IxroTor
                 centre = frame1.Centre;
                 DFrame frameFromSheet1 = centre.GetFrameFromSheet(size, scale3);
 								strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, 
-																									str + val++.ToString(), frameFromSheet1, scale3, 0);
+																									str + fileIndex++.ToString(), frameFromSheet1, scale3, 0);
 								if (strArray != null)
 									stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
 							}
@@ -4445,23 +4445,23 @@ namespace IxroTor
             semanticsList.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, ++index));
           }
           int Excode = MPLF.GetExcode(semanticsList, contour.TypeContour, contour.LType);
-          OBJLOCAL big = OBJLOCAL.ALL;
+          OBJLOCAL local = OBJLOCAL.ALL;
           switch (contour.TypeContour)
           {
             case AppComHelper.ContourType.Line:
-              big = OBJLOCAL.LINE;
+              local = OBJLOCAL.LINE;
               break;
             case AppComHelper.ContourType.Point:
-              big = OBJLOCAL.POINT;
+              local = OBJLOCAL.POINT;
               break;
             case AppComHelper.ContourType.Square:
-              big = OBJLOCAL.SQUARE;
+              local = OBJLOCAL.SQUARE;
               break;
           }
           // Contours other than line, point or area are skipped.
-          if (big != OBJLOCAL.ALL)
+          if (local != OBJLOCAL.ALL)
           {
-            MPLF.CreateObject(hMap, hSite, Excode, big, semanticsList, contour, draftDef, index);
+            MPLF.CreateObject(hMap, hSite, Excode, local, semanticsList, contour, draftDef, index);
           }
         }
       }
