@@ -1656,8 +1656,7 @@ namespace IxroTor
                             semantic1,
                             semantic2
             };
-            int excode3 = -1;
-            MPLF.CreateObjectPoint(this.hMap, hSite, excode1, semantics, point, excode3);
+            MPLF.CreateObjectPoint(this.hMap, hSite, excode1, semantics, point, -1);
             ++progressBar.Value;
           }
           for (int i = 0; i < listEdge.Count; ++i)
@@ -1840,8 +1839,7 @@ namespace IxroTor
             // First every localization is turned off, then lines are turned on, so all lines of
             // the draft are copied.
             MapAccess.mapSelectLocal(context, OBJLOCAL.ALL, 0);
-            OBJLOCAL big = OBJLOCAL.LINE;
-            MapAccess.mapSelectLocal(context, big, 1);
+            MapAccess.mapSelectLocal(context, OBJLOCAL.LINE, 1);
             for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteFull, hObj, context, seekType) != 0; seekType = SEEKTYPE.NEXT)
             {
               // Objects are copied as raw records into the new site, and the handle of each copy
@@ -2260,7 +2258,7 @@ namespace IxroTor
             }
             siteDraft = 0;
             MPLF.OpenSiteForMap(hMap, maps);
-            MSF.logWriter(string.Format("На СГП отсутствуют новые или уточненные точки, выберите метод определения \"Аналитический\""), true);
+            MSF.logWriter("На СГП отсутствуют новые или уточненные точки, выберите метод определения \"Аналитический\"", true);
           }
         }
       }
@@ -2874,8 +2872,7 @@ namespace IxroTor
             {
               string number = techPlan.Parents[index].Number;
               MapAccess.mapSelectSemanticAppend(context1, SemHow.CMEQUAL, 32900, number);
-              DFrame frame;
-              frame = new DFrame();
+              DFrame frame = new DFrame();
               int hObj = MapAccess.mapCreateObject(this.hMap, 1, KIND.IDDOUBLE2, 0);
               try
               {
@@ -3305,8 +3302,7 @@ namespace IxroTor
         int paperOrientation = 0;
         draft = new DraftMP(zone);
 
-        DFrame frame;
-        frame = new DFrame();
+        DFrame frame = new DFrame();
 
 				// Without zone data there is no frame to size the sheet, so the method returns
 				// false.
@@ -3501,8 +3497,7 @@ namespace IxroTor
         int paperOrientation = 0;
         draft = new DraftMP(zones);
 
-        DFrame frame;
-        frame = new DFrame();
+        DFrame frame = new DFrame();
 
 				if (draft.zones != null)
 					frame = draft.zones.Frame;
@@ -3787,8 +3782,7 @@ namespace IxroTor
             MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
           }
           MainDll.general.ClassMap classMap = null;
-          DFrame frame;
-          frame = new DFrame();
+          DFrame frame = new DFrame();
           // The frame and the map to render are chosen by the view; for the ground view typeMap
           // picks "schema" or "srzuOnKPT", and any other name leaves no map.
           switch (vp)
