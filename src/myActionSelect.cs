@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using MainDll;
 using System.Drawing;
-using IxroTor;
 
 namespace IxroTor
 {
@@ -188,10 +187,9 @@ namespace IxroTor
         private void ExecuteMenuItem_Click(object sender, EventArgs e)
         {
             //добавить в многоконтурный выбранные обьекты
-            AppComHelper.VP vp = AppComHelper.MSF.GetVP;
             // Only the two listed view modes do any work. In other modes the action still restarts
             // and closes without changes.
-            switch (vp)
+            switch (AppComHelper.MSF.GetVP)
             {
                 case AppComHelper.VP.VP_kp1:
                     //ищем объекты и ставим семантику
@@ -1179,7 +1177,7 @@ namespace IxroTor
                                     // polygons give subjects 0, 1 and 2 with two CreateSubject
                                     // calls.
                                     MapAccess.mapCreateSubject(h_backgroundUp);
-                                    Subject = Subject + 1; ;
+                                    Subject = Subject + 1;
                                 }
                             }
 
