@@ -29,23 +29,16 @@ namespace IxroTor
         public TMyActionSelectObjectsOnMap(PanTask task, int ident)
             : base(task, ident)
         {
-            // Throws InvalidCastException when the task is not a MyTask; the rest of the class
-            // relies on myTask.
             myTask = (MyTask)task;
         }
         //-------
         ~TMyActionSelectObjectsOnMap()//Destructor
         {
-            // Dispose(false) follows the finalizer convention, so only unmanaged state may be
-            // released on this path.
             this.Dispose(false);
         }
         //------
         public override int SelectObject(int aObj)
         {
-            // A click toggles the pick: a new object is added to the selection and one already
-            // selected is removed. Every path returns 1, including rejected picks and clicks on
-            // empty space.
             if (aObj == 0)
                 return 1;
             //только на главной карте
@@ -79,8 +72,6 @@ namespace IxroTor
             // The count check avoids creating a temporary object while nothing is selected yet.
             if (MapAccess.mapSeekSelectObjectCount(HMap, GSelect) > 0)
             {
-                // This temporary handle is used only to walk the selection. The finally block
-                // frees it even if a seek call throws.
                 int hobj_temp = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                 try
                 {
@@ -132,7 +123,6 @@ namespace IxroTor
         //------
         public override void Comment()
         {
-            // Shows GCountHOBJs + 1 as the next pick number; with nothing picked it reads 1.
             myTask.MapWindow.SetMessage("Выделите объект " + (GCountHOBJs + 1));
         }
         //------
@@ -140,8 +130,6 @@ namespace IxroTor
         {
             //-----перерисуем все выделенные объекты
             AppComHelper.DOUBLEPOINT m_current_point = myTask.MapWindow.GetMapWindowPoint();
-            // Runs on every repaint, so the blue highlight of picked objects survives a window
-            // redraw.
             MapAccess.mapViewSelect(HMap, myTask.MapWindow.GetHandle(), ref m_current_point, GSelect,
                                             myTask.RGB(0, 0, 255), PPLACE.PLANE);
             return 1;
@@ -162,15 +150,12 @@ namespace IxroTor
         //------
         public void Close()
         {
-            // The select context is deleted before Quit. Both menu handlers end here.
             MapAccess.mapDeleteSelectContext(GSelect);
             Quit();
         }
         //------
         public override int RightDown(uint modKeys, ref Point point)
         {
-            // A new menu is built on each right click and shown at the screen cursor position. The
-            // point argument is not used for placement.
             ContextMenuStrip contextMenuStrip1 = new ContextMenuStrip();
             ToolStripMenuItem menuItem_Execute = new ToolStripMenuItem("Выполнить операцию");
             menuItem_Execute.Click += new EventHandler(ExecuteMenuItem_Click);
@@ -404,7 +389,6 @@ namespace IxroTor
         {
             //добавить в многоконтурный выбранные обьекты
             AppComHelper.VP vp = AppComHelper.MSF.GetVP;
-            // Created before the try so that the finally block can always free it.
             int hFrame = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
             try
             {
@@ -450,8 +434,6 @@ namespace IxroTor
                         MainDll.general.ClassContour cont = MPLF.CreateContour(hFrame, out crxo);
                         if (cont != null)
                         {
-                            // Writes ObjID under the code chosen for the view mode and the object
-                            // GUID under 34005.
                             MapAccess.mapSemanticUpdate(hFrame, layerKod, ObjID.ToString(), 18);
                             MapAccess.mapSemanticUpdate(hFrame, 34005, myTask.ObjectGUID.ToString(), 256);
                             // With no sub-object set, the 34006 value, which otherwise holds
@@ -621,8 +603,6 @@ namespace IxroTor
             }
             finally
             {
-                // Runs on every exit, including the early returns, so the GUIDs are always
-                // cleared, the handle freed and the action closed.
                 myTask.ObjectGUID = Guid.Empty;
                 myTask.SubObjectGUID = Guid.Empty;
                 MapAccess.mapFreeObject(hFrame);
@@ -635,8 +615,6 @@ namespace IxroTor
         //------
         private void CancelMenuItem_Click(object sender, EventArgs e)
         {
-            // Cancel writes nothing to the map and leaves ObjectGUID and SubObjectGUID as they
-            // are.
             myTask.StrartAction();
             Close();
         }
@@ -660,8 +638,6 @@ namespace IxroTor
         //------
         public override int SelectObject(int aObj)
         {
-            // Cleared first so the non-null check below reflects only this pick. A rejected pick
-            // leaves TechPlan null.
             AppComHelper.MSF.TechPlan = null;
 
             if (aObj == 0)
@@ -675,12 +651,8 @@ namespace IxroTor
             {
                 myTask.SetObject(aObj);
                 myTask.CheckObjectTP(aObj);
-                // The form opens only if CheckObjectTP left TechPlan set; otherwise the pick
-                // returns 0.
                 if (AppComHelper.MSF.TechPlan != null)
                 {
-                    // The form's result is converted to the int returned to the caller. Every
-                    // other path returns 0.
                     return (System.Convert.ToInt32(myTask.CallFrmTechPlan()));
                 }
             }
@@ -707,7 +679,6 @@ namespace IxroTor
         //------
         public override int SelectObject(int aObj)
         {
-            // Cleared first so that a rejected pick leaves TechPlan null.
             AppComHelper.MSF.TechPlan = null;
 
             if (aObj == 0)
@@ -754,14 +725,12 @@ namespace IxroTor
         //------
         public override int SelectObject(int aObj)
         {
-            // Cleared first so that a rejected pick leaves TechPlan null.
             AppComHelper.MSF.TechPlan = null;
 
             if (aObj == 0)
             {
                 return 0;
             }
-            // Only the single code listed in the filter below is accepted.
             myTask.FormTabControlIndex = 0;
             //---------
             //выбирать разрешено только в слое "ЗДАНИЯ, СООРУЖЕНИЯ" и в группа "Незавершенные строения"
@@ -796,7 +765,6 @@ namespace IxroTor
         //------
         public override int SelectObject(int aObj)
         {
-            // Cleared first so that a rejected or failed pick leaves Ground null.
             AppComHelper.MSF.Ground = null;
 
             if (aObj == 0)
@@ -832,7 +800,6 @@ namespace IxroTor
             }
             catch (Exception err)
             {
-                // Any exception is logged, and the pick returns 0 as if nothing had been selected.
                 AppComHelper.MSF.WriteError("SelectObject TMyActionSelectMP", err, false);
             }
             return 0;
@@ -854,8 +821,6 @@ namespace IxroTor
         //------
         public override int SelectObject(int aObj)
         {
-            // Cleared first; Zones becomes non-null only through the value returned by
-            // CheckObjectKP.
             AppComHelper.MSF.Zones = null;
 
             if (aObj == 0)
@@ -1006,7 +971,6 @@ namespace IxroTor
         //------
         public override int RightDown(uint modKeys, ref Point point)
         {
-            // Offers three merge commands and a cancel. Each of them ends in Close.
             ContextMenuStrip contextMenuStrip1 = new ContextMenuStrip();
             ToolStripMenuItem menuItem_MergeObj = new ToolStripMenuItem("Объединить в многоконтурный объект");
             menuItem_MergeObj.Click += new EventHandler(MergeObjMenuItem_Click);
@@ -1057,9 +1021,6 @@ namespace IxroTor
                             {
                                 if (isObj)
                                 {
-                                    // With isObj the GUID goes into the fourth argument, otherwise
-                                    // into the fifth. i + 1 numbers the contours in pick order, so
-                                    // three picks get 1, 2 and 3.
                                     MPLF.SetSemantic(h_cr_template, AppComHelper.ObjType.OT_non, 0, newGUID, Guid.Empty, Guid.Empty, i + 1);
                                 }
                                 else
@@ -1138,8 +1099,6 @@ namespace IxroTor
                         int hobj_del = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
                         try
                         {
-                            // The handle is reused for every key, and keys that cannot be found
-                            // are skipped.
                             for (int i = 0; i < ListHOBJ.Count; i++)
                             {
                                 if (MapAccess.mapSeekSiteObject(HMap, HMap, hobj_del, ListHOBJ[i]) != 0)
@@ -1173,16 +1132,11 @@ namespace IxroTor
                                 //---следующая подобласть только если есть куда двигаться
                                 if (q < border_backgroundUp.PolyCount - 1)
                                 {
-                                    // A new subject is opened only between polygons, so three
-                                    // polygons give subjects 0, 1 and 2 with two CreateSubject
-                                    // calls.
                                     MapAccess.mapCreateSubject(h_backgroundUp);
                                     Subject = Subject + 1;
                                 }
                             }
 
-                            // Registered as an area object with the code of the first pick found,
-                            // then committed.
                             MapAccess.mapRegisterObject(h_backgroundUp, excode,
                                                         OBJLOCAL.SQUARE);
                             MapAccess.mapCommitObject(h_backgroundUp);
