@@ -36,7 +36,6 @@ namespace IxroTor
         return;
       }
       this.enginer = enginer;
-      // The engine is initialised before the map handle is read from the task.
       this.enginer.Init();
       this.myTask = task;
       this.hMap = myTask.MapWindow.HMap;
@@ -59,7 +58,6 @@ namespace IxroTor
     /// <param name="index">Номер функции</param>
     public void StrartAction(int index)
     {
-      // The tab index is set before the action starts, so the task acts on that tab.
       myTask.FormTabControlIndex = index;
       myTask.StrartAction();
     }
@@ -164,7 +162,6 @@ namespace IxroTor
       }
       finally
       {
-        // Both handles are freed on every path, including exceptions thrown by MPLF.
         MapAccess.mapFreeObject(h);
         MapAccess.mapDeleteSelectContext(hContext);
       }
@@ -187,7 +184,6 @@ namespace IxroTor
       int h = MapAccess.mapCreateSiteObject(this.hMap, this.hMap, KIND.IDDOUBLE2, 0);
       try
       {
-        // Every layer is turned off first, then each case turns on only the layer it searches.
         MapAccess.mapSelectLayer(hContext, -1, 0);
         switch (type)
         {
@@ -242,8 +238,6 @@ namespace IxroTor
             }
             if (MapAccess.mapSeekSiteSelectCount(this.hMap, this.hMap, hContext) > 0)
             {
-              // Only objects whose site is the main map itself are taken; matches on attached
-              // sites are skipped.
               for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, hContext, seekType) > 0; seekType = SEEKTYPE.NEXT)
               {
                 if (MapAccess.mapGetObjectSiteIdent(this.hMap, h) == this.hMap)
@@ -380,7 +374,6 @@ namespace IxroTor
                 }
               }
             }
-            // Cadastral borders always get directions set, also on the suffix path.
             this.BorderDirection(ref border2);
             return border2;
         }
@@ -390,7 +383,6 @@ namespace IxroTor
         MapAccess.mapFreeObject(h);
         MapAccess.mapDeleteSelectContext(hContext);
       }
-      // A type outside the switch gets an empty border without any map lookup.
       return new ClassBorder();
     }
 
@@ -538,7 +530,6 @@ namespace IxroTor
                 local = OBJLOCAL.SQUARE;
                 break;
             }
-            // Contours other than line, point or area get no map object.
             if (local != OBJLOCAL.ALL)
             {
               // The last argument is the 0-based contour position only for cadastral borders with
@@ -638,7 +629,6 @@ namespace IxroTor
             {
               for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSelectObject(this.hMap, hObj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
               {
-                // The first match is updated and any further match is deleted.
                 if (seekType == SEEKTYPE.FIRST)
                 {
                   MPLF.UpdateObject(this.hMap, hObj, border.Contours[contourIndex]);
@@ -694,19 +684,14 @@ namespace IxroTor
           SEEKTYPE seekType = SEEKTYPE.FIRST;
           while (MapAccess.mapTotalSeekObject(this.hMap, h, seekType) > 0)
           {
-            // Every selected object advances the bar, skipped ones included, so the bar follows
-            // the seek count.
             progressBar.Value = progressBar.Value + 1;
             seekType = SEEKTYPE.NEXT;
-            // A message is shown for each selected object that is not on the main map, and that
-            // object is skipped.
             if (MapAccess.mapGetObjectSiteIdent(this.hMap, h) != this.hMap)
             {
               MessageBox.Show("Выделяйте объекты только на основной карте");
             }
             else
             {
-              // Only area objects are taken.
               if (MapAccess.mapObjectLocal(h) != OBJLOCAL.SQUARE)
               {
                 continue;
@@ -746,7 +731,6 @@ namespace IxroTor
                 if (!string.IsNullOrEmpty(_number) && MSF.Ground.GetCadastralByNumber(_number) == null)
                 {
                   ClassBorder border = GetBorder(AppComHelper.ObjType.Cadastral, _number, Guid.Empty, Guid.Empty);
-                  // More than one contour gives ParcelType.Mult, otherwise ParcelType.Multy.
                   ClassCadastral classCadastral = new ClassCadastral(border.ContourCount > 1 ? AppComHelper.ParcelType.Mult : AppComHelper.ParcelType.Multy, _number, border);
 
                   GetSubCadastarlMultyContour(ref classCadastral);
@@ -759,7 +743,6 @@ namespace IxroTor
         }
         catch (Exception ex)
         {
-          // Errors are logged, not rethrown; entries added before the error stay in MSF.Ground.
           MSF.WriteError("GetSelectObjects Ground", ex, false);
         }
         finally
@@ -776,7 +759,6 @@ namespace IxroTor
       {
         for (int polygonIndex = 0; polygonIndex < border.Contours[contourIndex].PolyCount; ++polygonIndex)
         {
-          // The first polygon of each contour is set to Left and every further polygon to Right.
           border.Contours[contourIndex].Polygons[polygonIndex].SetDirection(polygonIndex == 0 ? AppComHelper.DIRECTION.Left : AppComHelper.DIRECTION.Right);
         }
       }
@@ -1069,7 +1051,6 @@ namespace IxroTor
         }
         if (MapAccess.mapSeekSelectObjectCount(this.hMap, context) <= 0)
           return;
-        // The five link semantics, 34005 to 34009, are removed from each matching object.
         for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSelectObject(this.hMap, h, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
         {
           MapAccess.mapSemanticCleare(h, 34005);
@@ -1201,7 +1182,6 @@ namespace IxroTor
 				ClassZone classZone = new ClassZone();
         classZone.GUID = guid;
 
-        // All existing 34301 values are removed before the current zones ID is written once.
         semNumber = MapAccess.mapSemanticNumber(selObj, 34301);
         while (semNumber > 0)
         {
@@ -1316,7 +1296,6 @@ namespace IxroTor
         if (objByID != 0)
         {
           SetSemantic(objByID, AppComHelper.ObjType.SubParcel, sub.MPID, sub.ObjGUID, sub.GUID, Guid.Empty);
-          // Same as for parcels: the 34201 id is cleared after the GUIDs are written.
           MapAccess.mapSemanticCleare(objByID, 34201);
           MapAccess.mapCommitObject(objByID);
         }
@@ -1402,7 +1381,6 @@ namespace IxroTor
     /// <param name="cadastral">Класс кадастрового деления</param>
     public void GetSubCadastarlMultyContour(ref ClassCadastral cadastral)
     {
-      // Only the ground view collects parts; otherwise the cadastral is left as it is.
       if (MSF.GetVP == AppComHelper.VP.Ground)
       {
         string mask = string.Format("{0}/*", cadastral.Number);
@@ -1415,7 +1393,6 @@ namespace IxroTor
           MapAccess.mapSelectLayer(context, this.GetNumberLayer(this.hMap, LAYERTYPE.Source), 1);
           MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, 32900, mask);
           
-          // The values are gathered first and parsed afterwards. The search loop only reads them.
           List<string> numbers = new List<string>();
           SEEKTYPE seekType = SEEKTYPE.FIRST;
           while (MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, context, seekType) > 0)
@@ -1704,8 +1681,6 @@ namespace IxroTor
       }
       catch (Exception ex)
       {
-        // The draft site is closed and the closed sites are reopened, so the map is back to its
-        // state before the call.
         if (hSite != 0)
         {
           MapAccess.mapCloseSiteForMap(this.hMap, hSite);
@@ -1842,8 +1817,6 @@ namespace IxroTor
             MapAccess.mapSelectLocal(context, OBJLOCAL.LINE, 1);
             for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteFull, hObj, context, seekType) != 0; seekType = SEEKTYPE.NEXT)
             {
-              // Objects are copied as raw records into the new site, and the handle of each copy
-              // is freed at once.
               byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj)];
               MapAccess.mapGetObjectRecord(hObj, blob, blob.Length);
               int hCopy = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
@@ -1855,8 +1828,6 @@ namespace IxroTor
             MapAccess.mapFreeObject(hObj);
             MapAccess.mapDeleteSelectContext(context);
           }
-          // Next, labels on the OPISANIE layer with excode 40105001, 40105002 or 40105004 are
-          // copied.
           context = MPLF.CreateSiteSelectContext(this.hMap, siteFull, OBJLOCAL.TITLE, "OPISANIE");
           hObj = MapAccess.mapCreateSiteObject(hMap, siteFull, KIND.IDDOUBLE2, 0);
           try
@@ -1877,8 +1848,6 @@ namespace IxroTor
             MapAccess.mapFreeObject(hObj);
             MapAccess.mapDeleteSelectContext(context);
           }
-          // The draft site is closed and its temp files deleted; the saved draft stays in
-          // MSF.Ground.Draft.
           MapAccess.mapCloseSiteForMap(hMap, siteFull);
           MPLF.MapDeleteFile(MSF.TempPath, "draft");
         }
@@ -2073,8 +2042,6 @@ namespace IxroTor
               {
                 MapAccess.mapAppendSemantic(hObj2, 9, geodesic.PName, byte.MaxValue);
                 MapAccess.mapRegisterObject(hObj2, 40101003, OBJLOCAL.TITLE);
-                // The name label is placed 3 units right of the point and spans from 3 to 4 units
-                // up.
                 MapAccess.mapAppendPointPlane(hObj2, geodesic.Ord.PointInc(3.0, 3.0), 0);
                 MapAccess.mapAppendPointPlane(hObj2, geodesic.Ord.PointInc(3.0, 4.0), 0);
                 MapAccess.netPutText(hObj2, geodesic.PName, 0);
@@ -2359,7 +2326,6 @@ namespace IxroTor
           {
             throw new Exception("Ошибка создания \"Перераспределение\"");
           }
-          // Only lines and labels on the OPISANIE layer are copied from the draft.
           int context = MPLF.CreateSiteSelectContext(this.hMap, siteFull, OBJLOCAL.LINE, "OPISANIE");
           int hObj = MapAccess.mapCreateSiteObject(this.hMap, siteFull, KIND.IDDOUBLE2, 0);
           object[] objArray;
@@ -2880,7 +2846,6 @@ namespace IxroTor
                 {
                   byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj)];
                   MapAccess.mapGetObjectRecord(hObj, blob, blob.Length);
-                  // The parent's copy is registered again as a 40103001 line in the schema.
                   int hCopy = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
                   try
                   {
@@ -2935,7 +2900,6 @@ namespace IxroTor
           {
             for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteFull, hObj1, context2, seekType) != 0; seekType = SEEKTYPE.NEXT)
             {
-              // Only 40105002 labels are taken over from the draft.
               if (MapAccess.mapObjectExcode(hObj1) == 40105002)
               {
                 byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj1)];
@@ -3730,8 +3694,6 @@ namespace IxroTor
             }
             finally
             {
-              // The view type, the draft site and the temp files are restored or removed before
-              // the main map is made visible again.
               MapAccess.mapSetViewType(this.hMap, viewType);
               MapAccess.mapCloseSiteForMap(this.hMap, siteHandle);
               map.DeleteFile();
@@ -3885,7 +3847,6 @@ namespace IxroTor
                         else
                           scale = MSF.ConvertToInt32(semValue);
                       }
-                      // A missing, zero or unreadable scale falls back to 500.
                       if (scale == 0)
                       {
                         scale = 500;
@@ -3993,8 +3954,6 @@ namespace IxroTor
               DFrame frame = MPLF.mapSiteDimensions(this.hMap, siteHandle);
               if (dialogResult == DialogResult.No)
               {
-                // The scale is fitted so that the whole geodesic site fills the sheet with a
-                // factor of 1.2, centred on the site.
                 int scale2 = MPLF.GetScale(frame, size, 1.2f);
                 DOUBLEPOINT centre = frame.Centre;
                 DFrame frameFromSheet = centre.GetFrameFromSheet(size, scale2);
@@ -4158,7 +4117,6 @@ namespace IxroTor
               }
               else
               {
-                // isA4 skips the form and always uses A4 landscape.
                 customPaperSize = CustomPaperSize.A4;
                 customPaperOrientation = CustomPaperOrientation.Land;
               } 
@@ -4224,7 +4182,6 @@ namespace IxroTor
     /// <param name="dmp">Класс чертежа для быстрого обновления</param>
     private void SetDraftsSetting(int hSite, string typeMap, object[] maps, AppComHelper.VP vp, DraftMP dmp)
     {
-      // The main map is made read-only and hidden, so that only the new site is shown and edited.
       if (MapAccess.mapGetSiteEditFlag(this.hMap, this.hMap) == 1)
       {
         MapAccess.mapSetSiteEditFlag(this.hMap, this.hMap, 0);
@@ -4233,8 +4190,6 @@ namespace IxroTor
       {
         MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
       }
-      // The task keeps the site handle, its type name and the closed sites, so it can reopen them
-      // later.
       myTask.HSite = hSite;
       myTask.typemap = typeMap;
       myTask.HMaps = maps;
@@ -4273,7 +4228,6 @@ namespace IxroTor
           while (MapAccess.mapTotalSeekObject(this.hMap, h, seekType) > 0)
           {
             seekType = SEEKTYPE.NEXT;
-            // Only point objects with excode 40120 or 40130 are copied.
             if (MapAccess.mapObjectLocal(h) == OBJLOCAL.POINT)
             {
               int excode = MapAccess.mapObjectExcode(h);
@@ -4285,7 +4239,6 @@ namespace IxroTor
                 string punkt_type = semNumber > 0 ? MapAccess.netSemanticValue(h, semNumber) : string.Empty;
                 semNumber = MapAccess.mapSemanticNumber(h, 26);
                 string center = semNumber > 0 ? MapAccess.netSemanticValue(h, semNumber) : string.Empty;
-                // Coordinates are rounded to 2 decimals before the insert.
                 DOUBLEPOINT doublepoint = MapAccess.mapPointPlane(h, 1, 0).Round(2);
                 // The first failed insert stops the copy; points inserted before it stay in the
                 // base.
@@ -4318,7 +4271,6 @@ namespace IxroTor
       {
         throw new Exception("Ошибка \"Карты ГП\"");
       }
-      // Only point objects on LAYER2423 are read.
       int context = MPLF.CreateSiteSelectContext(this.hMap, siteHandle, OBJLOCAL.POINT, "LAYER2423");
       int hObj = MapAccess.mapCreateSiteObject(this.hMap, siteHandle, KIND.IDDOUBLE2, 0);
       try
@@ -4330,7 +4282,6 @@ namespace IxroTor
           if (MapAccess.mapObjectExcode(hObj) == 40120 || MapAccess.mapObjectExcode(hObj) == 40130)
           {
             int semNumber = MapAccess.mapSemanticNumber(hObj, 20);
-            // A missing long semantic gives -1.
             int msk_zone = semNumber > 0 ? MapAccess.netSemanticLongValue(hObj, semNumber) : -1;
             semNumber = MapAccess.mapSemanticNumber(hObj, 21);
             int system_coordinate = semNumber > 0 ? MapAccess.netSemanticLongValue(hObj, semNumber) : -1;
@@ -4452,7 +4403,6 @@ namespace IxroTor
               local = OBJLOCAL.SQUARE;
               break;
           }
-          // Contours other than line, point or area are skipped.
           if (local != OBJLOCAL.ALL)
           {
             MPLF.CreateObject(hMap, hSite, Excode, local, semanticsList, contour, draftDef, index);
@@ -4461,7 +4411,6 @@ namespace IxroTor
       }
       catch (Exception ex)
       {
-        // Errors are logged and not rethrown; objects created before the error stay on the plan.
         MSF.WriteError("CreateObjectOnPlan", ex, false);
       }
     }
@@ -4517,7 +4466,6 @@ namespace IxroTor
           return dir + (obj as MainDll.general.ClassMap).Type + ".sit";
         }
       }
-      // An empty string means neither BODY nor the legacy columns gave a map.
       return string.Empty;
     }
 
@@ -4529,7 +4477,6 @@ namespace IxroTor
     /// <param name="fileName">Имя файла СГП</param>
     public bool InsertSGPMap(int id, string name, string fileName)
     {
-      // The site is opened only to read its resource name and is closed again at once.
       int siteHandle = MapAccess.mapOpenSiteForMap(this.hMap, fileName, 0);
       string rscName = MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, siteHandle));
       MapAccess.mapCloseSiteForMap(this.hMap, siteHandle);
@@ -4552,7 +4499,6 @@ namespace IxroTor
         byte[] BODY = AppComHelper.MSF.SerializeObj2XML(map, false, false);
         if (BODY != null)
         {
-          // An id of 0 inserts a new row; any other id overwrites BODY and NAME of that row.
           if (id == 0)
           {
             AppComHelper.MSF.SelectSeq("insert into tsgp (NAME, BODY) values (:0, :1)", new object[]
