@@ -3624,7 +3624,7 @@ namespace IxroTor
             int viewType = MapAccess.mapSetViewType(this.hMap, 3);
             try
             {
-              int scale1 = 500;
+              int sheetScale = 500;
               // The draft site name is "scale_paper_orientation" as written when the draft was
               // built. Example: "500_0_1" gives scale 500, paper size 0 and orientation 1. A name
               // with fewer than three parts makes the index access throw; the outer catch logs it
@@ -3632,22 +3632,22 @@ namespace IxroTor
               string[] siteNameParts = MapAccess.netGetSiteName(this.hMap, siteHandle).Split('_');
               if (siteNameParts != null)
               {
-                scale1 = MSF.ConvertToInt32(siteNameParts[0]);
+                sheetScale = MSF.ConvertToInt32(siteNameParts[0]);
                 customPaperSize = (CustomPaperSize)MSF.ConvertToInt32(siteNameParts[1]);
                 customPaperOrientation = (CustomPaperOrientation)MSF.ConvertToInt32(siteNameParts[2]);
               }
               Size size = MSF.GetSize(customPaperSize, customPaperOrientation);
-              DFrame frameFromSheet = dp.GetFrameFromSheet(size, scale1);
+              DFrame frameFromSheet = dp.GetFrameFromSheet(size, sheetScale);
 							// The first image is "draft0"; the insets follow as "draft1", "draft2"
 							// and so on.
 							string[] jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
-																												frameFromSheet, scale1, 0);
+																												frameFromSheet, sheetScale, 0);
 
               // Each entry is the image paths joined by '|' followed by "|scale", so the scale is
               // always the last '|'-separated field. Example: ["a.jpg", "b.jpg"] at 500 gives
               // "a.jpg|b.jpg|500".
               if(jpgFiles != null)
-                stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale1.ToString());
+                stringList.Add(GetStrJpgFile(jpgFiles) + "|" + sheetScale.ToString());
 
               int context = MPLF.CreateSiteSelectContext(this.hMap, siteHandle, OBJLOCAL.SQUARE, "OPISANIE");
               try
@@ -3661,23 +3661,23 @@ namespace IxroTor
                   {
                     for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                     {
-                      int scale2 = 0;
+                      int scale = 0;
                       // Each inset area carries its scale in semantic 9; a missing or zero value
                       // gives 500.
                       int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                       if (semNumber != 0)
-                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(siteHobj, semNumber));
+                        scale = MSF.ConvertToInt32(MapAccess.netSemanticValue(siteHobj, semNumber));
                       
-                      if( scale2 == 0)
-                        scale2 = 500;
+                      if( scale == 0)
+                        scale = 500;
 
                       AppComHelper.DFrame frame = MPLF.CreateMultiContour(siteHobj, false).Frame;
-                      Size paperSize = new Size(MSF.ConvertToInt32(frameFromSheet.Width * 1000.0 / scale2 + 2.0), MSF.ConvertToInt32(frameFromSheet.Height * 1000.0 / scale2 + 2.0));
+                      Size paperSize = new Size(MSF.ConvertToInt32(frameFromSheet.Width * 1000.0 / scale + 2.0), MSF.ConvertToInt32(frameFromSheet.Height * 1000.0 / scale + 2.0));
 											jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
-																												frame, scale2, 0);
+																												frame, scale, 0);
 
 											if(jpgFiles != null)
-												stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale2.ToString());
+												stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale.ToString());
 
 										}
                   }
