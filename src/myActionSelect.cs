@@ -615,6 +615,8 @@ namespace IxroTor
         //------
         private void CancelMenuItem_Click(object sender, EventArgs e)
         {
+            // Cancel writes nothing to the map and leaves ObjectGUID and SubObjectGUID as they
+            // are.
             myTask.StrartAction();
             Close();
         }
