@@ -56,7 +56,7 @@ namespace IxroTor
     /// Запуск выбранной функции
     /// </summary>
     /// <param name="index">Номер функции</param>
-    public void StrartAction(int index)
+    public void StartAction(int index)
     {
       myTask.FormTabControlIndex = index;
       myTask.StrartAction();
