@@ -36,7 +36,6 @@ namespace IxroTor
         return;
       }
       this.enginer = enginer;
-      // The engine is initialised before the map handle is read from the task.
       this.enginer.Init();
       this.myTask = task;
       this.hMap = myTask.MapWindow.HMap;
@@ -57,9 +56,8 @@ namespace IxroTor
     /// Запуск выбранной функции
     /// </summary>
     /// <param name="index">Номер функции</param>
-    public void StrartAction(int index)
+    public void StartAction(int index)
     {
-      // The tab index is set before the action starts, so the task acts on that tab.
       myTask.FormTabControlIndex = index;
       myTask.StartAction();
     }
@@ -113,7 +111,7 @@ namespace IxroTor
           }
           else if (count > 1)
           {
-            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", (object)id, (object)count), true);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, count), true);
           }
         }
         else if (type == AppComHelper.ObjType.Zone && index > -1)
@@ -138,8 +136,8 @@ namespace IxroTor
             // Before the error is logged, the duplicate zone contours are marked in blue in the
             // map window.
             DOUBLEPOINT mapWindowPoint = myTask.MapWindow.GetMapWindowPoint();
-            MapAccess.mapViewSelect(this.hMap, myTask.MapWindow.GetHandle(), ref mapWindowPoint, hContext, this.RGB(0, 0, (int) byte.MaxValue), PPLACE.PLANE);
-            AppComHelper.MSF.logWriter(string.Format("Ошибка у объекта Зона (ZONES = {0}, OBJECT = {1}): может быть только 1 (один) контур.\nКонтуров на карте = {2}", (object)id, (object)index, (object)count), true);
+            MapAccess.mapViewSelect(this.hMap, myTask.MapWindow.GetHandle(), ref mapWindowPoint, hContext, this.RGB(0, 0, byte.MaxValue), PPLACE.PLANE);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка у объекта Зона (ZONES = {0}, OBJECT = {1}): может быть только 1 (один) контур.\nКонтуров на карте = {2}", id, index, count), true);
           }
         }
         else
@@ -156,7 +154,7 @@ namespace IxroTor
               List<ClassContour> classContourList = MPLF.CreateListContour(h, false);
               if (classContourList.Count > 0)
               {
-                border.Contours.AddRange((IEnumerable<MainDll.general.ClassContour>) classContourList);
+                border.Contours.AddRange(classContourList);
               }
             }
           }
@@ -164,7 +162,6 @@ namespace IxroTor
       }
       finally
       {
-        // Both handles are freed on every path, including exceptions thrown by MPLF.
         MapAccess.mapFreeObject(h);
         MapAccess.mapDeleteSelectContext(hContext);
       }
@@ -187,13 +184,12 @@ namespace IxroTor
       int h = MapAccess.mapCreateSiteObject(this.hMap, this.hMap, KIND.IDDOUBLE2, 0);
       try
       {
-        // Every layer is turned off first, then each case turns on only the layer it searches.
         MapAccess.mapSelectLayer(hContext, -1, 0);
         switch (type)
         {
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
           case AppComHelper.ObjType.Parcel:
           case AppComHelper.ObjType.SubParcel:
           case (AppComHelper.ObjType)12:
@@ -201,9 +197,9 @@ namespace IxroTor
             int excode = 0;
             switch (type)
             {
-              case (AppComHelper.ObjType)0:
-              case (AppComHelper.ObjType)1:
-              case (AppComHelper.ObjType)2:
+              case AppComHelper.ObjType.OT_build:
+              case AppComHelper.ObjType.OT_construction:
+              case AppComHelper.ObjType.OT_uncompleted:
               case (AppComHelper.ObjType)12:
                 MapAccess.mapSelectLayer(hContext, this.GetNumberLayer(this.hMap, LAYERTYPE.OKS), 1);
                 excode = 34008;
@@ -242,8 +238,6 @@ namespace IxroTor
             }
             if (MapAccess.mapSeekSiteSelectCount(this.hMap, this.hMap, hContext) > 0)
             {
-              // Only objects whose site is the main map itself are taken; matches on attached
-              // sites are skipped.
               for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, hContext, seekType) > 0; seekType = SEEKTYPE.NEXT)
               {
                 if (MapAccess.mapGetObjectSiteIdent(this.hMap, h) == this.hMap)
@@ -279,8 +273,7 @@ namespace IxroTor
               // A, B, D] after key 4, because 4 is greater than the count of 3.
               if (dictionary.Count > 0)
               {
-                Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-                foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+                foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
                 {
                   if (keyValuePair.Key <= border1.Contours.Count)
                   {
@@ -332,8 +325,7 @@ namespace IxroTor
               }
               if (dictionary.Count > 0)
               {
-                Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-                foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+                foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
                 {
                   if (keyValuePair.Key <= border2.Contours.Count)
                   {
@@ -358,7 +350,7 @@ namespace IxroTor
                 // Each suffix is searched alone. The previous condition is cleared first,
                 // otherwise the conditions would pile up.
                 MapAccess.mapSelectSemanticClear(hContext);
-                string str = string.Format("{0}({1})", (object)id, (object)++counter);
+                string str = string.Format("{0}({1})", id, ++counter);
                 MapAccess.mapSelectSemanticAppend(hContext, SemHow.CMEQUAL, 32900, str);
                 if (MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, hContext, SEEKTYPE.FIRST) != 0)
                 {
@@ -382,7 +374,6 @@ namespace IxroTor
                 }
               }
             }
-            // Cadastral borders always get directions set, also on the suffix path.
             this.BorderDirection(ref border2);
             return border2;
         }
@@ -392,7 +383,6 @@ namespace IxroTor
         MapAccess.mapFreeObject(h);
         MapAccess.mapDeleteSelectContext(hContext);
       }
-      // A type outside the switch gets an empty border without any map lookup.
       return new ClassBorder();
     }
 
@@ -452,9 +442,9 @@ namespace IxroTor
         int excode = 0;
         switch (type)
         {
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
           case (AppComHelper.ObjType)12:
             excode = 34008;
             break;
@@ -504,48 +494,47 @@ namespace IxroTor
             // No object has this contour GUID, so a new one is created. It gets the type, the id
             // under the semantic that matches excode, the GUIDs and the contour GUID.
             List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
-            semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, (object) type));
+            semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, type));
             switch (excode)
             {
               case 32900:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, id));
                 break;
               case 34008:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)29, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)29, id));
                 break;
               case 34009:
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)28, (object) id));
+                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)28, id));
                 break;
             }
             if (guid_obj != Guid.Empty)
             {
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)25, (object) guid_obj.ToString()));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)25, guid_obj.ToString()));
             }
             if (guid_sub != Guid.Empty)
             {
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)26, (object) guid_sub.ToString()));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)26, guid_sub.ToString()));
             }
-						semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, (object) border.Contours[index].GUID.ToString()));
+						semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, border.Contours[index].GUID.ToString()));
             int contourExcode = MPLF.GetExcode(semantics, border.Contours[index].TypeContour, border.Contours[index].LType);
-            OBJLOCAL big = OBJLOCAL.ALL;
+            OBJLOCAL local = OBJLOCAL.ALL;
             switch (border.Contours[index].TypeContour)
             {
               case AppComHelper.ContourType.Line:
-                big = OBJLOCAL.LINE;
+                local = OBJLOCAL.LINE;
                 break;
               case AppComHelper.ContourType.Point:
-                big = OBJLOCAL.POINT;
+                local = OBJLOCAL.POINT;
                 break;
               case AppComHelper.ContourType.Square:
-                big = OBJLOCAL.SQUARE;
+                local = OBJLOCAL.SQUARE;
                 break;
             }
-            // Contours other than line, point or area get no map object.
-            if (big != OBJLOCAL.ALL)
+            if (local != OBJLOCAL.ALL)
             {
               // The last argument is the 0-based contour position only for cadastral borders with
               // more than one contour; otherwise it is 0.
-              MPLF.CreateObject(this.hMap, this.hMap, contourExcode, big, semantics, border.Contours[index], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? index : 0);
+              MPLF.CreateObject(this.hMap, this.hMap, contourExcode, local, semantics, border.Contours[index], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? index : 0);
             }
           }
           // The conditions are cleared so that the next contour's GUID search does not also
@@ -621,7 +610,7 @@ namespace IxroTor
           }
           if (count > 1)
           {
-            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, (object)count), true);
+            AppComHelper.MSF.logWriter(string.Format("Ошибка объекта с ID = {0}: количество объектов на карте = {1}", id, count), true);
             return;
           }
         }
@@ -640,7 +629,6 @@ namespace IxroTor
             {
               for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSelectObject(this.hMap, hObj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
               {
-                // The first match is updated and any further match is deleted.
                 if (seekType == SEEKTYPE.FIRST)
                 {
                   MPLF.UpdateObject(this.hMap, hObj, border.Contours[contourIndex]);
@@ -654,10 +642,10 @@ namespace IxroTor
             else
             {
               List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
-              semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, (object) AppComHelper.ObjType.Zone));
+              semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.Zone));
               semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)19, id));
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)14, (object) index));
-              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)4, (object) contourIndex));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)14, index));
+              semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)4, contourIndex));
               int zoneExcode = MPLF.GetExcode(semantics, AppComHelper.ContourType.Square, (AppComHelper.LandType)(-1));
               // In this branch the type is Zone, so the last argument is always 0.
               MPLF.CreateObject(this.hMap, this.hMap, zoneExcode, OBJLOCAL.SQUARE, semantics, border.Contours[contourIndex], false, type == AppComHelper.ObjType.Cadastral && border.Contours.Count > 1 ? contourIndex : 0);
@@ -696,19 +684,14 @@ namespace IxroTor
           SEEKTYPE seekType = SEEKTYPE.FIRST;
           while (MapAccess.mapTotalSeekObject(this.hMap, h, seekType) > 0)
           {
-            // Every selected object advances the bar, skipped ones included, so the bar follows
-            // the seek count.
             progressBar.Value = progressBar.Value + 1;
             seekType = SEEKTYPE.NEXT;
-            // A message is shown for each selected object that is not on the main map, and that
-            // object is skipped.
             if (MapAccess.mapGetObjectSiteIdent(this.hMap, h) != this.hMap)
             {
               MessageBox.Show("Выделяйте объекты только на основной карте");
             }
             else
             {
-              // Only area objects are taken.
               if (MapAccess.mapObjectLocal(h) != OBJLOCAL.SQUARE)
               {
                 continue;
@@ -748,7 +731,6 @@ namespace IxroTor
                 if (!string.IsNullOrEmpty(_number) && MSF.Ground.GetCadastralByNumber(_number) == null)
                 {
                   ClassBorder border = GetBorder(AppComHelper.ObjType.Cadastral, _number, Guid.Empty, Guid.Empty);
-                  // More than one contour gives ParcelType.Mult, otherwise ParcelType.Multy.
                   ClassCadastral classCadastral = new ClassCadastral(border.ContourCount > 1 ? AppComHelper.ParcelType.Mult : AppComHelper.ParcelType.Multy, _number, border);
 
                   GetSubCadastarlMultyContour(ref classCadastral);
@@ -761,7 +743,6 @@ namespace IxroTor
         }
         catch (Exception ex)
         {
-          // Errors are logged, not rethrown; entries added before the error stay in MSF.Ground.
           MSF.WriteError("GetSelectObjects Ground", ex, false);
         }
         finally
@@ -774,12 +755,11 @@ namespace IxroTor
 
     private void BorderDirection(ref ClassBorder border)
     {
-      for (int index1 = 0; index1 < border.ContourCount; ++index1)
+      for (int contourIndex = 0; contourIndex < border.ContourCount; ++contourIndex)
       {
-        for (int index2 = 0; index2 < border.Contours[index1].PolyCount; ++index2)
+        for (int polygonIndex = 0; polygonIndex < border.Contours[contourIndex].PolyCount; ++polygonIndex)
         {
-          // The first polygon of each contour is set to Left and every further polygon to Right.
-          border.Contours[index1].Polygons[index2].SetDirection(index2 == 0 ? AppComHelper.DIRECTION.Left : AppComHelper.DIRECTION.Right);
+          border.Contours[contourIndex].Polygons[polygonIndex].SetDirection(polygonIndex == 0 ? AppComHelper.DIRECTION.Left : AppComHelper.DIRECTION.Right);
         }
       }
     }
@@ -874,9 +854,9 @@ namespace IxroTor
           string _type = string.Empty;
           switch (type)
           {
-            case (AppComHelper.ObjType)0:
-            case (AppComHelper.ObjType)1:
-            case (AppComHelper.ObjType)2:
+            case AppComHelper.ObjType.OT_build:
+            case AppComHelper.ObjType.OT_construction:
+            case AppComHelper.ObjType.OT_uncompleted:
             case (AppComHelper.ObjType)12:
               excode = 34008;
               _type = "Технического плана";
@@ -920,7 +900,7 @@ namespace IxroTor
 
                     // An object tagged with another value needs the user's choice. Yes takes it
                     // over, No skips it, and Cancel ends the whole call with null.
-                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", (object)objectKey, (object)_type), "Внимание!", MessageBoxButtons.YesNoCancel);
+                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", objectKey, _type), "Внимание!", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Cancel)
                     {
                       return null;
@@ -941,7 +921,7 @@ namespace IxroTor
                     if (Guid.TryParse(MapAccess.netSemanticValue(h, semNumber), out result) && _guid_sub == result)
                       continue;
 
-                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", (object)objectKey, (object)_type), "Внимание!", MessageBoxButtons.YesNoCancel);
+                    DialogResult dialogResult = MessageBox.Show(string.Format("Объект с номером на карте {0}уже входит в состав другого {1}.\nДля добавления данного Объекта нажмите \"Да\".\nДля продолжения (Пропустить) нажмите \"Нет\".", objectKey, _type), "Внимание!", MessageBoxButtons.YesNoCancel);
                     if (dialogResult == DialogResult.Cancel)
                     {
                       return null;
@@ -997,8 +977,7 @@ namespace IxroTor
             // otherwise to the end.
             if (dictionary.Count > 0)
             {
-              Func<KeyValuePair<int, ClassContour>, int> keySelector = (Func<KeyValuePair<int, ClassContour>, int>) (p => p.Key);
-              foreach (KeyValuePair<int, ClassContour> keyValuePair in (IEnumerable<KeyValuePair<int, ClassContour>>) Enumerable.OrderBy<KeyValuePair<int, ClassContour>, int>((IEnumerable<KeyValuePair<int, ClassContour>>) dictionary, keySelector))
+              foreach (KeyValuePair<int, ClassContour> keyValuePair in dictionary.OrderBy(p => p.Key))
               {
                 if (keyValuePair.Key <= contours.Count)
                 {
@@ -1072,7 +1051,6 @@ namespace IxroTor
         }
         if (MapAccess.mapSeekSelectObjectCount(this.hMap, context) <= 0)
           return;
-        // The five link semantics, 34005 to 34009, are removed from each matching object.
         for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSelectObject(this.hMap, h, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
         {
           MapAccess.mapSemanticCleare(h, 34005);
@@ -1121,7 +1099,7 @@ namespace IxroTor
                 MapAccess.mapDeleteSemantic(h, semNumber);
                 semNumber = MapAccess.mapSemanticNumber(h, 34301);
               }
-              MapAccess.mapAppendSemantic(h, 34301, MSF.Zones.ID.ToString(), (byte) 18);
+              MapAccess.mapAppendSemantic(h, 34301, MSF.Zones.ID.ToString(), 18);
 
               int index = 0;
               ClassContour classContour = MPLF.CreateContour(h, out index);
@@ -1129,8 +1107,8 @@ namespace IxroTor
               {
                 // 34002 gets the count taken before the Add, which is the new contour's 0-based
                 // position. Example: a zone with 2 contours tags the third one as 2.
-                MapAccess.mapAppendSemantic(h, 34001, zone.Index.ToString(), (byte) 18);
-                MapAccess.mapAppendSemantic(h, 34002, zone.Border.Contours.Count.ToString(), (byte) 18);
+                MapAccess.mapAppendSemantic(h, 34001, zone.Index.ToString(), 18);
+                MapAccess.mapAppendSemantic(h, 34002, zone.Border.Contours.Count.ToString(), 18);
                 zone.Border.Contours.Add(classContour);
               }
               // The commit also happens when CreateContour returned null, so the 34301 rewrite is
@@ -1204,19 +1182,18 @@ namespace IxroTor
 				ClassZone classZone = new ClassZone();
         classZone.GUID = guid;
 
-        // All existing 34301 values are removed before the current zones ID is written once.
         semNumber = MapAccess.mapSemanticNumber(selObj, 34301);
         while (semNumber > 0)
         {
           MapAccess.mapDeleteSemantic(selObj, semNumber);
           semNumber = MapAccess.mapSemanticNumber(selObj, 34301);
         }
-        MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), (byte) 18);
+        MapAccess.mapAppendSemantic(selObj, 34301, MSF.Zones.ID.ToString(), 18);
         // 34001 gets the count taken before the Add, which equals the new zone's index in
         // MSF.Zones.Zones; an index of an earlier map is replaced. The object is the zone's first
         // contour (34002 = 0), as GetZoneID tags a picked zone, so SetMultiContour finds it.
-        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), (byte) 18);
-        MapAccess.mapSemanticUpdate(selObj, 34002, "0", (byte) 18);
+        MapAccess.mapSemanticUpdate(selObj, 34001, MSF.Zones.Zones.Count.ToString(), 18);
+        MapAccess.mapSemanticUpdate(selObj, 34002, "0", 18);
         MapAccess.mapCommitObject(selObj);
         MSF.Zones.Zones.Add(classZone);
 
@@ -1319,7 +1296,6 @@ namespace IxroTor
         if (objByID != 0)
         {
           SetSemantic(objByID, AppComHelper.ObjType.SubParcel, sub.MPID, sub.ObjGUID, sub.GUID, Guid.Empty);
-          // Same as for parcels: the 34201 id is cleared after the GUIDs are written.
           MapAccess.mapSemanticCleare(objByID, 34201);
           MapAccess.mapCommitObject(objByID);
         }
@@ -1350,9 +1326,9 @@ namespace IxroTor
           case AppComHelper.ObjType.SubParcel:
             excode = 34201;
             break;
-          case (AppComHelper.ObjType)0:
-          case (AppComHelper.ObjType)1:
-          case (AppComHelper.ObjType)2:
+          case AppComHelper.ObjType.OT_build:
+          case AppComHelper.ObjType.OT_construction:
+          case AppComHelper.ObjType.OT_uncompleted:
             excode = 34100;
             break;
           case (AppComHelper.ObjType)12:
@@ -1405,10 +1381,9 @@ namespace IxroTor
     /// <param name="cadastral">Класс кадастрового деления</param>
     public void GetSubCadastarlMultyContour(ref ClassCadastral cadastral)
     {
-      // Only the ground view collects parts; otherwise the cadastral is left as it is.
       if (MSF.GetVP == AppComHelper.VP.Ground)
       {
-        string mask = string.Format("{0}/*", (object)cadastral.Number);
+        string mask = string.Format("{0}/*", cadastral.Number);
 
         int context = MapAccess.mapCreateSiteSelectContext(this.hMap, this.hMap);
         int h = MapAccess.mapCreateSiteObject(this.hMap, this.hMap, KIND.IDDOUBLE2, 0);
@@ -1418,7 +1393,6 @@ namespace IxroTor
           MapAccess.mapSelectLayer(context, this.GetNumberLayer(this.hMap, LAYERTYPE.Source), 1);
           MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, 32900, mask);
           
-          // The values are gathered first and parsed afterwards. The search loop only reads them.
           List<string> numbers = new List<string>();
           SEEKTYPE seekType = SEEKTYPE.FIRST;
           while (MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, h, context, seekType) > 0)
@@ -1572,7 +1546,7 @@ namespace IxroTor
           }
           draft.CreateDraftMP(scale, progressBar);
 
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
@@ -1580,7 +1554,7 @@ namespace IxroTor
           // The site name carries scale, paper size and orientation as "scale_paper_orientation",
           // for example "500_0_1". CreateDraftPicture splits the name on '_' to recover all three,
           // so the two formats must stay in step.
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -1617,7 +1591,7 @@ namespace IxroTor
             {
               excode = 40105001;
             }
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, hSite, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -1650,17 +1624,16 @@ namespace IxroTor
             // The label object is created first, because the point object stores the label's
             // handle under RhCopyObj.
             AppComHelper.EDGE edge = new AppComHelper.EDGE(defPoint, defPoint);
-            AppComHelper.SEMANTIC semantic1 = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic1 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             int rhCopyObj = MPLF.CreateObjectTitle(this.hMap, hSite, excode2, semantic1, edge);
             ++progressBar.Value;
-            AppComHelper.SEMANTIC semantic2 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.RhCopyObj, (object)rhCopyObj);
+            AppComHelper.SEMANTIC semantic2 = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.RhCopyObj, rhCopyObj);
             AppComHelper.SEMANTIC[] semantics = new AppComHelper.SEMANTIC[2]
             {
                             semantic1,
                             semantic2
             };
-            int excode3 = -1;
-            MPLF.CreateObjectPoint(this.hMap, hSite, excode1, semantics, point, excode3);
+            MPLF.CreateObjectPoint(this.hMap, hSite, excode1, semantics, point, -1);
             ++progressBar.Value;
           }
           for (int i = 0; i < listEdge.Count; ++i)
@@ -1682,7 +1655,7 @@ namespace IxroTor
               {
                 excode = 40103004;
               }
-              MPLF.CreateObjectLine(this.hMap, hSite, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, hSite, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -1697,7 +1670,7 @@ namespace IxroTor
               {
                 foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
                 {
-                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)structure.Definition);
+                  AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, structure.Definition);
                   AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                   MPLF.CreateObjectTitle(this.hMap, hSite, 40105002, semantic, _edge);
                 }
@@ -1708,8 +1681,6 @@ namespace IxroTor
       }
       catch (Exception ex)
       {
-        // The draft site is closed and the closed sites are reopened, so the map is back to its
-        // state before the call.
         if (hSite != 0)
         {
           MapAccess.mapCloseSiteForMap(this.hMap, hSite);
@@ -1810,15 +1781,15 @@ namespace IxroTor
               {
                 DOUBLEPOINT topLeft = classParcel.Border.Frame.TopLeft();
                 AppComHelper.TitleDraft titleDraft = new AppComHelper.TitleDraft(classParcel.CadastralBlock, AppComHelper.ExistenceType.Existing, new AppComHelper.EDGE(topLeft, topLeft), 0);
-                bool flag = false;
+                bool found = false;
                 foreach (AppComHelper.TitleDraft title in list)
                 {
                   if (title.Definition == titleDraft.Definition)
                   {
-                    flag = true;
+                    found = true;
                   }
                 }
-                if (!flag)
+                if (!found)
                 {
                   list.Add(titleDraft);
                 }
@@ -1832,7 +1803,7 @@ namespace IxroTor
               AppComHelper.EDGE lineTitle = list[i].LineTitle;
               string definition = list[i].Definition;
               int excode = 40105002;
-              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)definition);
+              AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
               MPLF.CreateObjectTitle(hMap, siteEmpty, excode, semantic, lineTitle);
             }
           }
@@ -1843,12 +1814,9 @@ namespace IxroTor
             // First every localization is turned off, then lines are turned on, so all lines of
             // the draft are copied.
             MapAccess.mapSelectLocal(context, OBJLOCAL.ALL, 0);
-            OBJLOCAL big = OBJLOCAL.LINE;
-            MapAccess.mapSelectLocal(context, big, 1);
+            MapAccess.mapSelectLocal(context, OBJLOCAL.LINE, 1);
             for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteFull, hObj, context, seekType) != 0; seekType = SEEKTYPE.NEXT)
             {
-              // Objects are copied as raw records into the new site, and the handle of each copy
-              // is freed at once.
               byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj)];
               MapAccess.mapGetObjectRecord(hObj, blob, blob.Length);
               int hCopy = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
@@ -1860,8 +1828,6 @@ namespace IxroTor
             MapAccess.mapFreeObject(hObj);
             MapAccess.mapDeleteSelectContext(context);
           }
-          // Next, labels on the OPISANIE layer with excode 40105001, 40105002 or 40105004 are
-          // copied.
           context = MPLF.CreateSiteSelectContext(this.hMap, siteFull, OBJLOCAL.TITLE, "OPISANIE");
           hObj = MapAccess.mapCreateSiteObject(hMap, siteFull, KIND.IDDOUBLE2, 0);
           try
@@ -1882,8 +1848,6 @@ namespace IxroTor
             MapAccess.mapFreeObject(hObj);
             MapAccess.mapDeleteSelectContext(context);
           }
-          // The draft site is closed and its temp files deleted; the saved draft stays in
-          // MSF.Ground.Draft.
           MapAccess.mapCloseSiteForMap(hMap, siteFull);
           MPLF.MapDeleteFile(MSF.TempPath, "draft");
         }
@@ -2078,8 +2042,6 @@ namespace IxroTor
               {
                 MapAccess.mapAppendSemantic(hObj2, 9, geodesic.PName, byte.MaxValue);
                 MapAccess.mapRegisterObject(hObj2, 40101003, OBJLOCAL.TITLE);
-                // The name label is placed 3 units right of the point and spans from 3 to 4 units
-                // up.
                 MapAccess.mapAppendPointPlane(hObj2, geodesic.Ord.PointInc(3.0, 3.0), 0);
                 MapAccess.mapAppendPointPlane(hObj2, geodesic.Ord.PointInc(3.0, 4.0), 0);
                 MapAccess.netPutText(hObj2, geodesic.PName, 0);
@@ -2263,7 +2225,7 @@ namespace IxroTor
             }
             siteDraft = 0;
             MPLF.OpenSiteForMap(hMap, maps);
-            MSF.logWriter(string.Format("На СГП отсутствуют новые или уточненные точки, выберите метод определения \"Аналитический\""), true);
+            MSF.logWriter("На СГП отсутствуют новые или уточненные точки, выберите метод определения \"Аналитический\"", true);
           }
         }
       }
@@ -2364,7 +2326,6 @@ namespace IxroTor
           {
             throw new Exception("Ошибка создания \"Перераспределение\"");
           }
-          // Only lines and labels on the OPISANIE layer are copied from the draft.
           int context = MPLF.CreateSiteSelectContext(this.hMap, siteFull, OBJLOCAL.LINE, "OPISANIE");
           int hObj = MapAccess.mapCreateSiteObject(this.hMap, siteFull, KIND.IDDOUBLE2, 0);
           object[] objArray;
@@ -2414,7 +2375,7 @@ namespace IxroTor
             {
               foreach (AppComHelper.MSF.ClassSructure structure in keyValuePair.Value.Structures)
               {
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object)structure.Definition);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, structure.Definition);
                 AppComHelper.EDGE _edge = new AppComHelper.EDGE(structure.Centre, structure.Centre);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, _edge);
               }
@@ -2522,7 +2483,7 @@ namespace IxroTor
 
                 List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                 semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object)str));
+                semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, str));
 								// Objects go into the new site, not the main map; draftDef is
 								// true, as for all objects made here.
 								CreateObjectOnPlan(hMap, siteEmpty, parcel.Border, semantics, true);
@@ -2533,7 +2494,7 @@ namespace IxroTor
                 {
                   List<AppComHelper.SEMANTIC> semantics = new List<AppComHelper.SEMANTIC>();
                   semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.TypeObject, AppComHelper.ObjType.ZUDefinition));
-                  semantics.Add(new AppComHelper.SEMANTIC((AppComHelper.SemanticType)3, (object)subParcel.FullDefinition));
+                  semantics.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.CadNum, subParcel.FullDefinition));
                   CreateObjectOnPlan(hMap, siteEmpty, subParcel.Border, semantics, true);
                 }
               }
@@ -2631,13 +2592,13 @@ namespace IxroTor
             return false;
           }
           draft.CreateDraftTP(scale, progressBar);
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.SquareDraft> listSquare = draft.ListSquare;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -2673,7 +2634,7 @@ namespace IxroTor
             {
               excode = 40105001;
             }
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -2694,7 +2655,7 @@ namespace IxroTor
 
             // Unlike the ground draft, the point is created before its label and the two are not
             // linked.
-            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), Point, -1);
+            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), Point, -1);
             ++progressBar.Value;
 
             int excode2 = 40104001;
@@ -2703,7 +2664,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode2 = 40101003;
 
-            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
+            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
             ++progressBar.Value;
           }
 
@@ -2739,7 +2700,7 @@ namespace IxroTor
                     break;
                 }
                 // Only the first polygon of each area contour is drawn, and it is drawn as a line.
-                MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, listSquare[i].Contour.Polygons[0].Points, -1);
+                MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, listSquare[i].Contour.Polygons[0].Points, -1);
                 ++progressBar.Value;
               }
             }
@@ -2773,7 +2734,7 @@ namespace IxroTor
                   excode = 40103008;
                   break;
               }
-              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -2877,8 +2838,7 @@ namespace IxroTor
             {
               string number = techPlan.Parents[index].Number;
               MapAccess.mapSelectSemanticAppend(context1, SemHow.CMEQUAL, 32900, number);
-              DFrame frame;
-              frame = new DFrame();
+              DFrame frame = new DFrame();
               int hObj = MapAccess.mapCreateObject(this.hMap, 1, KIND.IDDOUBLE2, 0);
               try
               {
@@ -2886,22 +2846,21 @@ namespace IxroTor
                 {
                   byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj)];
                   MapAccess.mapGetObjectRecord(hObj, blob, blob.Length);
-                  // The parent's copy is registered again as a 40103001 line in the schema.
-                  int siteB = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
+                  int hCopy = MapAccess.mapPutObjectRecord(this.hMap, siteEmpty, blob, blob.Length, 0);
                   try
                   {
-                    MapAccess.mapRegisterObject(siteB, 40103001, OBJLOCAL.LINE);
-                    MapAccess.mapCommitObject(siteB);
-                    MapAccess.mapObjectFrame(siteB, ref frame);
+                    MapAccess.mapRegisterObject(hCopy, 40103001, OBJLOCAL.LINE);
+                    MapAccess.mapCommitObject(hCopy);
+                    MapAccess.mapObjectFrame(hCopy, ref frame);
                   }
                   finally
                   {
-                    MapAccess.mapFreeObject(siteB);
+                    MapAccess.mapFreeObject(hCopy);
                   }
                 }
                 MapAccess.mapObjectFrame(hObj, ref frame);
                 ClassPoint classPoint = new ClassPoint(frame.Centre);
-                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), (object) number);
+                AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, number);
                 MPLF.CreateObjectTitle(this.hMap, siteEmpty, 40105002, semantic, new AppComHelper.EDGE(classPoint.Coord, classPoint.PointInc(0.0, 1.0)));
               }
               finally
@@ -2941,7 +2900,6 @@ namespace IxroTor
           {
             for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteFull, hObj1, context2, seekType) != 0; seekType = SEEKTYPE.NEXT)
             {
-              // Only 40105002 labels are taken over from the draft.
               if (MapAccess.mapObjectExcode(hObj1) == 40105002)
               {
                 byte[] blob = new byte[MapAccess.mapGetObjectRecordLength(hObj1)];
@@ -3308,8 +3266,7 @@ namespace IxroTor
         int paperOrientation = 0;
         draft = new DraftMP(zone);
 
-        DFrame frame;
-        frame = new DFrame();
+        DFrame frame = new DFrame();
 
 				// Without zone data there is no frame to size the sheet, so the method returns
 				// false.
@@ -3371,12 +3328,12 @@ namespace IxroTor
           }
           draft.CreateDraftZone(scale, progressBar);
           
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -3412,7 +3369,7 @@ namespace IxroTor
               excode = 40105001;
             }
 
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -3430,7 +3387,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode1 = 40102001;
 
-            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), Point, -1);
+            MPLF.CreateObjectPoint(hMap, siteEmpty, excode1, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), Point, -1);
             ++progressBar.Value;
 
             int excode2 = 40104001;
@@ -3439,7 +3396,7 @@ namespace IxroTor
             if (Type == AppComHelper.PointType.Pzu)
               excode2 = 40101003;
 
-            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
+            MPLF.CreateObjectTitle(hMap, siteEmpty, excode2, new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition), new AppComHelper.EDGE(DefPoint, DefPoint));
             ++progressBar.Value;
           }
 
@@ -3461,7 +3418,7 @@ namespace IxroTor
                 excode = 40103002;
               }
 
-              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+              MPLF.CreateObjectLine(this.hMap, siteEmpty, excode, null, _edge.Points, -1);
               ++progressBar.Value;
             }
           }
@@ -3504,8 +3461,7 @@ namespace IxroTor
         int paperOrientation = 0;
         draft = new DraftMP(zones);
 
-        DFrame frame;
-        frame = new DFrame();
+        DFrame frame = new DFrame();
 
 				if (draft.zones != null)
 					frame = draft.zones.Frame;
@@ -3549,12 +3505,12 @@ namespace IxroTor
         {
           draft.CreateDraftZones(scale, progressBar);
           
-          List<AppComHelper.PointDraft> points = ((IEnumerable<AppComHelper.PointDraft>)draft.PointNT.Values).ToList<AppComHelper.PointDraft>();
+          List<AppComHelper.PointDraft> points = draft.PointNT.Values.ToList();
           List<AppComHelper.EdgeDraft> listEdge = draft.ListEdge;
           List<AppComHelper.TitleDraft> listTitle = draft.ListTitle;
           CREATESITE info = new CREATESITE();
           info.Length = Marshal.SizeOf(typeof(CREATESITE));
-          info.MapName = string.Format("{0}_{1}_{2}", (object)scale, (object)paperSize, (object)paperOrientation);
+          info.MapName = string.Format("{0}_{1}_{2}", scale, paperSize, paperOrientation);
           info.MapType = MAPTYPE.LARGESCALE;
           info.MaterialProjection = 0;
           info.Scale = MapAccess.mapGetMapScale(this.hMap);
@@ -3579,7 +3535,7 @@ namespace IxroTor
             // Here the excodes come from the draft items themselves instead of being mapped from a
             // type.
             int excode = listTitle[i].Excode;
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, definition);
             MPLF.CreateObjectTitle(this.hMap, siteEmpty, excode, semantic, lineTitle);
             ++progressBar.Value;
           }
@@ -3590,7 +3546,7 @@ namespace IxroTor
             DOUBLEPOINT DefPoint = points[i].DefPoint;
             int Excode = points[i].Excode;
             int DefExcode = points[i].DefExcode;
-            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((AppComHelper.SemanticType)(-1), Definition);
+            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Unknown, Definition);
 
             MPLF.CreateObjectPoint(hMap, siteEmpty, Excode, semantic, Point, -1);
             AppComHelper.EDGE edge2 = new AppComHelper.EDGE(DefPoint, DefPoint);
@@ -3600,7 +3556,7 @@ namespace IxroTor
           for (int i = 0; i < listEdge.Count; ++i)
           {
             AppComHelper.EDGE _edge = listEdge[i].Edge;
-            MPLF.CreateObjectLine(this.hMap, siteEmpty, listEdge[i].Excode, (AppComHelper.SEMANTIC[])null, _edge.Points, -1);
+            MPLF.CreateObjectLine(this.hMap, siteEmpty, listEdge[i].Excode, null, _edge.Points, -1);
             ++progressBar.Value;
           }
         }
@@ -3655,7 +3611,7 @@ namespace IxroTor
               MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
             }
 
-            int val = 0;
+            int fileIndex = 0;
 						if (!map.SaveFile(MSF.TempPath, 0))
 							throw new Exception("Ошибка файлов \"Чертежа\"");
 
@@ -3668,7 +3624,7 @@ namespace IxroTor
             int viewType = MapAccess.mapSetViewType(this.hMap, 3);
             try
             {
-              int scale1 = 500;
+              int sheetScale = 500;
               // The draft site name is "scale_paper_orientation" as written when the draft was
               // built. Example: "500_0_1" gives scale 500, paper size 0 and orientation 1. A name
               // with fewer than three parts makes the index access throw; the outer catch logs it
@@ -3676,22 +3632,22 @@ namespace IxroTor
               string[] siteNameParts = MapAccess.netGetSiteName(this.hMap, siteHandle).Split('_');
               if (siteNameParts != null)
               {
-                scale1 = MSF.ConvertToInt32(siteNameParts[0]);
+                sheetScale = MSF.ConvertToInt32(siteNameParts[0]);
                 customPaperSize = (CustomPaperSize)MSF.ConvertToInt32(siteNameParts[1]);
                 customPaperOrientation = (CustomPaperOrientation)MSF.ConvertToInt32(siteNameParts[2]);
               }
               Size size = MSF.GetSize(customPaperSize, customPaperOrientation);
-              DFrame frameFromSheet = dp.GetFrameFromSheet(size, scale1);
+              DFrame frameFromSheet = dp.GetFrameFromSheet(size, sheetScale);
 							// The first image is "draft0"; the insets follow as "draft1", "draft2"
 							// and so on.
-							string[] jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + val++.ToString(), 
-																												frameFromSheet, scale1, 0);
+							string[] jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
+																												frameFromSheet, sheetScale, 0);
 
               // Each entry is the image paths joined by '|' followed by "|scale", so the scale is
               // always the last '|'-separated field. Example: ["a.jpg", "b.jpg"] at 500 gives
               // "a.jpg|b.jpg|500".
               if(jpgFiles != null)
-                stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale1.ToString());
+                stringList.Add(GetStrJpgFile(jpgFiles) + "|" + sheetScale.ToString());
 
               int context = MPLF.CreateSiteSelectContext(this.hMap, siteHandle, OBJLOCAL.SQUARE, "OPISANIE");
               try
@@ -3705,23 +3661,23 @@ namespace IxroTor
                   {
                     for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                     {
-                      int scale2 = 0;
+                      int scale = 0;
                       // Each inset area carries its scale in semantic 9; a missing or zero value
                       // gives 500.
                       int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                       if (semNumber != 0)
-                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(siteHobj, semNumber));
+                        scale = MSF.ConvertToInt32(MapAccess.netSemanticValue(siteHobj, semNumber));
                       
-                      if( scale2 == 0)
-                        scale2 = 500;
+                      if( scale == 0)
+                        scale = 500;
 
                       AppComHelper.DFrame frame = MPLF.CreateMultiContour(siteHobj, false).Frame;
-                      Size paperSize = new Size(MSF.ConvertToInt32(frameFromSheet.Width * 1000.0 / scale2 + 2.0), MSF.ConvertToInt32(frameFromSheet.Height * 1000.0 / scale2 + 2.0));
-											jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + val++.ToString(), 
-																												frame, scale2, 0);
+                      Size paperSize = new Size(MSF.ConvertToInt32(frameFromSheet.Width * 1000.0 / scale + 2.0), MSF.ConvertToInt32(frameFromSheet.Height * 1000.0 / scale + 2.0));
+											jpgFiles = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
+																												frame, scale, 0);
 
 											if(jpgFiles != null)
-												stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale2.ToString());
+												stringList.Add(GetStrJpgFile(jpgFiles) + "|" + scale.ToString());
 
 										}
                   }
@@ -3738,8 +3694,6 @@ namespace IxroTor
             }
             finally
             {
-              // The view type, the draft site and the temp files are restored or removed before
-              // the main map is made visible again.
               MapAccess.mapSetViewType(this.hMap, viewType);
               MapAccess.mapCloseSiteForMap(this.hMap, siteHandle);
               map.DeleteFile();
@@ -3790,8 +3744,7 @@ namespace IxroTor
             MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
           }
           MainDll.general.ClassMap classMap = null;
-          DFrame frame;
-          frame = new DFrame();
+          DFrame frame = new DFrame();
           // The frame and the map to render are chosen by the view; for the ground view typeMap
           // picks "schema" or "srzuOnKPT", and any other name leaves no map.
           switch (vp)
@@ -3872,15 +3825,15 @@ namespace IxroTor
                     for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                     {
                       int scale = 0;
-                      int siteB = 0;
+                      int orient = 0;
 
                       int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                       
                       if (semNumber != 0)
                       {
                         string semValue = MapAccess.netSemanticValue(siteHobj, semNumber);
-                        // Semantic 9 holds either "scale" or "scale_siteB". Example: "1000_3"
-                        // gives scale 1000 and siteB 3, while "1000" gives scale 1000 and siteB 0.
+                        // Semantic 9 holds either "scale" or "scale_orient". Example: "1000_3"
+                        // gives scale 1000 and orient 3, while "1000" gives scale 1000 and orient 0.
                         // "1000_" leaves one part, so parts[1] throws.
                         if (semValue.Contains("_"))
                         {
@@ -3888,13 +3841,12 @@ namespace IxroTor
                           if (parts != null)
                           {
                             scale = MSF.ConvertToInt32(parts[0]);
-                            siteB = MSF.ConvertToInt32(parts[1]);
+                            orient = MSF.ConvertToInt32(parts[1]);
                           }
                         }
                         else
                           scale = MSF.ConvertToInt32(semValue);
                       }
-                      // A missing, zero or unreadable scale falls back to 500.
                       if (scale == 0)
                       {
                         scale = 500;
@@ -3902,7 +3854,7 @@ namespace IxroTor
                       DFrame frame1 = MPLF.CreateMultiContour(siteHobj, false).Frame;
 
 											strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, str + fileIndex++.ToString(), 
-																											frame1, scale, siteB);
+																											frame1, scale, orient);
 											if (strArray != null)
 												stringList.Add(GetStrJpgFile(strArray) + "|" + scale.ToString());
 
@@ -3954,7 +3906,7 @@ namespace IxroTor
         try
         {
           List<string> stringList = new List<string>();
-          int val = 0;
+          int fileIndex = 0;
           if (MapAccess.mapGetSiteViewFlag(this.hMap, this.hMap) == 1)
           {
             MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
@@ -4002,13 +3954,11 @@ namespace IxroTor
               DFrame frame = MPLF.mapSiteDimensions(this.hMap, siteHandle);
               if (dialogResult == DialogResult.No)
               {
-                // The scale is fitted so that the whole geodesic site fills the sheet with a
-                // factor of 1.2, centred on the site.
                 int scale2 = MPLF.GetScale(frame, size, 1.2f);
                 DOUBLEPOINT centre = frame.Centre;
                 DFrame frameFromSheet = centre.GetFrameFromSheet(size, scale2);
 								string[] strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																													str + val++.ToString(), frameFromSheet, scale2, 0);
+																													str + fileIndex++.ToString(), frameFromSheet, scale2, 0);
 
                 if (strArray != null)
                   stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
@@ -4027,10 +3977,10 @@ namespace IxroTor
                         for (SEEKTYPE seekType = SEEKTYPE.FIRST; MapAccess.mapSeekSiteSelectObject(this.hMap, siteHandle, siteHobj, context, seekType) > 0; seekType = SEEKTYPE.NEXT)
                         {
                           int scale3 = 0;
-                          // Together with the val++ below, each inset advances the counter by 2.
+                          // Together with the fileIndex++ below, each inset advances the counter by 2.
                           // File names run geodesic0 for the overview, then geodesic2, geodesic4
                           // and so on for the insets.
-                          ++val;
+                          ++fileIndex;
                           int semNumber = MapAccess.mapSemanticNumber(siteHobj, 9);
                           if (semNumber > 0)
                           {
@@ -4043,7 +3993,7 @@ namespace IxroTor
                           DFrame frame1 = MPLF.CreateMultiContour(siteHobj, false).Frame;
                           DFrame frame2 = frame1.Expand(2.0, scale3);
 													strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																													str + val++.ToString(), frame2, scale3, 0);
+																													str + fileIndex++.ToString(), frame2, scale3, 0);
                           if (strArray != null)
 													{
 														// Every entry is labelled with the scale picked in
@@ -4075,7 +4025,7 @@ namespace IxroTor
                 DOUBLEPOINT centre = frame.Centre;
                 DFrame frameFromSheet = centre.GetFrameFromSheet(size, scale2);
                 string[] strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap,
-																												str + val++.ToString(), frameFromSheet, scale2, 0);
+																												str + fileIndex++.ToString(), frameFromSheet, scale2, 0);
 
                 if (strArray != null)
                   stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
@@ -4085,7 +4035,7 @@ namespace IxroTor
                 centre = frame1.Centre;
                 DFrame frameFromSheet1 = centre.GetFrameFromSheet(size, scale3);
 								strArray = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, this.hMap, 
-																									str + val++.ToString(), frameFromSheet1, scale3, 0);
+																									str + fileIndex++.ToString(), frameFromSheet1, scale3, 0);
 								if (strArray != null)
 									stringList.Add(GetStrJpgFile(strArray) + "|" + scale1.ToString());
 							}
@@ -4167,7 +4117,6 @@ namespace IxroTor
               }
               else
               {
-                // isA4 skips the form and always uses A4 landscape.
                 customPaperSize = CustomPaperSize.A4;
                 customPaperOrientation = CustomPaperOrientation.Land;
               } 
@@ -4233,7 +4182,6 @@ namespace IxroTor
     /// <param name="dmp">Класс чертежа для быстрого обновления</param>
     private void SetDraftsSetting(int hSite, string typeMap, object[] maps, AppComHelper.VP vp, DraftMP dmp)
     {
-      // The main map is made read-only and hidden, so that only the new site is shown and edited.
       if (MapAccess.mapGetSiteEditFlag(this.hMap, this.hMap) == 1)
       {
         MapAccess.mapSetSiteEditFlag(this.hMap, this.hMap, 0);
@@ -4242,8 +4190,6 @@ namespace IxroTor
       {
         MapAccess.mapSetSiteViewFlag(this.hMap, this.hMap, 0);
       }
-      // The task keeps the site handle, its type name and the closed sites, so it can reopen them
-      // later.
       myTask.HSite = hSite;
       myTask.typemap = typeMap;
       myTask.HMaps = maps;
@@ -4282,7 +4228,6 @@ namespace IxroTor
           while (MapAccess.mapTotalSeekObject(this.hMap, h, seekType) > 0)
           {
             seekType = SEEKTYPE.NEXT;
-            // Only point objects with excode 40120 or 40130 are copied.
             if (MapAccess.mapObjectLocal(h) == OBJLOCAL.POINT)
             {
               int excode = MapAccess.mapObjectExcode(h);
@@ -4294,7 +4239,6 @@ namespace IxroTor
                 string punkt_type = semNumber > 0 ? MapAccess.netSemanticValue(h, semNumber) : string.Empty;
                 semNumber = MapAccess.mapSemanticNumber(h, 26);
                 string center = semNumber > 0 ? MapAccess.netSemanticValue(h, semNumber) : string.Empty;
-                // Coordinates are rounded to 2 decimals before the insert.
                 DOUBLEPOINT doublepoint = MapAccess.mapPointPlane(h, 1, 0).Round(2);
                 // The first failed insert stops the copy; points inserted before it stay in the
                 // base.
@@ -4327,7 +4271,6 @@ namespace IxroTor
       {
         throw new Exception("Ошибка \"Карты ГП\"");
       }
-      // Only point objects on LAYER2423 are read.
       int context = MPLF.CreateSiteSelectContext(this.hMap, siteHandle, OBJLOCAL.POINT, "LAYER2423");
       int hObj = MapAccess.mapCreateSiteObject(this.hMap, siteHandle, KIND.IDDOUBLE2, 0);
       try
@@ -4339,7 +4282,6 @@ namespace IxroTor
           if (MapAccess.mapObjectExcode(hObj) == 40120 || MapAccess.mapObjectExcode(hObj) == 40130)
           {
             int semNumber = MapAccess.mapSemanticNumber(hObj, 20);
-            // A missing long semantic gives -1.
             int msk_zone = semNumber > 0 ? MapAccess.netSemanticLongValue(hObj, semNumber) : -1;
             semNumber = MapAccess.mapSemanticNumber(hObj, 21);
             int system_coordinate = semNumber > 0 ? MapAccess.netSemanticLongValue(hObj, semNumber) : -1;
@@ -4445,32 +4387,30 @@ namespace IxroTor
 
           if (MultyEnabled && MultyType)
           {
-            semanticsList.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, (object) ++index));
+            semanticsList.Add(new AppComHelper.SEMANTIC(AppComHelper.SemanticType.Conture_index, ++index));
           }
           int Excode = MPLF.GetExcode(semanticsList, contour.TypeContour, contour.LType);
-          OBJLOCAL big = OBJLOCAL.ALL;
+          OBJLOCAL local = OBJLOCAL.ALL;
           switch (contour.TypeContour)
           {
             case AppComHelper.ContourType.Line:
-              big = OBJLOCAL.LINE;
+              local = OBJLOCAL.LINE;
               break;
             case AppComHelper.ContourType.Point:
-              big = OBJLOCAL.POINT;
+              local = OBJLOCAL.POINT;
               break;
             case AppComHelper.ContourType.Square:
-              big = OBJLOCAL.SQUARE;
+              local = OBJLOCAL.SQUARE;
               break;
           }
-          // Contours other than line, point or area are skipped.
-          if (big != OBJLOCAL.ALL)
+          if (local != OBJLOCAL.ALL)
           {
-            MPLF.CreateObject(hMap, hSite, Excode, big, semanticsList, contour, draftDef, index);
+            MPLF.CreateObject(hMap, hSite, Excode, local, semanticsList, contour, draftDef, index);
           }
         }
       }
       catch (Exception ex)
       {
-        // Errors are logged and not rethrown; objects created before the error stay on the plan.
         MSF.WriteError("CreateObjectOnPlan", ex, false);
       }
     }
@@ -4526,7 +4466,6 @@ namespace IxroTor
           return dir + (obj as MainDll.general.ClassMap).Type + ".sit";
         }
       }
-      // An empty string means neither BODY nor the legacy columns gave a map.
       return string.Empty;
     }
 
@@ -4538,7 +4477,6 @@ namespace IxroTor
     /// <param name="fileName">Имя файла СГП</param>
     public bool InsertSGPMap(int id, string name, string fileName)
     {
-      // The site is opened only to read its resource name and is closed again at once.
       int siteHandle = MapAccess.mapOpenSiteForMap(this.hMap, fileName, 0);
       string rscName = MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, siteHandle));
       MapAccess.mapCloseSiteForMap(this.hMap, siteHandle);
@@ -4561,7 +4499,6 @@ namespace IxroTor
         byte[] BODY = AppComHelper.MSF.SerializeObj2XML(map, false, false);
         if (BODY != null)
         {
-          // An id of 0 inserts a new row; any other id overwrites BODY and NAME of that row.
           if (id == 0)
           {
             AppComHelper.MSF.SelectSeq("insert into tsgp (NAME, BODY) values (:0, :1)", new object[]
