@@ -586,7 +586,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			{
 				// The host returns the panel number, with 0 meaning failure. hInst goes in wParam
 				// and panelId in lParam.
-				Int32 panel = (Int32)(IntPtr)this.MainMessage(1610, hInst, (System.IntPtr)((System.IntPtr)panelId));
+				Int32 panel = (Int32)this.MainMessage(ImpClass.AW_CREATEPANEL, hInst, (IntPtr)panelId);
 				if (panel != 0)
 				{
 					IntPtr panel_handle = GetPanelHandle(panel);
@@ -636,7 +636,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 				// false because the block was just allocated and holds no earlier structure to
 				// release.
 				Marshal.StructureToPtr(buttoninfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1634, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_INSERTBUTTON, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -666,7 +666,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(contrinfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1641, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_INSERTCONTROL, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -694,7 +694,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(panelpos, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1636, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_MOVEPANEL, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -712,7 +712,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			{
 				return IntPtr.Zero;
 			}
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1635, (System.IntPtr)panelID, command));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_DELETEBUTTON, (IntPtr)panelID, command));
 		}
 		//Процедура изменения изображения кнопки через интерфейсную часть.
 		//panelID - номер панели инструментов;
@@ -735,7 +735,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(buttoninfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1637, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_SETBUTTONFACE, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -749,7 +749,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		{
 			// There is no zero-handle check here or in ShowPanel; the message is sent to whatever
 			// MainWindowHandle holds.
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1640, (System.IntPtr)panelID, IntPtr.Zero));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_GETPANELHANDLE, (IntPtr)panelID, IntPtr.Zero));
 		}
 
 		//Процедура возвращения окна панели на экран через интерфейсную часть. 
@@ -757,7 +757,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		//show – показать или скрыть (по умолчанию 1, показать). 
 		public IntPtr ShowPanel(IntPtr panelID, Int32 show = 1)
 		{
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1642, panelID, (System.IntPtr)show));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_SHOWPANEL, panelID, (IntPtr)show));
 		}
 		//Функции для возможности закрытия панелей:
 		//Функция определения, возможности закрытия панели:
