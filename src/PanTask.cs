@@ -239,13 +239,11 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public int CheckAction(int aRun, PanAction FAction)
 		{
-			int Result;
 			try
 			{
 				if (aRun == -1)
 				{
-					Result = 0;
-					return Result;
+					return 0;
 				}
 				if (aRun != 0)
 				{
@@ -260,18 +258,16 @@ namespace IxroTor // Библиотека реализации интерфей�
 							FAction.Quit();
 						}
 					}
-					Result = hAction;
-					return Result;
+					return hAction;
 				}
-				Result = 1;
+				return 1;
 
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show("CheckAction Error: " + ex.Message);
-				Result = 0;
+				return 0;
 			}
-			return Result;
 		}
 
 		/// <summary>
@@ -493,30 +489,23 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public IntPtr GetMainHandle()
 		{
-			IntPtr result;
 			if (MainWindowHandle != IntPtr.Zero)
 			{
-				result = MainWindowHandle;
-				return result;
+				return MainWindowHandle;
 			}
 
-			result = IntPtr.Zero;
-			return result;
+			return IntPtr.Zero;
 		}
 
 		public IntPtr MainMessage(Int32 message, IntPtr wparm, IntPtr lparm)
 		{
-			IntPtr result;
 			IntPtr mainHandle = GetMainHandle();
-			// With no main window, no message is sent and zero is returned.
 			if (mainHandle != IntPtr.Zero)
 			{
-				result = ImpClass.SendMessage(Message.Create(mainHandle, message, wparm, lparm));
-				return result;
+				return ImpClass.SendMessage(Message.Create(mainHandle, message, wparm, lparm));
 			}
 
-			result = IntPtr.Zero;
-			return result;
+			return IntPtr.Zero;
 		}
 		//Функция определения идентификатора панели (ее номера). 
 		public virtual Int32 PanelIdent()
@@ -581,7 +570,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 		}
 		public Int32 CreatePanel(IntPtr hInst, string name, Int32 panelId)
 		{
-			Int32 result;
 			if (MainWindowHandle != System.IntPtr.Zero)
 			{
 				// The host returns the panel number, with 0 meaning failure. hInst goes in wParam
@@ -597,11 +585,9 @@ namespace IxroTor // Библиотека реализации интерфей�
 						ImpClass.SetWindowText(panel_handle, name);
 					}
 				}
-				result = panel;
-				return result;
+				return panel;
 			}
-			result = 0;
-			return result;
+			return 0;
 		}
 		//Функция добавляет функциональную кнопку в панель инструментов.
 		//panelID - номер панели инструментов;
