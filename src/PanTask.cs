@@ -46,7 +46,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		public IntPtr mapDoc = IntPtr.Zero;
 
 		// описатель загруженной библиотеки PConvert.dll
-		public IntPtr LF = IntPtr.Zero;
+		public IntPtr HPConvert = IntPtr.Zero;
 
 		// описатель панорамной задачи
 		protected IntPtr mapTask = IntPtr.Zero;
@@ -86,9 +86,9 @@ namespace IxroTor // Библиотека реализации интерфей�
 			this.Language = parm.Language;
 
 			// The library must be loaded before the lookups below, because LoadFunction resolves
-			// names against LF.
-			LF = ImpClass.LoadLibrary("PConvert.dll");				//загрузка библиотеки PConvert.dll
-			if (LF == IntPtr.Zero)
+			// names against HPConvert.
+			HPConvert = ImpClass.LoadLibrary("PConvert.dll");				//загрузка библиотеки PConvert.dll
+			if (HPConvert == IntPtr.Zero)
 			{
 				MessageBox.Show(String.Format("Библиотека {0} не найдена !", "PConvert.dll"));
 				return;
@@ -151,8 +151,8 @@ namespace IxroTor // Библиотека реализации интерфей�
 			{
 				// The library is released here, and mapTask stays zero, so the task never becomes
 				// active.
-				ImpClass.FreeLibrary(LF);
-				LF = IntPtr.Zero;
+				ImpClass.FreeLibrary(HPConvert);
+				HPConvert = IntPtr.Zero;
 				MessageBox.Show("Error LoadLibrary: " + ee.Message);
 				return;
 			}
@@ -196,10 +196,10 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public void Dispose()
 		{
-			if (LF != IntPtr.Zero)
+			if (HPConvert != IntPtr.Zero)
 			{
-				ImpClass.FreeLibrary(LF);
-				LF = IntPtr.Zero;
+				ImpClass.FreeLibrary(HPConvert);
+				HPConvert = IntPtr.Zero;
 			}
 			if (FAction != null)
 			{
@@ -546,17 +546,17 @@ namespace IxroTor // Библиотека реализации интерфей�
 		}
 
 		/// <summary>
-		/// This overload is valid only after LF is loaded. It throws for an export that does not
+		/// This overload is valid only after HPConvert is loaded. It throws for an export that does not
 		/// exist.
 		/// </summary>
 		public Delegate LoadFunction(string name, Type t)
 		{
-			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(LF, name), t);
+			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(HPConvert, name), t);
 		}
 
-		public Delegate LoadFunction(IntPtr lf, string name, Type t)
+		public Delegate LoadFunction(IntPtr hLibrary, string name, Type t)
 		{
-			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(lf, name), t);
+			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(hLibrary, name), t);
 		}
 		#region интерфейсы для отображения информационных панелей:
 		/// <summary>

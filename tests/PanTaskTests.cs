@@ -19,7 +19,7 @@ public class PanTaskTests
 		Assert.NotNull(task.ActList.CreateAction);
 		Assert.Same(task, new HPANTASK { Handle = Host.aski_task(task.GetTaskIdent()) }.task);
 		task.Dispose();
-		Assert.Equal(IntPtr.Zero, task.LF);
+		Assert.Equal(IntPtr.Zero, task.HPConvert);
 	}
 
 	class Painter : PanAction
