@@ -87,10 +87,10 @@ namespace IxroTor // Библиотека реализации интерфей�
 
 			// The library must be loaded before the lookups below, because LoadFunction resolves
 			// names against HPConvert.
-			HPConvert = ImpClass.LoadLibrary("PConvert.dll");				//загрузка библиотеки PConvert.dll
+			HPConvert = ImpClass.LoadLibrary(ImpClass.PCONVERT);				//загрузка библиотеки PConvert.dll
 			if (HPConvert == IntPtr.Zero)
 			{
-				MessageBox.Show(String.Format("Библиотека {0} не найдена !", "PConvert.dll"));
+				MessageBox.Show(String.Format("Библиотека {0} не найдена !", ImpClass.PCONVERT));
 				return;
 			}
 

@@ -572,11 +572,11 @@ namespace IxroTor
         #endregion
 
         #region PConvert.dll
-        [DllImport("PConvert.dll")]
+        [DllImport(PCONVERT)]
         public static extern void panSetMarker(IntPtr hmapdoc, ref AppComHelper.DOUBLEPOINT dpoint);
-        [DllImport("PConvert.dll")]
+        [DllImport(PCONVERT)]
         public static extern void panViewPlanePoint(IntPtr hmapdoc, ref AppComHelper.DOUBLEPOINT dpoint, ref Point point);
-        [DllImport("PConvert.dll")]
+        [DllImport(PCONVERT)]
         public static extern void panViewMapPoint(IntPtr hmapdoc, ref AppComHelper.DOUBLEPOINT dpoint, ref Point point);
         #endregion
     }
