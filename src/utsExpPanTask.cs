@@ -44,7 +44,7 @@ namespace IxroTor
                 var indor = Type.GetTypeFromProgID("IndorGIS.Application");
                 // The instance is created only to prove the COM class can be activated. It is then
                 // discarded.
-                object _comObject = Activator.CreateInstance(indor);
+                Activator.CreateInstance(indor);
                 return true;
             }
             catch
@@ -78,9 +78,7 @@ namespace IxroTor
             {
                 for (int i = 0; i < ExpTask.ListMyTask.Count; i++)
                 {
-                    // Casting both sides to object forces a reference-identity match, so an
-                    // overloaded == on the task type cannot match a different instance.
-                    if ((object)ExpTask.ListMyTask[i] == (object)htask.task)
+                    if (ExpTask.ListMyTask[i] == htask.task)
                     {
                         //закрытие связанного приложения, если оно открыто
                         if (ExpTask.ListMyTask[i].FAction != null) ExpTask.ListMyTask[i].FAction.Quit();
