@@ -80,7 +80,7 @@ namespace IxroTor
             byte r = (byte)(color >> 16);
             byte g = (byte)(color >> 8);
             byte b = (byte)(color >> 0);
-            return System.Drawing.Color.FromArgb((int)a, (int)r, (int)g, (int)b);
+            return System.Drawing.Color.FromArgb(a, r, g, b);
         }
 
         private uint ColorToUInt(System.Drawing.Color color)
@@ -130,7 +130,7 @@ namespace IxroTor
 
         public int GetCount()
         {
-            return (int)this.Count;
+            return this.Count;
         }
 
         public IMG GetImageType()
@@ -289,7 +289,7 @@ namespace IxroTor
 
         public int GetCount()
         {
-            return (int)this.Count;
+            return this.Count;
         }
 
         public static IMGDRAWTEXT Create(IntPtr lParam)
