@@ -1127,8 +1127,7 @@ namespace IxroTor
             int hMap, string fileName, AppComHelper.DFrame fr, int scale, int orient = 0)
         {
             //проверка на превышения размера карты по формату листа
-            Size foto = AppComHelper.MSF.GetPaperSize(ps, po);
-            var frSheet = fr.GetFrameFromSheet(foto, scale); //проверить размер формируемого млиста
+            var frSheet = fr.GetFrameFromSheet(AppComHelper.MSF.GetPaperSize(ps, po), scale); //проверить размер формируемого млиста
             switch (orient)
             {
                 // Values 0 and 2 keep the sheet's width and height. 1 and 3 are the quarter turns
@@ -1157,9 +1156,9 @@ namespace IxroTor
                             // and then deletes.
                             if (LoadMapToPicture(hMap, 0, ref fr, scale, 300, fileName + ".bmp"))
                             {
-                                var names = BmpToJpg(fileName, orient);
-                                if (!string.IsNullOrEmpty(names))
-                                    return new string[] { names };
+                                var name = BmpToJpg(fileName, orient);
+                                if (!string.IsNullOrEmpty(name))
+                                    return new string[] { name };
                             }       
                         }
                         catch
@@ -1340,8 +1339,7 @@ namespace IxroTor
                             graphics.DrawImage(bmp, 0, 0);
 
                             var myEncoderParameters = new EncoderParameters(1);
-                            var myEncoder5Parameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 80L);
-                            myEncoderParameters.Param[0] = myEncoder5Parameter;
+                            myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 80L);
                             var myImageCodecInfo = GetEncoder(ImageFormat.Jpeg);
                             // orientV is cast straight to RotateFlipType, where 1, 2 and 3 turn
                             // the image by 90, 180 and 270 degrees. Rotating after drawing and
