@@ -120,8 +120,7 @@ namespace IxroTor
 
 				// если полигон линейный, или точечный, то возвращаем контур с одним полигоном.
 				List<ClassContour> contours = new List<ClassContour>();
-				ClassContour cont = new ClassContour(polygons);
-				contours.Add(cont);
+				contours.Add(new ClassContour(polygons));
 				return new ClassBorder(contours);
 			}
 
@@ -482,8 +481,7 @@ namespace IxroTor
 
 		public static int CreateObjectLine(int hMap, int hSite, int excode, SEMANTIC semantic, List<ClassPoint> points, int gangKey = -1)
 		{
-			SEMANTIC[] semantics = new SEMANTIC[] { semantic };
-			return CreateObjectLine(hMap, hSite, excode, semantics, points, gangKey);
+			return CreateObjectLine(hMap, hSite, excode, new SEMANTIC[] { semantic }, points, gangKey);
 		}
 
 		public static int CreateObjectLine(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
@@ -534,8 +532,7 @@ namespace IxroTor
 
 		public static int CreateObjectSquare(int hMap, int hSite, int excode, SEMANTIC semantic, List<ClassPoint> points, int gangKey = -1)
 		{
-			SEMANTIC[] semantics = new SEMANTIC[] { semantic };
-			return CreateObjectSquare(hMap, hSite, excode, semantics, points, gangKey);
+			return CreateObjectSquare(hMap, hSite, excode, new SEMANTIC[] { semantic }, points, gangKey);
 		}
 
 		public static int CreateObjectSquare(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
@@ -1334,8 +1331,7 @@ namespace IxroTor
 
 						for (int i = 1; i <= MapAccess.mapPointCount(hobjIn, j); i++)
 						{
-							DOUBLEPOINT point = new DOUBLEPOINT(MapAccess.mapXPlane(hobjIn, i, j), MapAccess.mapYPlane(hobjIn, i, j));
-							MapAccess.mapAppendPointPlane(hObjOut, point.X, point.Y, j);
+							MapAccess.mapAppendPointPlane(hObjOut, MapAccess.mapXPlane(hobjIn, i, j), MapAccess.mapYPlane(hobjIn, i, j), j);
 						}
 					}
 
