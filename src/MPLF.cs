@@ -41,8 +41,8 @@ namespace IxroTor
 		/// <returns>Фамилия и инициалы владельца сертификата</returns>
 		public static string GetCertFIO(string subject)
 		{
-			string snt = string.Empty;
-			string gvn = string.Empty;
+			string surname = string.Empty;
+			string givenName = string.Empty;
 			string cn = string.Empty;
 
 			// Later keys overwrite earlier ones. For example, "SN=A, G=B C, CN=D" gives "A B C".
@@ -51,17 +51,17 @@ namespace IxroTor
 			{
 				string[] ff = f.Trim().Split('=');
 				if (ff[0].Trim() == "SN")
-					snt = (ff[1].Trim());
+					surname = ff[1].Trim();
 				if (ff[0].Trim() == "G")
-					gvn = (ff[1].Trim());
+					givenName = ff[1].Trim();
 				if (ff[0].Trim() == "CN")
-					cn = (ff[1].Trim());
+					cn = ff[1].Trim();
 			}
 
-			if (string.IsNullOrEmpty(snt))
+			if (string.IsNullOrEmpty(surname))
 				return cn;
 			else
-				return string.Format("{0} {1}", snt, gvn);
+				return string.Format("{0} {1}", surname, givenName);
 		}
 
 		/// <summary>
