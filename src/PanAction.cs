@@ -38,8 +38,6 @@ namespace IxroTor
 			this.ActionIdent = ident;
 			this.MapWindow = this.ActionTask.MapWindow;
 			this.HMap = this.ActionTask.HMap;
-			// The handle returned by the host is stored in the shared static field, not per
-			// instance.
 			HAction = this.ActionTask.ActList.CreateAction(this.ActionTask.GetTaskIdent(), this, ident); //вызов функции из PConvert.dll
 
 		}
@@ -146,8 +144,6 @@ namespace IxroTor
 				// where the cursor was.
 				DFrame frame = new DFrame(this.GetPlanePoint());
 				SEEKTYPE seek = SEEKTYPE.FIRST;
-				// The first call uses FIRST, and every later call uses NEXT. The loop ends when
-				// the host reports no further object.
 				while (MapAccess.mapWhatObjectBySelect(HMap, aObj, ref frame, sel, seek, PPLACE.PLANE) != 0)
 				{
 					seek = SEEKTYPE.NEXT;
@@ -160,7 +156,6 @@ namespace IxroTor
 			}
 			finally
 			{
-				// The context is released on every path, including the early return on a match.
 				MapAccess.mapDeleteSelectContext(sel);
 			}
 			return false;
@@ -202,7 +197,6 @@ namespace IxroTor
 		/// <returns> Описатель действия панорамной задачи</returns>
 		public Int32 SetActionHandle(Int32 action)
 		{
-			// Writes the shared static handle, so the value returned is the one just stored.
 			PanAction.HAction = action;
 			return GetActionHandle();
 		}

@@ -65,8 +65,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			string pathname
 			)
 		{
-			// Nothing is filled in on this path, including the help, ini and path names and the
-			// static main window handle.
 			if (mapdoc == IntPtr.Zero) // null
 			{
 				return;
@@ -85,8 +83,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			MainWindowHandle = parm.Handle;
 			this.Language = parm.Language;
 
-			// The library must be loaded before the lookups below, because LoadFunction resolves
-			// names against HPConvert.
 			HPConvert = ImpClass.LoadLibrary(ImpClass.PCONVERT);				//загрузка библиотеки PConvert.dll
 			if (HPConvert == IntPtr.Zero)
 			{
@@ -578,8 +574,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 				if (panel != 0)
 				{
 					IntPtr panel_handle = GetPanelHandle(panel);
-					// The title is set only when the host can give a window for the new panel. The
-					// panel number is returned either way.
 					if (panel_handle != IntPtr.Zero)
 					{
 						ImpClass.SetWindowText(panel_handle, name);
@@ -604,7 +598,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			}
 			//если хэндл не нулевой, значит окно существует и в него можно вставить кнопку
 			var buttoninfo = new BUTTONINFO(); //создаем структуру с нужными нам полями
-			// A null bitmap leaves BitmapIdent at whatever Init put there.
 			buttoninfo.Init(); //заполняем структуру
 			buttoninfo.Command = command;
 			if (bmp != null)
@@ -619,8 +612,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			IntPtr intptr = Marshal.AllocHGlobal(Marshal.SizeOf(buttoninfo));
 			try
 			{
-				// false because the block was just allocated and holds no earlier structure to
-				// release.
 				Marshal.StructureToPtr(buttoninfo, intptr, false);
 				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_INSERTBUTTON, (IntPtr)panelID, intptr));
 			}
@@ -637,8 +628,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 		//after - номер выше стоящего элемента управления.
 		public IntPtr InsertControl(Int32 panelID, IntPtr hwnd, IntPtr ctrlId, Int32 after = 0)
 		{
-			// Same pattern as InsertButton: zero is returned without a main window, and the buffer
-			// lives only across the synchronous send.
 			if (MainWindowHandle == IntPtr.Zero)
 			{
 				return IntPtr.Zero;
@@ -757,7 +746,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 				{
 					return 0;
 				}
-				// The action is destroyed with ident 0 before the panel is allowed to close.
 				DestroyAction(0);
 			}
 			return 1;

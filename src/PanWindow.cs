@@ -38,8 +38,6 @@ namespace IxroTor
 
             ChangeLanguage(parm);
 
-            // HMapDoc must be set before this lookup because the name is fetched for that
-            // document.
             MapIniName = aPanTask.MapList.GetMapIniName(HMapDoc);
         }
 
@@ -48,10 +46,6 @@ namespace IxroTor
             Dispose(false);
         }
 
-        /// <summary>
-        /// Suppressing finalization after an explicit Dispose keeps the finalizer from running
-        /// Dispose(false) again.
-        /// </summary>
         public void Dispose()
         {
             Dispose(true);
@@ -62,10 +56,6 @@ namespace IxroTor
         private System.ComponentModel.Component component = new System.ComponentModel.Component();
 
         private bool disposed = false;
-        /// <summary>
-        /// Standard dispose pattern. The component is released only on an explicit Dispose, and the
-        /// finalizer path touches no managed object.
-        /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!this.disposed)
@@ -102,7 +92,6 @@ namespace IxroTor
         }
         public IntPtr GetPanelState(int id)
         {
-            // Asks the main window, so the result is zero when there is no main window.
             return MainMessage(ImpClass.AW_GETPANELSTATE, (IntPtr)id, IntPtr.Zero);
         }
         public string GetPathShell()
@@ -187,8 +176,6 @@ namespace IxroTor
         }
         public Point SetPicturePoint(ref Point point)
         {
-            // Returns the point as it stands after the call, because MapList receives it by
-            // reference.
             aPanTask.MapList.SetPicturePoint(HMapDoc, ref point);
             return point;
         }
@@ -339,7 +326,6 @@ namespace IxroTor
 
         public IntPtr ViewHelp(IntPtr ident, IntPtr check)
         {
-            // ident and check are passed to the main window unchanged.
             return MainMessage(ImpClass.AW_VIEWHELP, ident, check);
         }
 
@@ -385,7 +371,6 @@ namespace IxroTor
         public void ScreenToClient(ref Point point)
         {
             IntPtr h = GetHandle();
-            // The point is left unchanged when there is no map window.
             if (h != IntPtr.Zero)
             {
                 ImpClass.ScreenToClient(h, ref point);
@@ -410,7 +395,6 @@ namespace IxroTor
         public IntPtr SendMessage(int msg, IntPtr p1, IntPtr p2)
         {
             IntPtr h = GetHandle();
-            // Nothing is sent while the map window handle is zero, and the result is then zero.
             if (h != IntPtr.Zero)
             {
                 return ImpClass.SendMessage(Message.Create(h, msg, p1, p2));
@@ -421,7 +405,6 @@ namespace IxroTor
         public int PostMessage(int msg, IntPtr p1, IntPtr p2)
         {
             IntPtr h = GetHandle();
-            // Nothing is posted while the map window handle is zero, and the result is then 0.
             if (h != IntPtr.Zero)
             {
                 return ImpClass.PostMessage(Message.Create(h, msg, p1, p2));
@@ -458,7 +441,6 @@ namespace IxroTor
             RECT rect = new RECT();
             rect.left = lb.X;
             rect.top = lb.Y;
-            // The same point variable is reused for the second corner.
             leftBottom.X = frame.X2;
             leftBottom.Y = frame.Y2;
             lb = PlaneToClient(ref leftBottom);
@@ -549,9 +531,6 @@ namespace IxroTor
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern IntPtr SendMessage(Message Msg);
         [DllImport(USER32, CharSet = CharSet.Auto)] public static extern int PostMessage(Message Msg);
         [DllImport(USER32)] public static extern bool GetCursorPos(ref Point pt);
-        /// <summary>
-        /// SetLastError lets Marshal.GetLastWin32Error report the cause after a failed call.
-        /// </summary>
         [DllImport(USER32, ExactSpelling = true, CharSet = CharSet.Auto, SetLastError = true)] public static extern IntPtr ScreenToClient(IntPtr hWnd, ref Point pt);
         [DllImport(USER32)] public static extern bool InvalidateRect(IntPtr hWnd, ref RECT lpRect, bool bErase);
         [DllImport(USER32)] public static extern bool InvalidateRect(IntPtr hWnd, IntPtr lpRect, bool bErase);
