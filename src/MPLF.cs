@@ -415,7 +415,6 @@ namespace IxroTor
 			}
 			finally
 			{
-				// Freed even when a step throws. The returned key is read before the free.
 				MapAccess.mapFreeObject(aObj);
 			}
 		}
@@ -1227,7 +1226,6 @@ namespace IxroTor
 
 		public static bool MapSaveFile(string tempPath, string fileName, int id)
 		{
-			// id 0 returns false without a query.
 			if (id != 0)
 			{
 				object[] obj = MSF.SelectColums("select sit, sda, shd, sse from tmap where id = :0", id);
@@ -1314,7 +1312,6 @@ namespace IxroTor
 		public static bool CopyObject(int hMap, int hSiteIn, int hSiteOut, int hobjIn)
 		{
 			int hObjOut = 0;
-			// When the target site is the map itself, the copy is created as a map object.
 			if (hMap == hSiteOut)					
 				hObjOut = MapAccess.mapCreateObject(hMap, 1, MapAccess.mapGetObjectKind(hobjIn), 0);								
 			else

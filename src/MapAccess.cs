@@ -1227,7 +1227,6 @@ namespace IxroTor
                     }
                     catch(Exception ex)
                     {
-                        // The error is logged and the loop continues with the next tile.
                         AppComHelper.MSF.WriteError("Ошибка сохранения изображения", ex, true);
                     }
                 }
@@ -1367,7 +1366,6 @@ namespace IxroTor
 
         private static ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            // Returns null when no installed encoder has the format's Guid.
             foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
             {
                 if (codec.FormatID == format.Guid)
@@ -1574,7 +1572,6 @@ namespace IxroTor
         }
         public static int netSemanticLongValue(int hobj, int code)
         {
-            // The cast drops the fraction toward zero: 12.9 gives 12, -3.7 gives -3.
             return (int)mapSemanticDoubleValue(hobj, code);
         }
 
@@ -1685,8 +1682,6 @@ namespace IxroTor
             }
             finally
             {
-                // The text has already been copied into a managed string before the buffer is
-                // freed.
                 Marshal.FreeHGlobal(ptr);
             }
             return null;

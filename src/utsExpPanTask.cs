@@ -146,8 +146,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.GetAction(comid, run);
-            // With no task, 0 is returned, which the documented codes define as "nothing is
-            // executed".
             return 0;
         }
 
@@ -181,8 +179,6 @@ namespace IxroTor
                 }
                 return run;
             }
-            // A missing task reports 0, meaning disabled with no pressed or released state. The
-            // text is left untouched in this case.
             return 0;
         }
 
@@ -202,8 +198,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.PrepareMessage(message, wparam, lparam, ref retcode);
-            // With no task, 0 tells the host the message was not handled and needs further
-            // processing.
             return 0;
         }
 
@@ -230,7 +224,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.CreateTaskPanel(number);
-            // With no task, creation reports 0, the documented error code.
             return 0;
         }
 
@@ -243,8 +236,6 @@ namespace IxroTor
             if (htask.task != null)
             {
                 htask.task.ChangeData();
-                // The task refreshes its own data first, then passes the change on to its linked
-                // action object, if there is one.
                 if (htask.task.FAction != null) htask.task.FAction.ChangeData();
             }
         }
