@@ -175,7 +175,7 @@ namespace IxroTor
         public static extern int LoadMapToPictureFile(int hMap, int handle,
             ref AppComHelper.DFrame dframe, int bitcount, int scale, int resolution,
             string filename, int flagIntergraphTIFF, int flagCompress, int handleMainWin,
-            int flafAdjustMode);
+            int flagAdjustMode);
 
         [DllImport("GdiPlus.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdipCreateBitmapFromGdiDib(IntPtr pBIH, IntPtr pPix,
@@ -1032,7 +1032,7 @@ namespace IxroTor
                         {
                             // Arguments in order: 24 bits per pixel, the given scale, resolution
                             // 300, flagIntergraphTIFF 0, flagCompress 90, no main window,
-                            // flafAdjustMode 0. A nonzero result counts as success, and the name
+                            // flagAdjustMode 0. A nonzero result counts as success, and the name
                             // returned is the jpg written.
                             if (LoadMapToPictureFile(hMap, 0, ref fr, 24,
                                 scale, 300, fileName + ".jpg", 0, 90, 0, 0) != 0)
