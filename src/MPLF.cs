@@ -41,8 +41,8 @@ namespace IxroTor
 		/// <returns>Фамилия и инициалы владельца сертификата</returns>
 		public static string GetCertFIO(string subject)
 		{
-			string snt = string.Empty;
-			string gvn = string.Empty;
+			string surname = string.Empty;
+			string givenName = string.Empty;
 			string cn = string.Empty;
 
 			// Later keys overwrite earlier ones. For example, "SN=A, G=B C, CN=D" gives "A B C".
@@ -51,17 +51,17 @@ namespace IxroTor
 			{
 				string[] ff = f.Trim().Split('=');
 				if (ff[0].Trim() == "SN")
-					snt = (ff[1].Trim());
+					surname = ff[1].Trim();
 				if (ff[0].Trim() == "G")
-					gvn = (ff[1].Trim());
+					givenName = ff[1].Trim();
 				if (ff[0].Trim() == "CN")
-					cn = (ff[1].Trim());
+					cn = ff[1].Trim();
 			}
 
-			if (string.IsNullOrEmpty(snt))
+			if (string.IsNullOrEmpty(surname))
 				return cn;
 			else
-				return string.Format("{0} {1}", snt, gvn);
+				return string.Format("{0} {1}", surname, givenName);
 		}
 
 		/// <summary>
@@ -120,8 +120,7 @@ namespace IxroTor
 
 				// если полигон линейный, или точечный, то возвращаем контур с одним полигоном.
 				List<ClassContour> contours = new List<ClassContour>();
-				ClassContour cont = new ClassContour(polygons);
-				contours.Add(cont);
+				contours.Add(new ClassContour(polygons));
 				return new ClassBorder(contours);
 			}
 
@@ -416,7 +415,6 @@ namespace IxroTor
 			}
 			finally
 			{
-				// Freed even when a step throws. The returned key is read before the free.
 				MapAccess.mapFreeObject(aObj);
 			}
 		}
@@ -482,8 +480,7 @@ namespace IxroTor
 
 		public static int CreateObjectLine(int hMap, int hSite, int excode, SEMANTIC semantic, List<ClassPoint> points, int gangKey = -1)
 		{
-			SEMANTIC[] semantics = new SEMANTIC[] { semantic };
-			return CreateObjectLine(hMap, hSite, excode, semantics, points, gangKey);
+			return CreateObjectLine(hMap, hSite, excode, new SEMANTIC[] { semantic }, points, gangKey);
 		}
 
 		public static int CreateObjectLine(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
@@ -534,8 +531,7 @@ namespace IxroTor
 
 		public static int CreateObjectSquare(int hMap, int hSite, int excode, SEMANTIC semantic, List<ClassPoint> points, int gangKey = -1)
 		{
-			SEMANTIC[] semantics = new SEMANTIC[] { semantic };
-			return CreateObjectSquare(hMap, hSite, excode, semantics, points, gangKey);
+			return CreateObjectSquare(hMap, hSite, excode, new SEMANTIC[] { semantic }, points, gangKey);
 		}
 
 		public static int CreateObjectSquare(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
@@ -1230,7 +1226,6 @@ namespace IxroTor
 
 		public static bool MapSaveFile(string tempPath, string fileName, int id)
 		{
-			// id 0 returns false without a query.
 			if (id != 0)
 			{
 				object[] obj = MSF.SelectColums("select sit, sda, shd, sse from tmap where id = :0", id);
@@ -1317,7 +1312,6 @@ namespace IxroTor
 		public static bool CopyObject(int hMap, int hSiteIn, int hSiteOut, int hobjIn)
 		{
 			int hObjOut = 0;
-			// When the target site is the map itself, the copy is created as a map object.
 			if (hMap == hSiteOut)					
 				hObjOut = MapAccess.mapCreateObject(hMap, 1, MapAccess.mapGetObjectKind(hobjIn), 0);								
 			else
@@ -1334,8 +1328,7 @@ namespace IxroTor
 
 						for (int i = 1; i <= MapAccess.mapPointCount(hobjIn, j); i++)
 						{
-							DOUBLEPOINT point = new DOUBLEPOINT(MapAccess.mapXPlane(hobjIn, i, j), MapAccess.mapYPlane(hobjIn, i, j));
-							MapAccess.mapAppendPointPlane(hObjOut, point.X, point.Y, j);
+							MapAccess.mapAppendPointPlane(hObjOut, MapAccess.mapXPlane(hobjIn, i, j), MapAccess.mapYPlane(hobjIn, i, j), j);
 						}
 					}
 

@@ -175,7 +175,7 @@ namespace IxroTor
         public static extern int LoadMapToPictureFile(int hMap, int handle,
             ref AppComHelper.DFrame dframe, int bitcount, int scale, int resolution,
             string filename, int flagIntergraphTIFF, int flagCompress, int handleMainWin,
-            int flafAdjustMode);
+            int flagAdjustMode);
 
         [DllImport("GdiPlus.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdipCreateBitmapFromGdiDib(IntPtr pBIH, IntPtr pPix,
@@ -1032,7 +1032,7 @@ namespace IxroTor
                         {
                             // Arguments in order: 24 bits per pixel, the given scale, resolution
                             // 300, flagIntergraphTIFF 0, flagCompress 90, no main window,
-                            // flafAdjustMode 0. A nonzero result counts as success, and the name
+                            // flagAdjustMode 0. A nonzero result counts as success, and the name
                             // returned is the jpg written.
                             if (LoadMapToPictureFile(hMap, 0, ref fr, 24,
                                 scale, 300, fileName + ".jpg", 0, 90, 0, 0) != 0)
@@ -1127,8 +1127,7 @@ namespace IxroTor
             int hMap, string fileName, AppComHelper.DFrame fr, int scale, int orient = 0)
         {
             //проверка на превышения размера карты по формату листа
-            Size foto = AppComHelper.MSF.GetPaperSize(ps, po);
-            var frSheet = fr.GetFrameFromSheet(foto, scale); //проверить размер формируемого млиста
+            var frSheet = fr.GetFrameFromSheet(AppComHelper.MSF.GetPaperSize(ps, po), scale); //проверить размер формируемого млиста
             switch (orient)
             {
                 // Values 0 and 2 keep the sheet's width and height. 1 and 3 are the quarter turns
@@ -1157,9 +1156,9 @@ namespace IxroTor
                             // and then deletes.
                             if (LoadMapToPicture(hMap, 0, ref fr, scale, 300, fileName + ".bmp"))
                             {
-                                var names = BmpToJpg(fileName, orient);
-                                if (!string.IsNullOrEmpty(names))
-                                    return new string[] { names };
+                                var name = BmpToJpg(fileName, orient);
+                                if (!string.IsNullOrEmpty(name))
+                                    return new string[] { name };
                             }       
                         }
                         catch
@@ -1228,7 +1227,6 @@ namespace IxroTor
                     }
                     catch(Exception ex)
                     {
-                        // The error is logged and the loop continues with the next tile.
                         AppComHelper.MSF.WriteError("Ошибка сохранения изображения", ex, true);
                     }
                 }
@@ -1340,8 +1338,7 @@ namespace IxroTor
                             graphics.DrawImage(bmp, 0, 0);
 
                             var myEncoderParameters = new EncoderParameters(1);
-                            var myEncoder5Parameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 80L);
-                            myEncoderParameters.Param[0] = myEncoder5Parameter;
+                            myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 80L);
                             var myImageCodecInfo = GetEncoder(ImageFormat.Jpeg);
                             // orientV is cast straight to RotateFlipType, where 1, 2 and 3 turn
                             // the image by 90, 180 and 270 degrees. Rotating after drawing and
@@ -1369,7 +1366,6 @@ namespace IxroTor
 
         private static ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            // Returns null when no installed encoder has the format's Guid.
             foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
             {
                 if (codec.FormatID == format.Guid)
@@ -1576,7 +1572,6 @@ namespace IxroTor
         }
         public static int netSemanticLongValue(int hobj, int code)
         {
-            // The cast drops the fraction toward zero: 12.9 gives 12, -3.7 gives -3.
             return (int)mapSemanticDoubleValue(hobj, code);
         }
 
@@ -1687,8 +1682,6 @@ namespace IxroTor
             }
             finally
             {
-                // The text has already been copied into a managed string before the buffer is
-                // freed.
                 Marshal.FreeHGlobal(ptr);
             }
             return null;

@@ -46,7 +46,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		public IntPtr mapDoc = IntPtr.Zero;
 
 		// описатель загруженной библиотеки PConvert.dll
-		public IntPtr LF = IntPtr.Zero;
+		public IntPtr HPConvert = IntPtr.Zero;
 
 		// описатель панорамной задачи
 		protected IntPtr mapTask = IntPtr.Zero;
@@ -65,8 +65,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			string pathname
 			)
 		{
-			// Nothing is filled in on this path, including the help, ini and path names and the
-			// static main window handle.
 			if (mapdoc == IntPtr.Zero) // null
 			{
 				return;
@@ -85,12 +83,10 @@ namespace IxroTor // Библиотека реализации интерфей�
 			MainWindowHandle = parm.Handle;
 			this.Language = parm.Language;
 
-			// The library must be loaded before the lookups below, because LoadFunction resolves
-			// names against LF.
-			LF = ImpClass.LoadLibrary("PConvert.dll");				//загрузка библиотеки PConvert.dll
-			if (LF == IntPtr.Zero)
+			HPConvert = ImpClass.LoadLibrary(ImpClass.PCONVERT);				//загрузка библиотеки PConvert.dll
+			if (HPConvert == IntPtr.Zero)
 			{
-				MessageBox.Show(String.Format("Библиотека {0} не найдена !", "PConvert.dll"));
+				MessageBox.Show(String.Format("Библиотека {0} не найдена !", ImpClass.PCONVERT));
 				return;
 			}
 
@@ -151,8 +147,8 @@ namespace IxroTor // Библиотека реализации интерфей�
 			{
 				// The library is released here, and mapTask stays zero, so the task never becomes
 				// active.
-				ImpClass.FreeLibrary(LF);
-				LF = IntPtr.Zero;
+				ImpClass.FreeLibrary(HPConvert);
+				HPConvert = IntPtr.Zero;
 				MessageBox.Show("Error LoadLibrary: " + ee.Message);
 				return;
 			}
@@ -196,10 +192,10 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public void Dispose()
 		{
-			if (LF != IntPtr.Zero)
+			if (HPConvert != IntPtr.Zero)
 			{
-				ImpClass.FreeLibrary(LF);
-				LF = IntPtr.Zero;
+				ImpClass.FreeLibrary(HPConvert);
+				HPConvert = IntPtr.Zero;
 			}
 			if (FAction != null)
 			{
@@ -239,13 +235,11 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public int CheckAction(int aRun, PanAction FAction)
 		{
-			int Result;
 			try
 			{
 				if (aRun == -1)
 				{
-					Result = 0;
-					return Result;
+					return 0;
 				}
 				if (aRun != 0)
 				{
@@ -260,18 +254,16 @@ namespace IxroTor // Библиотека реализации интерфей�
 							FAction.Quit();
 						}
 					}
-					Result = hAction;
-					return Result;
+					return hAction;
 				}
-				Result = 1;
+				return 1;
 
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show("CheckAction Error: " + ex.Message);
-				Result = 0;
+				return 0;
 			}
-			return Result;
 		}
 
 		/// <summary>
@@ -493,30 +485,23 @@ namespace IxroTor // Библиотека реализации интерфей�
 		/// </summary>
 		public IntPtr GetMainHandle()
 		{
-			IntPtr result;
 			if (MainWindowHandle != IntPtr.Zero)
 			{
-				result = MainWindowHandle;
-				return result;
+				return MainWindowHandle;
 			}
 
-			result = IntPtr.Zero;
-			return result;
+			return IntPtr.Zero;
 		}
 
 		public IntPtr MainMessage(Int32 message, IntPtr wparm, IntPtr lparm)
 		{
-			IntPtr result;
 			IntPtr mainHandle = GetMainHandle();
-			// With no main window, no message is sent and zero is returned.
 			if (mainHandle != IntPtr.Zero)
 			{
-				result = ImpClass.SendMessage(Message.Create(mainHandle, message, wparm, lparm));
-				return result;
+				return ImpClass.SendMessage(Message.Create(mainHandle, message, wparm, lparm));
 			}
 
-			result = IntPtr.Zero;
-			return result;
+			return IntPtr.Zero;
 		}
 		//Функция определения идентификатора панели (ее номера). 
 		public virtual Int32 PanelIdent()
@@ -557,17 +542,17 @@ namespace IxroTor // Библиотека реализации интерфей�
 		}
 
 		/// <summary>
-		/// This overload is valid only after LF is loaded. It throws for an export that does not
+		/// This overload is valid only after HPConvert is loaded. It throws for an export that does not
 		/// exist.
 		/// </summary>
 		public Delegate LoadFunction(string name, Type t)
 		{
-			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(LF, name), t);
+			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(HPConvert, name), t);
 		}
 
-		public Delegate LoadFunction(IntPtr lf, string name, Type t)
+		public Delegate LoadFunction(IntPtr hLibrary, string name, Type t)
 		{
-			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(lf, name), t);
+			return Marshal.GetDelegateForFunctionPointer(ImpClass.GetProcAddress(hLibrary, name), t);
 		}
 		#region интерфейсы для отображения информационных панелей:
 		/// <summary>
@@ -581,27 +566,22 @@ namespace IxroTor // Библиотека реализации интерфей�
 		}
 		public Int32 CreatePanel(IntPtr hInst, string name, Int32 panelId)
 		{
-			Int32 result;
 			if (MainWindowHandle != System.IntPtr.Zero)
 			{
 				// The host returns the panel number, with 0 meaning failure. hInst goes in wParam
 				// and panelId in lParam.
-				Int32 panel = (Int32)(IntPtr)this.MainMessage(1610, hInst, (System.IntPtr)((System.IntPtr)panelId));
+				Int32 panel = (Int32)this.MainMessage(ImpClass.AW_CREATEPANEL, hInst, (IntPtr)panelId);
 				if (panel != 0)
 				{
 					IntPtr panel_handle = GetPanelHandle(panel);
-					// The title is set only when the host can give a window for the new panel. The
-					// panel number is returned either way.
 					if (panel_handle != IntPtr.Zero)
 					{
 						ImpClass.SetWindowText(panel_handle, name);
 					}
 				}
-				result = panel;
-				return result;
+				return panel;
 			}
-			result = 0;
-			return result;
+			return 0;
 		}
 		//Функция добавляет функциональную кнопку в панель инструментов.
 		//panelID - номер панели инструментов;
@@ -618,7 +598,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 			}
 			//если хэндл не нулевой, значит окно существует и в него можно вставить кнопку
 			var buttoninfo = new BUTTONINFO(); //создаем структуру с нужными нам полями
-			// A null bitmap leaves BitmapIdent at whatever Init put there.
 			buttoninfo.Init(); //заполняем структуру
 			buttoninfo.Command = command;
 			if (bmp != null)
@@ -633,10 +612,8 @@ namespace IxroTor // Библиотека реализации интерфей�
 			IntPtr intptr = Marshal.AllocHGlobal(Marshal.SizeOf(buttoninfo));
 			try
 			{
-				// false because the block was just allocated and holds no earlier structure to
-				// release.
 				Marshal.StructureToPtr(buttoninfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1634, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_INSERTBUTTON, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -651,8 +628,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 		//after - номер выше стоящего элемента управления.
 		public IntPtr InsertControl(Int32 panelID, IntPtr hwnd, IntPtr ctrlId, Int32 after = 0)
 		{
-			// Same pattern as InsertButton: zero is returned without a main window, and the buffer
-			// lives only across the synchronous send.
 			if (MainWindowHandle == IntPtr.Zero)
 			{
 				return IntPtr.Zero;
@@ -666,7 +641,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(contrinfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1641, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_INSERTCONTROL, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -694,7 +669,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(panelpos, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1636, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_MOVEPANEL, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -712,7 +687,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			{
 				return IntPtr.Zero;
 			}
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1635, (System.IntPtr)panelID, command));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_DELETEBUTTON, (IntPtr)panelID, command));
 		}
 		//Процедура изменения изображения кнопки через интерфейсную часть.
 		//panelID - номер панели инструментов;
@@ -735,7 +710,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 			try
 			{
 				Marshal.StructureToPtr(buttoninfo, intptr, false);
-				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, 1637, (System.IntPtr)panelID, intptr));
+				result = ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_SETBUTTONFACE, (IntPtr)panelID, intptr));
 			}
 			finally
 			{
@@ -749,7 +724,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		{
 			// There is no zero-handle check here or in ShowPanel; the message is sent to whatever
 			// MainWindowHandle holds.
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1640, (System.IntPtr)panelID, IntPtr.Zero));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_GETPANELHANDLE, (IntPtr)panelID, IntPtr.Zero));
 		}
 
 		//Процедура возвращения окна панели на экран через интерфейсную часть. 
@@ -757,7 +732,7 @@ namespace IxroTor // Библиотека реализации интерфей�
 		//show – показать или скрыть (по умолчанию 1, показать). 
 		public IntPtr ShowPanel(IntPtr panelID, Int32 show = 1)
 		{
-			return ImpClass.SendMessage(Message.Create(MainWindowHandle, 1642, panelID, (System.IntPtr)show));
+			return ImpClass.SendMessage(Message.Create(MainWindowHandle, ImpClass.AW_SHOWPANEL, panelID, (IntPtr)show));
 		}
 		//Функции для возможности закрытия панелей:
 		//Функция определения, возможности закрытия панели:
@@ -771,7 +746,6 @@ namespace IxroTor // Библиотека реализации интерфей�
 				{
 					return 0;
 				}
-				// The action is destroyed with ident 0 before the panel is allowed to close.
 				DestroyAction(0);
 			}
 			return 1;

@@ -44,7 +44,7 @@ namespace IxroTor
                 var indor = Type.GetTypeFromProgID("IndorGIS.Application");
                 // The instance is created only to prove the COM class can be activated. It is then
                 // discarded.
-                object _comObject = Activator.CreateInstance(indor);
+                Activator.CreateInstance(indor);
                 return true;
             }
             catch
@@ -78,9 +78,7 @@ namespace IxroTor
             {
                 for (int i = 0; i < ExpTask.ListMyTask.Count; i++)
                 {
-                    // Casting both sides to object forces a reference-identity match, so an
-                    // overloaded == on the task type cannot match a different instance.
-                    if ((object)ExpTask.ListMyTask[i] == (object)htask.task)
+                    if (ExpTask.ListMyTask[i] == htask.task)
                     {
                         //закрытие связанного приложения, если оно открыто
                         if (ExpTask.ListMyTask[i].FAction != null) ExpTask.ListMyTask[i].FAction.Quit();
@@ -148,8 +146,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.GetAction(comid, run);
-            // With no task, 0 is returned, which the documented codes define as "nothing is
-            // executed".
             return 0;
         }
 
@@ -183,8 +179,6 @@ namespace IxroTor
                 }
                 return run;
             }
-            // A missing task reports 0, meaning disabled with no pressed or released state. The
-            // text is left untouched in this case.
             return 0;
         }
 
@@ -204,8 +198,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.PrepareMessage(message, wparam, lparam, ref retcode);
-            // With no task, 0 tells the host the message was not handled and needs further
-            // processing.
             return 0;
         }
 
@@ -232,7 +224,6 @@ namespace IxroTor
         {
             if (htask.task != null)
                 return htask.task.CreateTaskPanel(number);
-            // With no task, creation reports 0, the documented error code.
             return 0;
         }
 
@@ -245,8 +236,6 @@ namespace IxroTor
             if (htask.task != null)
             {
                 htask.task.ChangeData();
-                // The task refreshes its own data first, then passes the change on to its linked
-                // action object, if there is one.
                 if (htask.task.FAction != null) htask.task.FAction.ChangeData();
             }
         }
