@@ -39,11 +39,11 @@ namespace IxroTor
                 // The height fits at most 10 rows. The result is 97 plus 22 per row, so 3 rows
                 // give 163 px and 10 or more give 317 px. Beyond 10 rows the grid scrolls.
                 int num = (this.dGVEngines.Rows.Count < 10) ? this.dGVEngines.Rows.Count : 10;
-                base.Height = 0x61 + (num * 0x16);
+                base.Height = 97 + (num * 22);
             }
         }
 
-        private void btnRead_Click(object sender, EventArgs e)
+        private void btnExit_Click(object sender, EventArgs e)
         {
             // btnExit carries DialogResult.Cancel, so the caller sees Cancel and Cert stays as it
             // was.
@@ -141,11 +141,11 @@ namespace IxroTor
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 50f));
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 20f));
-            this.tableLayoutPanel1.Size = new Size(0x26f, 0x9d);
+            this.tableLayoutPanel1.Size = new Size(623, 157);
             this.tableLayoutPanel1.TabIndex = 0;
             style.Alignment = DataGridViewContentAlignment.MiddleLeft;
             style.BackColor = SystemColors.Control;
-            style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0xcc);
+            style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 204);
             style.ForeColor = SystemColors.WindowText;
             style.SelectionBackColor = SystemColors.Highlight;
             style.SelectionForeColor = SystemColors.HighlightText;
@@ -154,7 +154,7 @@ namespace IxroTor
             this.dGVEngines.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             style2.Alignment = DataGridViewContentAlignment.MiddleLeft;
             style2.BackColor = SystemColors.Window;
-            style2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0xcc);
+            style2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 204);
             style2.ForeColor = SystemColors.ControlText;
             style2.SelectionBackColor = SystemColors.Highlight;
             style2.SelectionForeColor = SystemColors.HighlightText;
@@ -165,7 +165,7 @@ namespace IxroTor
             this.dGVEngines.MultiSelect = false;
             this.dGVEngines.Name = "dGVEngines";
             this.dGVEngines.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-            this.dGVEngines.Size = new Size(0x269, 0x65);
+            this.dGVEngines.Size = new Size(617, 101);
             this.dGVEngines.TabIndex = 4;
             this.dGVEngines.CellDoubleClick += new DataGridViewCellEventHandler(this.dGVEngines_CellDoubleClick);
             this.dGVEngines.SelectionChanged += new EventHandler(this.dGVEngines_SelectionChanged);
@@ -182,22 +182,22 @@ namespace IxroTor
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
             this.tableLayoutPanel2.RowCount = 1;
             this.tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
-            this.tableLayoutPanel2.Size = new Size(0x269, 0x2c);
+            this.tableLayoutPanel2.Size = new Size(617, 44);
             this.tableLayoutPanel2.TabIndex = 1;
             this.btnExit.Anchor = AnchorStyles.None;
             this.btnExit.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnExit.Location = new Point(0x1ba, 9);
+            this.btnExit.Location = new Point(442, 9);
             this.btnExit.Name = "btnExit";
-            this.btnExit.Size = new Size(90, 0x1a);
+            this.btnExit.Size = new Size(90, 26);
             this.btnExit.TabIndex = 1;
             this.btnExit.Text = "Выход";
             this.btnExit.UseVisualStyleBackColor = true;
-            this.btnExit.Click += new EventHandler(this.btnRead_Click);
+            this.btnExit.Click += new EventHandler(this.btnExit_Click);
             this.btnSelect.Anchor = AnchorStyles.None;
             this.btnSelect.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.btnSelect.Location = new Point(0xb9, 9);
+            this.btnSelect.Location = new Point(185, 9);
             this.btnSelect.Name = "btnSelect";
-            this.btnSelect.Size = new Size(90, 0x1a);
+            this.btnSelect.Size = new Size(90, 26);
             this.btnSelect.TabIndex = 0;
             this.btnSelect.Text = "Выбрать";
             this.btnSelect.UseVisualStyleBackColor = true;
@@ -207,13 +207,13 @@ namespace IxroTor
             this.checkBoxDefault.CheckAlign = ContentAlignment.TopCenter;
             this.checkBoxDefault.Location = new Point(10, 6);
             this.checkBoxDefault.Name = "checkBoxDefault";
-            this.checkBoxDefault.Size = new Size(0x52, 0x1f);
+            this.checkBoxDefault.Size = new Size(82, 31);
             this.checkBoxDefault.TabIndex = 3;
             this.checkBoxDefault.Text = "по умолчанию";
             this.checkBoxDefault.UseVisualStyleBackColor = true;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x26f, 0x9d);
+            base.ClientSize = new Size(623, 157);
             base.ControlBox = false;
             base.Controls.Add(this.tableLayoutPanel1);
             base.Name = "FrmSelectCertEngine";
@@ -272,22 +272,22 @@ namespace IxroTor
             // Opens or creates the key under HKEY_LOCAL_MACHINE. Writing there usually needs
             // administrative rights.
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\AS-KI");
-            Microsoft.Win32.RegistryValueKind unknown = Microsoft.Win32.RegistryValueKind.Unknown;
+            Microsoft.Win32.RegistryValueKind valueKind = Microsoft.Win32.RegistryValueKind.Unknown;
             // The value kind follows the exact runtime type. Any type other than string, int or
             // byte[] keeps Unknown. A null Setting throws here.
             if (Setting.GetType() == typeof(string))
             {
-                unknown = Microsoft.Win32.RegistryValueKind.String;
+                valueKind = Microsoft.Win32.RegistryValueKind.String;
             }
             if (Setting.GetType() == typeof(int))
             {
-                unknown = Microsoft.Win32.RegistryValueKind.DWord;
+                valueKind = Microsoft.Win32.RegistryValueKind.DWord;
             }
             if (Setting.GetType() == typeof(byte[]))
             {
-                unknown = Microsoft.Win32.RegistryValueKind.Binary;
+                valueKind = Microsoft.Win32.RegistryValueKind.Binary;
             }
-            key.SetValue(SettingName, Setting, unknown);
+            key.SetValue(SettingName, Setting, valueKind);
         }
     }
 }
